@@ -24,7 +24,7 @@ public partial class FightManager : BaseManager
 			// turn flag is forced back to neutral so neither side can stay locked. It is skipped
 			// while a boss charges its special and on levels 1 and 2. lastDamageTime is reset
 			// first so the reset fires at most once per interval.
-			if (Time.time - this.lastDamageTime > FightManager.TIMETOFIXIMPOSSIBLEBUG && !this.uq && !this.bossChargingSpecial && ScreenManager.Instance.LastLevelSelected > 2)
+			if (Time.time - this.lastDamageTime > this.TIMETOFIXIMPOSSIBLEBUG && !this.uq && !this.bossChargingSpecial && ScreenManager.Instance.LastLevelSelected > 2)
 			{
 				this.lastDamageTime = Time.time;
 				this.playerCanAttack = false;
@@ -95,7 +95,7 @@ public partial class FightManager : BaseManager
 				// DoSupportAttack coroutine. Any running one is stopped first, so only one runs at
 				// a time. The string form of StartCoroutine is required for StopCoroutine by name
 				// to work.
-				if (this.queuedAttacks[0].type > FightManager.AttackType.Charge)
+				if (this.queuedAttacks[0].type > FightManager.AttackType.Booyakasha)
 				{
 					text = "weapon";
 					base.StopCoroutine("DoSupportAttack");
@@ -103,7 +103,7 @@ public partial class FightManager : BaseManager
 				}
 				// Attacks above the strong-hit power, and all support attacks, use the "mega "
 				// animation variant.
-				if (this.queuedAttacks[0].power > this.gameplayManager.GetStrongHit() || this.queuedAttacks[0].type > FightManager.AttackType.Charge)
+				if (this.queuedAttacks[0].power > this.gameplayManager.GetStrongHit() || this.queuedAttacks[0].type > FightManager.AttackType.Booyakasha)
 				{
 					text = "mega " + text.ToLower();
 				}
@@ -168,7 +168,7 @@ public partial class FightManager : BaseManager
 						SaveController.Instance.PlayVoiceOver("dregg_lose", 100, 4, 2f);
 					}
 				}
-				else if (this.currentEnemyHealth - this.queuedAttacks[0].damage <= 0f && this.queuedAttacks[0].power <= this.gameplayManager.GetStrongHit() && this.queuedAttacks[0].type <= FightManager.AttackType.Charge)
+				else if (this.currentEnemyHealth - this.queuedAttacks[0].damage <= 0f && this.queuedAttacks[0].power <= this.gameplayManager.GetStrongHit() && this.queuedAttacks[0].type <= FightManager.AttackType.Booyakasha)
 				{
 					UnityEngine.Debug.Log("FightManager: Update: MiniKO");
 				}
@@ -713,7 +713,7 @@ public partial class FightManager : BaseManager
 						this.salGrenadeTimer = 0f;
 						base.StopCoroutine("PlayWarningSound");
 						this.salCommanderTossedGrenade = false;
-						this.currentBossProp.GetComponent<Grenade>().DestroyGrenade(false);
+						this.currentBossProp.GetComponent<Grenade>().DestroyGrenade();
 						this.bossCountdownText.gameObject.SetActive(false);
 					}
 				}

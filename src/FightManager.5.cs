@@ -212,7 +212,7 @@ public partial class FightManager : BaseManager
 		playerScoreText.text = "0";
 		
 		currentTurtle = playerCharacter;
-		SetupPlayerUpgrades(playerCharacter.name);
+		SetupPlayerUpgrades(playerCharacter.TurtleName);
 		
 		//spawn our enemy in
 		Enemy[] incomingEnemies = ScreenManager.Instance.CurrentEnemies;

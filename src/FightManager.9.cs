@@ -390,7 +390,7 @@ public partial class FightManager : BaseManager
 	
 	#endregion
 	
-	public float GetFightHealth(bool player)
+	public float GetFightHealth(bool player = false)
     {
         if (player)
         {

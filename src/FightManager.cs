@@ -793,6 +793,7 @@ public partial class FightManager : BaseManager
     bool vreenBlaster;
 
     bool isReviving;
+    bool setup;
     #endregion
     #endregion
 

@@ -177,8 +177,6 @@ public class MatchManager : BaseManager
 
 	private float timeWaited;
 
-	private bool paused;
-
 	private bool alreadyClicking;
 
 	private float MikeyActivationTime;
@@ -404,7 +402,7 @@ public class MatchManager : BaseManager
 								selectedID = ci.GetID();
 								// Matchable tiles begin a chain. Any other tile fires its power
 								// right away and starts no chain.
-								if (ci.Activation == BaseTileType.ActivationType.Match)
+								if (ci.Activation != Tile.ActivationType.Tap)
 								{
 									if (!selectedTiles.Contains(ci))
 									{
@@ -690,7 +688,7 @@ public class MatchManager : BaseManager
 
 			// A chain against an invincible boss with non-stacking tiles, or any chain during a
 			// boss DOT, deals nothing, so its count is set to 0 before scoring.
-			if (bossInvincible && currentlySelected.StackType == BaseTileType.StackingType.None)
+			if (bossInvincible && currentlySelected.StackType == Tile.QueueType.None)
 			{
 				matchCount = 0;
 			}
@@ -3733,7 +3731,7 @@ public class MatchManager : BaseManager
 		List<int> possiblePrefab = new List<int>();
 		for (int i = 0; i < TilePrefabs.Length; i++)
 		{
-			if (TilePrefabs[i].GetComponent<Tile>().StackType == BaseTileType.StackingType.None
+			if (TilePrefabs[i].GetComponent<Tile>().StackType == Tile.QueueType.None
 				&& TilePrefabs[i].GetComponent<Tile>().TileName != "Support_Don")
 			{
 				possibleTiles.Add(TilePrefabs[i]);

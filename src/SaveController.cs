@@ -1507,7 +1507,7 @@ public class SaveController : MonoBehaviour
         }
     }
 
-    public void PlayVoiceOver(string triggerName, int chance, int priority, int duration)
+    public void PlayVoiceOver(string triggerName, int chance = 100, int priority = 0, float duration = 0)
     {
         int rand = UnityEngine.Random.Range(0, 101);
 
@@ -1523,7 +1523,7 @@ public class SaveController : MonoBehaviour
         }
     }
 
-    public IEnumerator WaitForPriority(int duration)
+    public IEnumerator WaitForPriority(float duration)
     {
         yield return new WaitForSeconds(duration);
         currentPriority = 0;

@@ -22,6 +22,7 @@ public class Tile : MonoBehaviour
 
 	public enum QueueType
 	{
+		None, // a plain piece, which does not stack: its chain deals nothing against an invincible boss
 		Attack,
 		Block,
 		Instant
@@ -282,7 +283,7 @@ public class Tile : MonoBehaviour
 	/// False is the highlighted state: enlarged collider so the piece is easier to drag into, and
 	/// floating restarted if it had stopped.
 	/// </summary>
-	public void Activate(bool fullBrightness)
+	public void Activate(bool fullBrightness = false)
 	{	
 		if (fullBrightness) {
 			// This runs for every id, so a blocker, dock or dock boss piece with no BoxCollider
@@ -805,7 +806,7 @@ public class Tile : MonoBehaviour
 	/// Keeps the piece's object and position but copies another piece's data, saving the original
 	/// name and sprites so PoolingTile can restore them.
 	/// </summary>
-	public void SwapTile(Tile t, bool isSpecial)
+	public void SwapTile(Tile t, bool isSpecial = false)
 	{
 		//We use this to change a regular tile into a special tile
 

@@ -1,0 +1,165 @@
+// Stand-in for the remote content package library (RemotePackageManager, [PackageSelector], namespace UnityRemotePackage).
+// Packages are art and absent: loading one reports progress 0.5 and then 1 over the next two frames, marks it downloaded
+// and loaded, and hands over a blank GameObject named after the package.
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+using UnityRemotePackage;
+using Object = UnityEngine.Object;
+
+/// <summary>Marks a string field that names a package.</summary>
+[AttributeUsage(AttributeTargets.Field)]
+public sealed class PackageSelectorAttribute : Attribute { }
+
+public static class RemotePackageManager
+{
+    static readonly HashSet<string> downloaded = new HashSet<string>();
+    static readonly HashSet<string> loaded = new HashSet<string>();
+    static readonly List<PackageRequest> pending = new List<PackageRequest>();
+    static RemotePackageRunner runner;
+
+    // A reset of the engine forgets every package and request.
+    static RemotePackageManager()
+    {
+        EngineLoop.ResetDone += () =>
+        {
+            runner = null;
+            pending.Clear();
+            loaded.Clear();
+            downloaded.Clear();
+        };
+    }
+
+    public static PackageRequest Load(string packageName)
+    {
+        if (runner == null)
+        {
+            var go = new GameObject("[RemotePackageManager]") { hideFlags = HideFlags.HideAndDontSave };
+            Object.DontDestroyOnLoad(go);
+            runner = go.AddComponent<RemotePackageRunner>();
+        }
+        Debug.Log("RemotePackageManager: load '" + packageName + "'");
+        var request = new PackageRequest(packageName);
+        pending.Add(request);
+        return request;
+    }
+
+    /// <summary>Forgets the named package, or every package when the name is empty.</summary>
+    public static void Unload(bool unloadAllLoadedObjects, string packageName)
+    {
+        if (string.IsNullOrEmpty(packageName)) loaded.Clear(); else loaded.Remove(packageName);
+        Debug.Log("RemotePackageManager: unload " + (string.IsNullOrEmpty(packageName) ? "all packages" : "'" + packageName + "'") +
+                  (unloadAllLoadedObjects ? " with their objects" : ""));
+    }
+
+    public static bool IsLoaded(string packageName) { return loaded.Contains(packageName); }
+
+    public static bool CheckIfFileIsDownloaded(string packageName) { return downloaded.Contains(packageName); }
+
+    /// <summary>Drops every request that has not finished.</summary>
+    public static void CancelDownload()
+    {
+        Debug.Log("RemotePackageManager: cancel download (" + pending.Count + " pending)");
+        pending.Clear();
+    }
+
+    internal static void Update()
+    {
+        foreach (PackageRequest r in pending.ToArray())
+        {
+            if (!pending.Contains(r)) continue;
+            if (r.Step())
+            {
+                pending.Remove(r);
+                downloaded.Add(r.packageName);
+                loaded.Add(r.packageName);
+                r.Deliver();
+            }
+        }
+    }
+}
+
+namespace UnityRemotePackage
+{
+    /// <summary>A package being loaded; the callbacks given to it run once it is loaded.</summary>
+    public class PackageRequest
+    {
+        internal readonly string packageName;
+        int frames;
+        readonly List<Action<float, bool>> progress = new List<Action<float, bool>>();
+        readonly List<Action> onLoaded = new List<Action>();
+
+        internal PackageRequest(string packageName) { this.packageName = packageName; }
+
+        GameObject Blank()
+        {
+            Debug.Log("RemotePackageManager: package '" + packageName + "' is absent; a blank object stands in");
+            return new GameObject(packageName);
+        }
+
+        /// <summary>Puts a blank copy of the package's object under the parent (or at the root) and hands it over.</summary>
+        public PackageRequest GetAndInstantiate(Transform parent, Action<GameObject> callback)
+        {
+            onLoaded.Add(() =>
+            {
+                GameObject go = Blank();
+                if (parent != null) go.transform.SetParent(parent, false);
+                callback(go);
+            });
+            return this;
+        }
+
+        /// <summary>Hands over the package's object itself, an asset that outlives scene loads.</summary>
+        public PackageRequest Get<T>(Action<T> callback) where T : Object
+        {
+            onLoaded.Add(() =>
+            {
+                GameObject go = Blank();
+                Object.DontDestroyOnLoad(go);
+                callback(go as T);
+            });
+            return this;
+        }
+
+        public PackageRequest GetAll<T>(Action<IEnumerable<T>> callback) where T : Object
+        {
+            onLoaded.Add(() =>
+            {
+                GameObject go = Blank();
+                Object.DontDestroyOnLoad(go);
+                callback(go is T t ? new[] { t } : new T[0]);
+            });
+            return this;
+        }
+
+        public PackageRequest OnDownloadProgress(Action<float, bool> callback) { progress.Add(callback); return this; }
+
+        /// <summary>Nothing fails: an absent package loads as a blank one.</summary>
+        public PackageRequest OnError(Action callback) => this;
+
+        // One step a frame; true when the package is loaded.
+        internal bool Step()
+        {
+            frames++;
+            float p = frames >= 2 ? 1f : 0.5f;
+            foreach (Action<float, bool> cb in progress) Call(() => cb(p, false));
+            return p == 1f;
+        }
+
+        internal void Deliver()
+        {
+            Debug.Log("RemotePackageManager: '" + packageName + "' loaded");
+            foreach (Action a in onLoaded) Call(a);
+        }
+
+        static void Call(Action a)
+        {
+            try { a(); } catch (Exception e) { Debug.LogException(e); }
+        }
+    }
+
+    internal sealed class RemotePackageRunner : MonoBehaviour
+    {
+        void Update() => RemotePackageManager.Update();
+    }
+}

@@ -1,0 +1,204 @@
+// Stand-in for the Unity engine (UnityEngine): the transform hierarchy, composed as the engine composes it.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace UnityEngine
+{
+    public class Transform : Component, IEnumerable
+    {
+        internal readonly List<Transform> children = new List<Transform>();
+        Transform parentTransform;
+        Vector3 localPos = Vector3.zero;
+        Quaternion localRot = Quaternion.identity;
+        Vector3 localScl = Vector3.one;
+
+        internal Transform() { }
+
+        internal void MoveStateTo(Transform n)
+        {
+            n.localPos = localPos; n.localRot = localRot; n.localScl = localScl;
+            n.parentTransform = parentTransform;
+            if (parentTransform != null) parentTransform.children[parentTransform.children.IndexOf(this)] = n;
+            n.children.AddRange(children);
+            foreach (Transform c in children) c.parentTransform = n;
+            children.Clear();
+            parentTransform = null;
+        }
+
+        public Transform parent
+        {
+            get => parentTransform;
+            set => SetParent(value, true);
+        }
+
+        public Transform root { get { Transform t = this; while (t.parentTransform != null) t = t.parentTransform; return t; } }
+        public int childCount => children.Count;
+        public Transform GetChild(int index) => children[index];
+        public IEnumerator GetEnumerator() => children.ToList().GetEnumerator();
+
+        public void SetParent(Transform p) => SetParent(p, true);
+        public void SetParent(Transform p, bool worldPositionStays)
+        {
+            if (p == parentTransform) return;
+            Vector3 pos = position; Quaternion rot = rotation; Vector3 scl = lossyScale;
+            bool was = owner.activeInHierarchy;
+            SetParentRaw(p);
+            if (worldPositionStays)
+            {
+                position = pos; rotation = rot;
+                Vector3 ps = p != null ? p.lossyScale : Vector3.one;
+                localScl = new Vector3(Div(scl.x, ps.x), Div(scl.y, ps.y), Div(scl.z, ps.z));
+            }
+            bool now = owner.activeInHierarchy;
+            if (!was && now) owner.Activated();
+            else if (was && !now) owner.Deactivated();
+        }
+
+        static float Div(float a, float b) => b == 0 ? a : a / b;
+
+        internal void SetParentRaw(Transform p)
+        {
+            parentTransform?.children.Remove(this);
+            parentTransform = p;
+            p?.children.Add(this);
+        }
+
+        public void DetachChildren() { foreach (Transform c in children.ToArray()) c.SetParent(null); }
+
+        public int GetSiblingIndex() => parentTransform == null ? 0 : parentTransform.children.IndexOf(this);
+        public void SetSiblingIndex(int index)
+        {
+            if (parentTransform == null) return;
+            List<Transform> list = parentTransform.children;
+            list.Remove(this);
+            list.Insert(Mathf.Clamp(index, 0, list.Count), this);
+        }
+        public void SetAsFirstSibling() => SetSiblingIndex(0);
+        public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
+        public bool IsChildOf(Transform p) { for (Transform t = this; t != null; t = t.parentTransform) if (t == p) return true; return false; }
+
+        /// <summary>Finds a child by name or a/b/c path; a missing one is a blank placeholder created there.</summary>
+        public Transform Find(string n)
+        {
+            Transform t = this;
+            foreach (string part in n.Split('/'))
+            {
+                Transform next = t.children.FirstOrDefault(c => c.name == part && c);
+                if (next == null)
+                {
+                    var go = new GameObject(part, false);
+                    go.transform.SetParentRaw(t);
+                    EngineLoop.LogPlaceholder("child " + go.Path());
+                    next = go.transform;
+                    if (go.activeInHierarchy) go.Activated();
+                }
+                t = next;
+            }
+            return t;
+        }
+
+        public Transform FindChild(string n) => Find(n);
+
+        public Vector3 localPosition { get => localPos; set => localPos = value; }
+        public Quaternion localRotation { get => localRot; set => localRot = value; }
+        public Vector3 localScale { get => localScl; set => localScl = value; }
+        public Vector3 localEulerAngles { get => localRot.eulerAngles; set => localRot = Quaternion.Euler(value); }
+
+        public Vector3 position
+        {
+            get => parentTransform == null ? localPos : parentTransform.TransformPoint(localPos);
+            set => localPos = parentTransform == null ? value : parentTransform.InverseTransformPoint(value);
+        }
+
+        public Quaternion rotation
+        {
+            get => parentTransform == null ? localRot : parentTransform.rotation * localRot;
+            set => localRot = parentTransform == null ? value : Quaternion.Inverse(parentTransform.rotation) * value;
+        }
+
+        public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
+        public Vector3 lossyScale => parentTransform == null ? localScl : Vector3.Scale(parentTransform.lossyScale, localScl);
+
+        public Vector3 forward { get => rotation * Vector3.forward; set => rotation = Quaternion.LookRotation(value); }
+        public Vector3 right { get => rotation * Vector3.right; }
+        public Vector3 up { get => rotation * Vector3.up; }
+
+        public Vector3 TransformPoint(Vector3 p)
+        {
+            Vector3 inParent = localPos + localRot * Vector3.Scale(localScl, p);
+            return parentTransform == null ? inParent : parentTransform.TransformPoint(inParent);
+        }
+
+        public Vector3 InverseTransformPoint(Vector3 p)
+        {
+            Vector3 inParent = parentTransform == null ? p : parentTransform.InverseTransformPoint(p);
+            Vector3 v = Quaternion.Inverse(localRot) * (inParent - localPos);
+            return new Vector3(Div(v.x, localScl.x), Div(v.y, localScl.y), Div(v.z, localScl.z));
+        }
+
+        public Vector3 TransformDirection(Vector3 d) => rotation * d;
+        public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
+
+        public void Translate(Vector3 t) => Translate(t, Space.Self);
+        public void Translate(Vector3 t, Space relativeTo) => position += relativeTo == Space.Self ? TransformDirection(t) : t;
+        public void Translate(float x, float y, float z) => Translate(new Vector3(x, y, z));
+        public void Translate(float x, float y, float z, Space relativeTo) => Translate(new Vector3(x, y, z), relativeTo);
+
+        public void Rotate(Vector3 euler) => Rotate(euler, Space.Self);
+        public void Rotate(Vector3 euler, Space relativeTo)
+        {
+            Quaternion q = Quaternion.Euler(euler);
+            if (relativeTo == Space.Self) localRot = localRot * q;
+            else rotation = q * rotation;
+        }
+        public void Rotate(float x, float y, float z) => Rotate(new Vector3(x, y, z));
+        public void Rotate(float x, float y, float z, Space relativeTo) => Rotate(new Vector3(x, y, z), relativeTo);
+        public void Rotate(Vector3 axis, float angle) => Rotate(axis, angle, Space.Self);
+        public void Rotate(Vector3 axis, float angle, Space relativeTo)
+        {
+            if (relativeTo == Space.Self) localRot = localRot * Quaternion.AngleAxis(angle, axis);
+            else rotation = Quaternion.AngleAxis(angle, axis) * rotation;
+        }
+
+        public void RotateAround(Vector3 point, Vector3 axis, float angle)
+        {
+            Quaternion q = Quaternion.AngleAxis(angle, axis);
+            position = point + q * (position - point);
+            rotation = q * rotation;
+        }
+
+        public void LookAt(Transform target) => LookAt(target.position, Vector3.up);
+        public void LookAt(Transform target, Vector3 worldUp) => LookAt(target.position, worldUp);
+        public void LookAt(Vector3 worldPosition) => LookAt(worldPosition, Vector3.up);
+        public void LookAt(Vector3 worldPosition, Vector3 worldUp)
+        {
+            Vector3 d = worldPosition - position;
+            if (d != Vector3.zero) rotation = Quaternion.LookRotation(d, worldUp);
+        }
+    }
+
+    public class RectTransform : Transform
+    {
+        public Vector2 anchorMin = new Vector2(0.5f, 0.5f);
+        public Vector2 anchorMax = new Vector2(0.5f, 0.5f);
+        public Vector2 pivot = new Vector2(0.5f, 0.5f);
+        public Vector2 sizeDelta = new Vector2(100, 100);
+
+        internal RectTransform() { }
+
+        internal void CopyRect(RectTransform o) { anchorMin = o.anchorMin; anchorMax = o.anchorMax; pivot = o.pivot; sizeDelta = o.sizeDelta; }
+
+        /// <summary>The pivot's place relative to its anchors: with the anchors together, the local position's x and y.</summary>
+        public Vector2 anchoredPosition
+        {
+            get => new Vector2(localPosition.x, localPosition.y);
+            set => localPosition = new Vector3(value.x, value.y, localPosition.z);
+        }
+
+        public Vector3 anchoredPosition3D { get => localPosition; set => localPosition = value; }
+
+        public Rect rect => new Rect(-pivot.x * sizeDelta.x, -pivot.y * sizeDelta.y, sizeDelta.x, sizeDelta.y);
+    }
+}
