@@ -102,11 +102,9 @@ namespace UnityEngine
             {
                 if (c is Transform) continue;
                 var nc = (Component)RuntimeHelpers.GetUninitializedObject(c.GetType());
-                if (!IsStubType(c.GetType()))
-                {
-                    ConstructorInfo ctor = c.GetType().GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null);
-                    ctor?.Invoke(nc, null);
-                }
+                ConstructorInfo ctor = c.GetType().GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null);
+                ctor?.Invoke(nc, null);
+                if (c is Behaviour b) ((Behaviour)nc).isEnabled = b.isEnabled;
                 go.Attach(nc, false);
                 map[c] = nc;
             }
@@ -141,7 +139,7 @@ namespace UnityEngine
         }
 
         static bool Serialized(FieldInfo f) =>
-            !f.IsInitOnly && !f.IsNotSerialized && (f.IsPublic || f.IsDefined(typeof(SerializeField))) && !typeof(Delegate).IsAssignableFrom(f.FieldType);
+            !f.IsInitOnly && !f.IsDefined(typeof(NonSerializedAttribute)) && (f.IsPublic || f.IsDefined(typeof(SerializeField))) && !typeof(Delegate).IsAssignableFrom(f.FieldType);
 
         static object CloneValue(object v, Dictionary<Object, Object> map, bool stub, int depth)
         {
