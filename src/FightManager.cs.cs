@@ -401,6 +401,15 @@ public partial class FightManager : BaseManager
                 enemyCanShift = false;
                 currentEnemyComboedTimer = 0;
                 currentPlayerCombo++;
+                // After enemyDizzyCount hits in one combo the enemy is stunned (layer 2) for
+                // enemyDizzyWaitTime; Update brings it round.
+                if (currentPlayerCombo == enemyDizzyCount)
+                {
+                    enemyIsDizzy = true;
+                    didDizzyEnemy = true;
+                    enemyAnimator.SetLayerWeight(2, 1);
+                    ScreenManager.Instance.NumOfDizzyCombos++;
+                }
                 // The counter appears from the second hit on, and only for attacks doing more than
                 // 1 damage. Both fades restart so the count stays fully visible for
                 // enemyHitWaitTime.

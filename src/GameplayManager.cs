@@ -393,7 +393,7 @@ public class GameplayManager : BaseManager {
 					// the tile's AttackPower. Because multiplier is small, (multiplier - 3) is
 					// usually negative and lowers the total; with multiplier 1 and tileMultiplier
 					// 1 the last term is -2.
-					dmg2 = (supportTurtleOrder[2].WeaponPowerPerLevel[supportTurtleOrder[2].currentWeaponLevel] * (supportTurtleOrder[2].WeaponTile.TileType as AttackTileType).AttackPower * (multiplier - zoneBoostAmount)) + (supportTurtleOrder[2].WeaponPowerPerLevel[supportTurtleOrder[2].currentWeaponLevel] * (supportTurtleOrder[2].WeaponTile.TileType as AttackTileType).AttackPower * zoomBoostMultiSupport * zoneBoostMulti) + ((multiplier - 3) * tileMultiplier);
+					dmg2 = (supportTurtleOrder[2].WeaponPowerPerLevel[supportTurtleOrder[2].currentWeaponLevel] * (supportTurtleOrder[2].WeaponTile.TileType as AttackTileType).AttackPower * (multiplier - zoomBoostMultiSupport)) + (supportTurtleOrder[2].WeaponPowerPerLevel[supportTurtleOrder[2].currentWeaponLevel] * (supportTurtleOrder[2].WeaponTile.TileType as AttackTileType).AttackPower * zoomBoostMultiSupport * zoneBoostMulti) + ((multiplier - 3) * tileMultiplier);
 					// Each support turtle's element is tested on its own, which overwrites
 					// elementWeakEnemy and the damage factors. They are reset for the current
 					// turtle below.
@@ -403,14 +403,14 @@ public class GameplayManager : BaseManager {
 					}
 					extraDamage += dmg2;
 
-					dmg2 = (supportTurtleOrder[1].WeaponPowerPerLevel[supportTurtleOrder[1].currentWeaponLevel] * (supportTurtleOrder[1].WeaponTile.TileType as AttackTileType).AttackPower * (multiplier - zoneBoostAmount)) + (supportTurtleOrder[1].WeaponPowerPerLevel[supportTurtleOrder[1].currentWeaponLevel] * (supportTurtleOrder[1].WeaponTile.TileType as AttackTileType).AttackPower * zoomBoostMultiSupport * zoneBoostMulti) + ((multiplier - 3) * tileMultiplier);
+					dmg2 = (supportTurtleOrder[1].WeaponPowerPerLevel[supportTurtleOrder[1].currentWeaponLevel] * (supportTurtleOrder[1].WeaponTile.TileType as AttackTileType).AttackPower * (multiplier - zoomBoostMultiSupport)) + (supportTurtleOrder[1].WeaponPowerPerLevel[supportTurtleOrder[1].currentWeaponLevel] * (supportTurtleOrder[1].WeaponTile.TileType as AttackTileType).AttackPower * zoomBoostMultiSupport * zoneBoostMulti) + ((multiplier - 3) * tileMultiplier);
 					CheckElementMatchUp(enemies[0], supportTurtleOrder[1]);
 					if (elementWeakEnemy) {
 						dmg2 *= elementSpecialDamage;
 					}
 					extraDamage += dmg2;
 
-					dmg2 = (supportTurtleOrder[0].WeaponPowerPerLevel[supportTurtleOrder[0].currentWeaponLevel] * (supportTurtleOrder[0].WeaponTile.TileType as AttackTileType).AttackPower * (multiplier - zoneBoostAmount)) + (supportTurtleOrder[0].WeaponPowerPerLevel[supportTurtleOrder[0].currentWeaponLevel] * (supportTurtleOrder[0].WeaponTile.TileType as AttackTileType).AttackPower * zoomBoostMultiSupport * zoneBoostMulti) + ((multiplier - 3) * tileMultiplier);
+					dmg2 = (supportTurtleOrder[0].WeaponPowerPerLevel[supportTurtleOrder[0].currentWeaponLevel] * (supportTurtleOrder[0].WeaponTile.TileType as AttackTileType).AttackPower * (multiplier - zoomBoostMultiSupport)) + (supportTurtleOrder[0].WeaponPowerPerLevel[supportTurtleOrder[0].currentWeaponLevel] * (supportTurtleOrder[0].WeaponTile.TileType as AttackTileType).AttackPower * zoomBoostMultiSupport * zoneBoostMulti) + ((multiplier - 3) * tileMultiplier);
 					CheckElementMatchUp(enemies[0], supportTurtleOrder[0]);
 					if (elementWeakEnemy) {
 						dmg2 *= elementSpecialDamage;
@@ -422,14 +422,14 @@ public class GameplayManager : BaseManager {
 					multiplier = matchLength / 3;
 			        zoomBoostMultiSupport = zoneBoostAmount / 3;
 
-					dmg2 = (supportTurtleOrder[2].WeaponPowerPerLevel[supportTurtleOrder[2].currentWeaponLevel] * (supportTurtleOrder[2].WeaponTile.TileType as AttackTileType).AttackPower * (multiplier - zoneBoostAmount)) + (supportTurtleOrder[2].WeaponPowerPerLevel[supportTurtleOrder[2].currentWeaponLevel] * (supportTurtleOrder[2].WeaponTile.TileType as AttackTileType).AttackPower * zoomBoostMultiSupport * zoneBoostMulti) + ((multiplier - 3) * tileMultiplier);
+					dmg2 = (supportTurtleOrder[2].WeaponPowerPerLevel[supportTurtleOrder[2].currentWeaponLevel] * (supportTurtleOrder[2].WeaponTile.TileType as AttackTileType).AttackPower * (multiplier - zoomBoostMultiSupport)) + (supportTurtleOrder[2].WeaponPowerPerLevel[supportTurtleOrder[2].currentWeaponLevel] * (supportTurtleOrder[2].WeaponTile.TileType as AttackTileType).AttackPower * zoomBoostMultiSupport * zoneBoostMulti) + ((multiplier - 3) * tileMultiplier);
 					CheckElementMatchUp(enemies[0], supportTurtleOrder[2]);
 					if (elementWeakEnemy) {
 						dmg2 *= elementSpecialDamage;
 					}
 					extraDamage += dmg2;
 
-					dmg2 = (supportTurtleOrder[1].WeaponPowerPerLevel[supportTurtleOrder[1].currentWeaponLevel] * (supportTurtleOrder[1].WeaponTile.TileType as AttackTileType).AttackPower * (multiplier - zoneBoostAmount)) + (supportTurtleOrder[1].WeaponPowerPerLevel[supportTurtleOrder[1].currentWeaponLevel] * (supportTurtleOrder[1].WeaponTile.TileType as AttackTileType).AttackPower * zoomBoostMultiSupport * zoneBoostMulti) + ((multiplier - 3) * tileMultiplier);
+					dmg2 = (supportTurtleOrder[1].WeaponPowerPerLevel[supportTurtleOrder[1].currentWeaponLevel] * (supportTurtleOrder[1].WeaponTile.TileType as AttackTileType).AttackPower * (multiplier - zoomBoostMultiSupport)) + (supportTurtleOrder[1].WeaponPowerPerLevel[supportTurtleOrder[1].currentWeaponLevel] * (supportTurtleOrder[1].WeaponTile.TileType as AttackTileType).AttackPower * zoomBoostMultiSupport * zoneBoostMulti) + ((multiplier - 3) * tileMultiplier);
 					CheckElementMatchUp(enemies[0], supportTurtleOrder[1]);
 					if (elementWeakEnemy) {
 						dmg2 *= elementSpecialDamage;
@@ -442,7 +442,7 @@ public class GameplayManager : BaseManager {
 					multiplier = matchLength / 2;
 			        zoomBoostMultiSupport = zoneBoostAmount / 2;
 
-					dmg2 = (supportTurtleOrder[2].WeaponPowerPerLevel[supportTurtleOrder[2].currentWeaponLevel] * (supportTurtleOrder[2].WeaponTile.TileType as AttackTileType).AttackPower * (multiplier - zoneBoostAmount)) + (supportTurtleOrder[2].WeaponPowerPerLevel[supportTurtleOrder[2].currentWeaponLevel] * (supportTurtleOrder[2].WeaponTile.TileType as AttackTileType).AttackPower * zoomBoostMultiSupport * zoneBoostMulti) + ((multiplier - 3) * tileMultiplier);
+					dmg2 = (supportTurtleOrder[2].WeaponPowerPerLevel[supportTurtleOrder[2].currentWeaponLevel] * (supportTurtleOrder[2].WeaponTile.TileType as AttackTileType).AttackPower * (multiplier - zoomBoostMultiSupport)) + (supportTurtleOrder[2].WeaponPowerPerLevel[supportTurtleOrder[2].currentWeaponLevel] * (supportTurtleOrder[2].WeaponTile.TileType as AttackTileType).AttackPower * zoomBoostMultiSupport * zoneBoostMulti) + ((multiplier - 3) * tileMultiplier);
 					CheckElementMatchUp(enemies[0], supportTurtleOrder[2]);
 					if (elementWeakEnemy) {
 						dmg2 *= elementSpecialDamage;

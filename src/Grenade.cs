@@ -47,6 +47,7 @@ public class Grenade : MonoBehaviour {
 	public void Init (FightManager fm, TextMeshProUGUI countDown) {
 		fightManager = fm;
 		countDownText = countDown;
+		init = true;
 	}
 
 	public void PlayGrenadeHitGroundParticle () {

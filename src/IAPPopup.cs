@@ -18,7 +18,8 @@ public class IAPPopup : BasePopup
     void Update()
     {
         timeSpentOnScreen += Time.deltaTime;
-        if (Input.GetKeyDown(KeyCode.Escape))
+        // The store stays open under a no-wifi popup; Escape then closes only that popup.
+        if (Input.GetKeyDown(KeyCode.Escape) && ScreenManager.Instance.IsCurrentPopupIAP())
         {
             CloseButtonClicked();
         }

@@ -1132,6 +1132,12 @@ public class MatchManager : BaseManager
 
 					}
 				}
+				else
+				{
+					// The power selects the special itself, with every tile of ci's kind.
+					selectedTiles.Remove(currentlySelected);
+					currentlySelected.TileType.ActivateTilePower(currentlySelected, this, ci);
+				}
 			}
 			else if (selectedTiles.Contains(ci) && ci != currentlySelected)
 			{

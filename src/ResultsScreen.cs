@@ -274,7 +274,7 @@ public class ResultsScreen : BaseScreen
     else
     {
       string str1 = "game_fail_world" + (object) ScreenManager.Instance.CurrentPlanet;
-      string str2 = "game_fail_level" + (object) ScreenManager.Instance.CurrentLevel;
+      string str2 = "game_fail_level" + (object) ScreenManager.Instance.CurrentLevel.LevelNumber;
       string str3 = "game_fail_retry_" + (object) ScreenManager.Instance.CurrentRetry;
       Upsight.sendContentRequest("game_fail", false, true, (Dictionary<string, object>) null);
       Upsight.sendContentRequest(str1, false, true, (Dictionary<string, object>) null);

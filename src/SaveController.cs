@@ -609,7 +609,7 @@ public class SaveController : MonoBehaviour
                 HelpshiftConfig.Instance.ContactUs = 1;
                 break;
         }
-
+        currentLanguageString = language;
 
         if( language == "russian" || language == "english" ){
             nonEnglishFont = null;
@@ -1564,6 +1564,7 @@ public class SaveController : MonoBehaviour
         {
             case "single_currency":
                 Zemulaks += reward.quantity;
+                isolatedObject["zemulaks"] = zemulaks;
                 break;
             case "upgrade_shield":
                 i = 0;
@@ -1573,16 +1574,19 @@ public class SaveController : MonoBehaviour
                 isolatedObject[tempName] = gearUpgrades;
 
                 tempName = "Raphael";
+                gearUpgrades = JArray.Parse(isolatedObject[tempName].ToString());
                 gearLevels[tempName][i]++;
                 gearUpgrades[i] = gearLevels[tempName][i];
                 isolatedObject[tempName] = gearUpgrades;
 
                 tempName = "Donatello";
+                gearUpgrades = JArray.Parse(isolatedObject[tempName].ToString());
                 gearLevels[tempName][i]++;
                 gearUpgrades[i] = gearLevels[tempName][i];
                 isolatedObject[tempName] = gearUpgrades;
 
                 tempName = "Michelangelo";
+                gearUpgrades = JArray.Parse(isolatedObject[tempName].ToString());
                 gearLevels[tempName][i]++;
                 gearUpgrades[i] = gearLevels[tempName][i];
                 isolatedObject[tempName] = gearUpgrades;
@@ -1595,16 +1599,19 @@ public class SaveController : MonoBehaviour
                 isolatedObject[tempName] = gearUpgrades;
 
                 tempName = "Raphael";
+                gearUpgrades = JArray.Parse(isolatedObject[tempName].ToString());
                 gearLevels[tempName][i]++;
                 gearUpgrades[i] = gearLevels[tempName][i];
                 isolatedObject[tempName] = gearUpgrades;
 
                 tempName = "Donatello";
+                gearUpgrades = JArray.Parse(isolatedObject[tempName].ToString());
                 gearLevels[tempName][i]++;
                 gearUpgrades[i] = gearLevels[tempName][i];
                 isolatedObject[tempName] = gearUpgrades;
 
                 tempName = "Michelangelo";
+                gearUpgrades = JArray.Parse(isolatedObject[tempName].ToString());
                 gearLevels[tempName][i]++;
                 gearUpgrades[i] = gearLevels[tempName][i];
                 isolatedObject[tempName] = gearUpgrades;
@@ -1617,16 +1624,19 @@ public class SaveController : MonoBehaviour
                 isolatedObject[tempName] = gearUpgrades;
 
                 tempName = "Raphael";
+                gearUpgrades = JArray.Parse(isolatedObject[tempName].ToString());
                 gearLevels[tempName][i]++;
                 gearUpgrades[i] = gearLevels[tempName][i];
                 isolatedObject[tempName] = gearUpgrades;
 
                 tempName = "Donatello";
+                gearUpgrades = JArray.Parse(isolatedObject[tempName].ToString());
                 gearLevels[tempName][i]++;
                 gearUpgrades[i] = gearLevels[tempName][i];
                 isolatedObject[tempName] = gearUpgrades;
 
                 tempName = "Michelangelo";
+                gearUpgrades = JArray.Parse(isolatedObject[tempName].ToString());
                 gearLevels[tempName][i]++;
                 gearUpgrades[i] = gearLevels[tempName][i];
                 isolatedObject[tempName] = gearUpgrades;
@@ -1664,11 +1674,11 @@ public class SaveController : MonoBehaviour
                 break;
 
             case "com.brimevex.puzzlefighter.coinpack4.D1":
-                Zemulaks += int.Parse(zemulakPurchaseData[3, 0], NumberStyles.AllowThousands);
+                Zemulaks += int.Parse(zemulakPurchaseData[2, 0], NumberStyles.AllowThousands);
                 break;
 
             case "com.brimevex.puzzlefighter.coinpack4.D2":
-                Zemulaks += int.Parse(zemulakPurchaseData[3, 0], NumberStyles.AllowThousands);
+                Zemulaks += int.Parse(zemulakPurchaseData[2, 0], NumberStyles.AllowThousands);
                 break;
         }
     }

@@ -20,6 +20,7 @@ public class ScreenManager : BaseManager
     private GameObject LoadingScreen;
     private GameObject CutsceneScreen;
     private GameObject PlanetSurfaceScreen;
+    private GameObject ModifierSelectScreen;
 
     private GameObject DownloadScreen;
     private GameObject UpdateScreen;
@@ -42,6 +43,7 @@ public class ScreenManager : BaseManager
     private GameObject NoWifiPopup;
     private GameObject ConfirmPopup;
     private GameObject EquipPopup;
+    private GameObject TutorialPopup;
 
 
     private GameObject ContextualTipPopup;
@@ -535,6 +537,7 @@ public class ScreenManager : BaseManager
         EquipPopup = popupHolder.Find("Equip").gameObject;
 
         VSScreenTipPopup = popupHolder.Find("Tip").gameObject;
+        TutorialPopup = popupHolder.Find("Tutorial").gameObject;
         #endregion
 
         // Music is chosen by a chain of independent if-blocks, from the highest threshold down.
@@ -843,6 +846,7 @@ public class ScreenManager : BaseManager
                     }
                     break;
 
+                case "Boost":
                 case "Gameplay":
                     // Gameplay is reused only when its bundle is still loaded. Unlike the other
                     // screens, music is not stopped first; each matching branch calls StopMusic
@@ -942,6 +946,12 @@ public class ScreenManager : BaseManager
 
                     GetComponent<FPSCounter>().CheckFrameRate();
 
+                    break;
+
+                case "ModifierSelect":
+                    currentScreen = ModifierSelectScreen;
+                    currentScreen.SetActive(true);
+                    currentScreen.transform.GetComponent<ModifierSelectScreen>().Init();
                     break;
 
                 case "PlanetSurface":
@@ -1190,10 +1200,12 @@ public class ScreenManager : BaseManager
         Transform screens = bundleObject.transform.Find("Screens");
         GameplayScreen = screens.Find("Gameplay").gameObject;
         ResultsScreen = screens.Find("Results").gameObject;
+        ModifierSelectScreen = screens.Find("ModifierSelect").gameObject;
 
         Transform popupHolder = bundleObject.transform.Find("Popups");
         PausePopup = popupHolder.Find("Pause").gameObject;
         RevivePopup = popupHolder.Find("Revive").gameObject;
+        ConfirmExitPopup = popupHolder.Find("ConfirmExit").gameObject;
 
         currentScreen = GameplayScreen;
         // During gameplay the pause popup serves as the resting popup, so GoToScreen keeps working
@@ -1413,6 +1425,10 @@ public class ScreenManager : BaseManager
             case "VsTips":
                 currentPopup = VSScreenTipPopup;
                 currentPopup.GetComponent<TurtleSelectTipPopup>().Init(currentVsScreenTip);
+                break;
+            case "Tutorial":
+                currentPopup = TutorialPopup;
+                currentPopup.GetComponent<TutorialPopup>().Init(currentTutorial);
                 break;
             case "IAPNotification":
                 currentPopup = IAPNotificationPopup;

@@ -958,6 +958,7 @@ public class Tile : MonoBehaviour
 
 			if (bossTileID.Length > 2)
 			{
+				dockBossTile = true;
 				if (normalTile.name.Split('_')[2].ToLower() == "top")
 				{
 					isTopBossTile = true;

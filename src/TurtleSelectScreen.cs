@@ -537,9 +537,9 @@ public class TurtleSelectScreen : BaseScreen
 				Enemy[] enemies = ScreenManager.Instance.CurrentEnemies;
 				for (int k = 0; k < levelData.Enemies.Length; ++k)
 				{
-					if (enemies[0].WeaknessElement.Length > 0)
+					if (enemies[k].WeaknessElement.Length > 0)
 					{
-						if (enemies[0].WeaknessElement [0] == TurtleData[currentSelection].Element)
+						if (enemies[k].WeaknessElement [0] == TurtleData[currentSelection].Element)
 						{
 							matchingElement = true;
 							break;

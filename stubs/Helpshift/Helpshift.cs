@@ -19,7 +19,7 @@ namespace Helpshift
         public void showAlertToRateAppWithURL(string url) => Debug.Log("Helpshift: rate-app alert for " + url);
 
         static string Describe(Dictionary<string, object> d) =>
-            d == null ? "{}" : "{" + string.Join(", ", d.Select(kv => kv.Key + ": " + kv.Value)) + "}";
+            d == null ? "{}" : "{" + string.Join(", ", d.Select(kv => kv.Key + ": " + (kv.Value is string[] a ? "[" + string.Join(", ", a) + "]" : kv.Value))) + "}";
     }
 
     public class HelpshiftConfig

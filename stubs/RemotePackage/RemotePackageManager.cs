@@ -1,6 +1,6 @@
 // Stand-in for the remote content package library (RemotePackageManager, [PackageSelector], namespace UnityRemotePackage).
 // Packages are art and absent: loading one reports progress 0.5 and then 1 over the next two frames, marks it downloaded
-// and loaded, and hands over a blank GameObject named after the package.
+// and loaded, and hands over a blank GameObject named after the package (or a copy of the content the host provided).
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -16,6 +16,7 @@ public static class RemotePackageManager
     static readonly HashSet<string> downloaded = new HashSet<string>();
     static readonly HashSet<string> loaded = new HashSet<string>();
     static readonly List<PackageRequest> pending = new List<PackageRequest>();
+    static readonly Dictionary<string, GameObject> provided = new Dictionary<string, GameObject>();
     static RemotePackageRunner runner;
 
     // A reset of the engine forgets every package and request.
@@ -24,11 +25,23 @@ public static class RemotePackageManager
         EngineLoop.ResetDone += () =>
         {
             runner = null;
+            provided.Clear();
             pending.Clear();
             loaded.Clear();
             downloaded.Clear();
         };
     }
+
+    /// <summary>Host API: the content a package holds, built by the host. It is kept as an asset (inactive, kept over scene
+    /// loads); GetAndInstantiate then hands over an active copy of it in place of a blank object.</summary>
+    public static void Provide(string packageName, GameObject content)
+    {
+        content.SetActive(false);
+        Object.DontDestroyOnLoad(content);
+        provided[packageName] = content;
+    }
+
+    internal static GameObject Provided(string packageName) => provided.TryGetValue(packageName, out GameObject go) && go ? go : null;
 
     public static PackageRequest Load(string packageName)
     {
@@ -102,19 +115,21 @@ namespace UnityRemotePackage
         {
             onLoaded.Add(() =>
             {
-                GameObject go = Blank();
+                GameObject content = RemotePackageManager.Provided(packageName);
+                GameObject go = content != null ? Object.Instantiate(content) : Blank();
                 if (parent != null) go.transform.SetParent(parent, false);
+                go.SetActive(true);
                 callback(go);
             });
             return this;
         }
 
-        /// <summary>Hands over the package's object itself, an asset that outlives scene loads.</summary>
+        /// <summary>Hands over the package's object itself (the provided content, not a copy), an asset that outlives scene loads.</summary>
         public PackageRequest Get<T>(Action<T> callback) where T : Object
         {
             onLoaded.Add(() =>
             {
-                GameObject go = Blank();
+                GameObject go = RemotePackageManager.Provided(packageName) ?? Blank();
                 Object.DontDestroyOnLoad(go);
                 callback(go as T);
             });

@@ -11,7 +11,7 @@ namespace UnityEngine
         internal readonly List<Component> components = new List<Component>();
         internal bool selfActive = true;
         internal bool dontDestroyOnLoad;
-        Transform transformComponent;
+        readonly Transform transformComponent;
 
         public GameObject() : this("New Game Object") { }
         public GameObject(string name) : this(name, true) { }
@@ -20,7 +20,8 @@ namespace UnityEngine
         internal GameObject(string name, bool activate)
         {
             this.name = name;
-            transformComponent = new Transform();
+            // Every transform can serve as a UI one: the engine's UI objects carry a RectTransform in its place.
+            transformComponent = new RectTransform();
             Attach(transformComponent, false);
             EngineLoop.Register(this);
         }
@@ -69,22 +70,10 @@ namespace UnityEngine
             if (activate && activeInHierarchy) c.BecameActive();
         }
 
-        internal RectTransform MakeRectTransform()
-        {
-            if (transformComponent is RectTransform rt) return rt;
-            var n = new RectTransform();
-            transformComponent.MoveStateTo(n);
-            components[components.IndexOf(transformComponent)] = n;
-            n.owner = this;
-            transformComponent.destroyed = true;
-            transformComponent = n;
-            return n;
-        }
-
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
         public Component AddComponent(Type type)
         {
-            if (type == typeof(RectTransform)) return MakeRectTransform();
+            if (type == typeof(RectTransform)) return transformComponent;
             var c = (Component)Activator.CreateInstance(type, true);
             Attach(c, true);
             return c;
@@ -95,7 +84,6 @@ namespace UnityEngine
         {
             foreach (Component c in components)
                 if (type.IsInstanceOfType(c) && c) return c;
-            if (type == typeof(RectTransform)) return MakeRectTransform();
             if (type.IsDefined(typeof(BlankPlaceholderAttribute), true) && !type.IsAbstract)
             {
                 EngineLoop.LogPlaceholder("component " + type.Name + " on " + Path());

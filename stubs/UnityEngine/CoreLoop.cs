@@ -8,7 +8,8 @@ namespace UnityEngine
     /// <summary>The host's side of the engine: runs frames, sends application messages, resets between runs.</summary>
     public static class EngineLoop
     {
-        public const float FrameTime = 1f / 30f;
+        /// <summary>Seconds a frame lasts: 1/30; a test may lengthen it to play a device that runs slower. Reset restores it.</summary>
+        public static float FrameTime = 1f / 30f;
         static readonly List<GameObject> objects = new List<GameObject>();
         static readonly List<(Object obj, float at)> destroyQueue = new List<(Object, float)>();
         static readonly List<AsyncOperation> operations = new List<AsyncOperation>();
@@ -102,6 +103,10 @@ namespace UnityEngine
             RunCoroutines(false);
             foreach (MonoBehaviour b in Behaviours())
                 if (b.started && b && b.isActiveAndEnabled) b.Message("LateUpdate");
+            // The immediate-mode GUI draws nothing, so OnGUI runs only for a frame's click (its mouse event).
+            if (Input.GetMouseButtonDown(0) || Input.GetMouseButtonUp(0))
+                foreach (MonoBehaviour b in Behaviours())
+                    if (b.started && b && b.isActiveAndEnabled) b.Message("OnGUI");
             RunCoroutines(true);
             foreach (var d in destroyQueue.ToArray())
                 if (d.at <= Time.time) { destroyQueue.Remove(d); if (!d.obj.destroyed) DestroyNow(d.obj); }
@@ -154,6 +159,7 @@ namespace UnityEngine
             placeholdersLogged.Clear();
             Debug.Lines.Clear();
             Time.ResetClock();
+            FrameTime = 1f / 30f;
             ResetDone?.Invoke();
         }
     }

@@ -94,7 +94,7 @@ namespace UnityEngine
             go.selfActive = src.activeSelf;
             map[src] = go;
             Transform st = src.transform;
-            if (st is RectTransform srt) go.MakeRectTransform().CopyRect(srt);
+            ((RectTransform)go.transform).CopyRect((RectTransform)st);
             Transform gt = go.transform;
             gt.localPosition = st.localPosition; gt.localRotation = st.localRotation; gt.localScale = st.localScale;
             map[st] = gt;

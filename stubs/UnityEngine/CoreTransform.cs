@@ -16,17 +16,6 @@ namespace UnityEngine
 
         internal Transform() { }
 
-        internal void MoveStateTo(Transform n)
-        {
-            n.localPos = localPos; n.localRot = localRot; n.localScl = localScl;
-            n.parentTransform = parentTransform;
-            if (parentTransform != null) parentTransform.children[parentTransform.children.IndexOf(this)] = n;
-            n.children.AddRange(children);
-            foreach (Transform c in children) c.parentTransform = n;
-            children.Clear();
-            parentTransform = null;
-        }
-
         public Transform parent
         {
             get => parentTransform;

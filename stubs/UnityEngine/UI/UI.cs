@@ -11,7 +11,9 @@ namespace UnityEngine.UI
 
         public Sprite sprite { get; set; }
         public Color color { get; set; } = Color.white;
-        public float fillAmount { get; set; } = 1f;
+        float fill = 1f;
+
+        public float fillAmount { get => fill; set => fill = Mathf.Clamp01(value); }
         public Material material { get => ownMaterial ??= new Material(); set => ownMaterial = value; }
         public bool IsActive() => isActiveAndEnabled;
     }

@@ -1,0 +1,374 @@
+using System.Collections.Generic;
+using System.Linq;
+using TMPro;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// The match board: a level's board built by MatchManager inside the gameplay screen, played with touches through
+/// InputManager, and what its matches hand to the fight.
+/// </summary>
+public class BoardTests : GameTest
+{
+    /// <summary>
+    /// The first play of a level: the loading screen is up while the gameplay screen starts (as ScreenManager's
+    /// loader leaves it), and the player taps Continue once it is done, which starts the countdown and the intro path.
+    /// </summary>
+    internal static GameplayScene Play(GameplayScene scene, int hero = 0, SystemHack hack = null)
+    {
+        ShowLoading(scene);
+        scene.Start(hero, hack, 1f);
+        FirstScene.Press("LoadingScreen.ContinueButtonClicked");
+        EngineLoop.RunSeconds(5f);
+        return scene;
+    }
+
+    internal static void ShowLoading(GameplayScene scene)
+    {
+        LoadingScreen loading = GameplayScene.Field<GameObject>(ScreenManager.Instance, "LoadingScreen").GetComponent<LoadingScreen>();
+        loading.Init(true, scene.Level.BossTile[0]);
+        loading.gameObject.SetActive(true);
+    }
+
+    internal static GameplayScene Level(string layout, params int[] nextTiles)
+    {
+        BootFirstScene();
+        var scene = new GameplayScene();
+        scene.Layout(layout, nextTiles);
+        return scene;
+    }
+
+    /// <summary>Only the named level tile (and no special) comes out of the random spawn.</summary>
+    internal static void SpawnOnly(GameplayScene scene, string tile)
+    {
+        foreach (Tile t in scene.Tiles.Values) t.SpawnPercent = t.TileName == tile ? 25 : 0;
+        foreach (Turtle t in scene.Turtles) t.SpecialTile.SpawnPercent = 0;
+    }
+
+    /// <summary>
+    /// A bonus zone layout of the level: one character a cell as in Layout, '.' for none, a digit for the kind.
+    /// </summary>
+    internal static BoardZone Zone(GameplayScene scene, string cells, params (BoardZone.BoardZoneType type, float multiplier)[] kinds)
+    {
+        string c = cells.Replace(" ", "").Replace("\n", "").Replace("\r", "");
+        var zone = new BoardZone
+        {
+            FilledSpace = c.Select(ch => ch != '.').ToList(),
+            SpaceType = c.Select(ch => ch == '.' ? 0 : ch - '0').ToList(),
+            boardZoneType = kinds.Select(k => k.type).ToList(),
+            BoardZoneMultiplier = kinds.Select(k => k.multiplier).ToList(),
+        };
+        if (scene.Level.boardZone == null)
+        {
+            scene.Level.boardZone = scene.Level.gameObject.AddComponent<BoardZoneList>();
+            scene.Level.boardZone.BoardZones = new List<BoardZone>();
+        }
+        scene.Level.boardZone.BoardZones.Add(zone);
+        return zone;
+    }
+
+    static float EnemyHealth(GameplayScene s) => s.Fight.GetFightHealth();
+    static List<Tile> Selected(GameplayScene s) => GameplayScene.Field<List<Tile>>(s.Match, "selectedTiles");
+    static List<Tile> Highlighted(GameplayScene s) => GameplayScene.Field<List<Tile>>(s.Match, "highlightedTiles");
+
+    [Fact]
+    public void LevelStartBuildsTheLayoutAndTheIntroPathEndsTheDissolveAndStartsTheFight()
+    {
+        GameplayScene scene = Level(@"PPK_??
+                                      KKPC??
+                                      BBH???
+                                      ??????
+                                      ??????
+                                      HHB???");
+        SpawnOnly(scene, "Kick");
+        scene.Level.NewTileSpawnPercentage[3] = 40; // Health, by the level's own weight
+        scene.Tiles["Health"].SpawnPercent = 0;
+        scene.Tiles["Kick"].SpawnPercent = 0;
+        ShowLoading(scene);
+        scene.Start(0, null, 1f);
+
+        Assert.Equal("PPK.HH\nKKP.HH\nBBHHHH\nHHHHHH\nHHHHHH\nHHBHHH", scene.Board());
+        Assert.NotNull(scene.Match.transform.Find("Row_0/0_3").GetComponentInChildren<EmptyTile>());
+        Assert.NotNull(scene.Match.transform.Find("Row_1/1_3").GetComponentInChildren<ZemulakCrateTile>());
+        // The board waits below the view and the fight waits for the countdown.
+        Assert.Equal(-10f, scene.Match.transform.localPosition.y, 3);
+        Assert.False(GameplayScene.Field<bool>(scene.Fight, "gameStarted"));
+        TextMeshProUGUI countdown = scene.Screen.transform.Find("GameplayCanvas/CountDownText").GetComponent<TextMeshProUGUI>();
+        Assert.Equal("3", countdown.text);
+
+        FirstScene.Press("LoadingScreen.ContinueButtonClicked");
+        EngineLoop.RunSeconds(1f);
+        Assert.Equal(0f, scene.Match.transform.localPosition.y, 3);
+        Assert.True(GameplayScene.Field<bool>(scene.Fight, "gameStarted"));
+        Assert.True(scene.Screen.transform.Find("GameplayCanvas/PauseButton").gameObject.activeSelf);
+        Assert.Equal("PPK.HH\nKKP.HH\nBBHHHH\nHHHHHH\nHHHHHH\nHHBHHH", scene.Board()); // a move exists: no shuffle
+
+        EngineLoop.RunSeconds(4f);
+        Assert.True(Logged("play 'vo_leonardo_3'") && Logged("play 'vo_leonardo_1'") && Logged("play 'vo_leonardo_fight'"));
+        Assert.Equal("Fighting", countdown.text);
+        Assert.False(countdown.gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void DraggingThroughLikeNeighboursBuildsAChainThatBacksUpAndMatchesOnlyFromThreeTiles()
+    {
+        GameplayScene scene = Play(Level(@"PPKBHK
+                                           KPBHKB
+                                           BHKPBH
+                                           HKBHKP
+                                           KBHKPB
+                                           BHKBHK"));
+        string before = scene.Board();
+        scene.Touch(0, 0, TouchPhase.Began);
+        Assert.Equal(new[] { scene.At(0, 0) }, Selected(scene));
+        Assert.Equal(new[] { scene.At(0, 1), scene.At(1, 1) }.OrderBy(t => t.name), Highlighted(scene).OrderBy(t => t.name));
+        scene.Touch(1, 0, TouchPhase.Moved); // a kick: not part of the group
+        scene.Touch(1, 1, TouchPhase.Moved); // diagonal
+        scene.Touch(0, 1, TouchPhase.Moved);
+        Assert.Equal(new[] { scene.At(0, 0), scene.At(1, 1), scene.At(0, 1) }, Selected(scene));
+        // Holding the finger back over the middle tile pops the end of the chain.
+        for (int i = 0; i < 100 && Selected(scene).Count == 3; i++) scene.Touch(1, 1, TouchPhase.Moved);
+        Assert.Equal(new[] { scene.At(0, 0), scene.At(1, 1) }, Selected(scene));
+        scene.Touch(1, 1, TouchPhase.Ended);
+        EngineLoop.RunSeconds(1f);
+        Assert.Empty(Selected(scene));
+        Assert.Equal(before, scene.Board());
+        Assert.Equal(1000f, EnemyHealth(scene));
+        Assert.Equal(0, scene.Gameplay.CurrentScore);
+
+        scene.Drag((0, 0), (1, 1), (0, 1));
+        Assert.Equal(988f, EnemyHealth(scene)); // punch 4 x 3 tiles
+        Assert.Equal(2, scene.Gameplay.CurrentScore);
+        Assert.NotEqual(before, scene.Board());
+    }
+
+    [Fact]
+    public void AMatchQueuesAnAttackABlockOrAHealByTheTileKindAndTheChainLength()
+    {
+        GameplayScene scene = Play(Level(@"PPPKKK
+                                           BBBBHK
+                                           HHHPKB
+                                           KPBKBP
+                                           PKHBPK
+                                           BHKPBH"));
+        FirstScene.SetField(scene.Fight, "currentPlayerHealth", 50f);
+
+        scene.Drag((0, 0), (0, 1), (0, 2));
+        Assert.Equal(1000f - 4 * 3, EnemyHealth(scene));
+        scene.Drag((0, 3), (0, 4), (0, 5), (1, 5));
+        Assert.Equal(1000f - 12 - (5 * 4 + 1), EnemyHealth(scene)); // kick 5 a tile, +1 a tile past three
+        scene.Drag((1, 0), (1, 1), (1, 2), (1, 3));
+        Assert.Equal(4f, GameplayScene.Field<float>(scene.Fight, "currentBlock")); // 1% of the 100 shield a tile
+        scene.Drag((2, 0), (2, 1), (2, 2));
+        Assert.Equal(80f, GameplayScene.Field<float>(scene.Fight, "currentPlayerHealth")); // 10% of the shield a tile
+        Assert.Equal(2 + 3 + 0 + 2, scene.Gameplay.CurrentScore);
+    }
+
+    [Fact]
+    public void ARefillDropsTheTilesAboveAndBringsNewOnesFromTheEdgeTheGravityTurnsTo()
+    {
+        GameplayScene scene = Level(@"PKBPKB
+                                      KBPKBP
+                                      BPKBPK
+                                      PKBPKB
+                                      KBPKBP
+                                      PPPKBP");
+        scene.Level.TilesFromRight = true;
+        SpawnOnly(scene, "Health");
+        Play(scene);
+
+        scene.Drag((5, 0), (5, 1), (5, 2)); // gravity down: the columns fall, new tiles enter at the top
+        Assert.Equal("HHHPKB\nPKBKBP\nKBPBPK\nBPKPKB\nPKBKBP\nKBPKBP", scene.Board());
+        scene.Drag((0, 0), (0, 1), (0, 2)); // then from the right: the row moves left, new tiles enter on the right
+        Assert.Equal("PKBHHH\nPKBKBP\nKBPBPK\nBPKPKB\nPKBKBP\nKBPKBP", scene.Board());
+        scene.Drag((0, 1), (1, 1), (2, 0)); // and back to falling from the top
+        Assert.Equal("HHBHHH\nPHBKBP\nPBPBPK\nBPKPKB\nPKBKBP\nKBPKBP", scene.Board());
+    }
+
+    [Fact]
+    public void ABoardWithoutAMoveIsShuffledUntilAChainOfThreeExists()
+    {
+        GameplayScene scene = Play(Level(@"PKPKPK
+                                           BHBHBH
+                                           PKPKPK
+                                           BHBHBH
+                                           PKPKPK
+                                           BHBHBH"));
+        Assert.True(Logged("ShuffleAllTiles"));
+        Assert.True(GameplayScene.Field<List<Tile>>(scene.Match, "longestChain").Count >= 3);
+        Assert.Equal(9, scene.Board().Count(ch => ch == 'P'));
+    }
+
+    [Fact]
+    public void ABoardWithFewerThanThreeOfEveryKindHasTilesTurnedIntoAThirdOfOneKind()
+    {
+        GameplayScene scene = Play(Level(@"PKB___
+                                           HPK___
+                                           ______
+                                           ______
+                                           ______
+                                           ______"));
+        string tiles = scene.Board().Replace(".", "").Replace("\n", "");
+        Assert.Equal(6, tiles.Length);
+        Assert.Contains(tiles.GroupBy(ch => ch), g => g.Count() >= 3);
+        Assert.True(GameplayScene.Field<List<Tile>>(scene.Match, "longestChain").Count >= 3);
+    }
+
+    [Fact]
+    public void TouchesPressDragAndReleaseTheTileUnderTheFingerThroughTheCameraAndColliders()
+    {
+        GameplayScene scene = Play(Level(@"PPKBHK
+                                           KPBHKB
+                                           BHKPBH
+                                           HKBHKP
+                                           KBHKPB
+                                           BHKBHK"));
+        Vector3 Screen(int r, int c) => scene.MatchCamera.WorldToScreenPoint(scene.Match.transform.Find("Row_" + r + "/" + r + "_" + c).position);
+        void Finger(TouchPhase phase, params Vector3[] points)
+        {
+            UnityEngine.Input.SetTouches(points.Select(p => new Touch { position = new Vector2(p.x, p.y), phase = phase }).ToArray());
+            EngineLoop.RunFrame();
+        }
+
+        Finger(TouchPhase.Began, new Vector3(5, 5)); // off the board: nothing to press
+        Assert.Empty(Selected(scene));
+        // Only the first finger counts, and only the tile in the slot under it.
+        Finger(TouchPhase.Began, Screen(1, 1) + new Vector3(8, -8), Screen(3, 3));
+        Assert.Equal(new[] { scene.At(1, 1) }, Selected(scene));
+        Finger(TouchPhase.Moved, new Vector3(5, 5)); // dragging off the board keeps the chain
+        Finger(TouchPhase.Moved, Screen(0, 0));
+        Assert.Equal(new[] { scene.At(1, 1), scene.At(0, 0) }, Selected(scene));
+        Finger(TouchPhase.Ended, Screen(0, 0));
+        Assert.Empty(Selected(scene));
+    }
+
+    [Fact]
+    public void PauseFromTheButtonEscapeOrFocusLossPausesTheThreeManagersTogether()
+    {
+        GameplayScene scene = Play(Level(@"PPPKKK
+                                           KKKPPP
+                                           BBBHHH
+                                           HHHBBB
+                                           PPPKKK
+                                           KKKPPP"));
+        bool[] Paused() => new BaseManager[] { scene.Gameplay, scene.Match, scene.Fight, scene.Input }
+            .Select(m => GameplayScene.Field<bool>(m, "paused")).ToArray();
+        GameObject popup = GameplayScene.Field<GameObject>(ScreenManager.Instance, "PausePopup");
+
+        // Pausing in the middle of a drag ends the drag: a chain of three is played.
+        scene.Touch(0, 0, TouchPhase.Began);
+        scene.Touch(0, 1, TouchPhase.Moved);
+        scene.Touch(0, 2, TouchPhase.Moved);
+        scene.Gameplay.TogglePause(false);
+        EngineLoop.RunSeconds(1f);
+        Assert.Equal(new[] { true, true, true, true }, Paused());
+        Assert.True(popup.activeSelf);
+        Assert.Equal(988f, EnemyHealth(scene));
+        string board = scene.Board();
+        scene.Drag((1, 0), (1, 1), (1, 2)); // input is ignored while paused
+        Assert.Equal(board, scene.Board());
+
+        scene.Gameplay.TogglePause(false);
+        Assert.Equal(new[] { false, false, false, false }, Paused());
+        UnityEngine.Input.SetKeyDown(KeyCode.Escape);
+        EngineLoop.RunSeconds(1f);
+        Assert.Equal(new[] { true, true, true, true }, Paused());
+        UnityEngine.Input.SetKeyDown(KeyCode.Escape); // the back key never resumes
+        EngineLoop.RunSeconds(1f);
+        Assert.Equal(new[] { true, true, true, true }, Paused());
+
+        scene.Gameplay.TogglePause(false);
+        EngineLoop.SendApplicationFocus(false);
+        EngineLoop.RunSeconds(1f);
+        Assert.Equal(new[] { true, true, true, true }, Paused());
+        EngineLoop.SendApplicationFocus(false);
+        Assert.Equal(new[] { true, true, true, true }, Paused());
+        scene.Gameplay.TogglePause(false);
+        scene.Drag((1, 0), (1, 1), (1, 2));
+        Assert.Equal(988f - 15, EnemyHealth(scene)); // kick 5 x 3
+    }
+
+    [Fact]
+    public void AChainOfSixLeavesTheHerosWeaponTileWhoseMatchFreezesTheRefillForTheKnockOut()
+    {
+        GameplayScene scene = Level(@"PPPPPP
+                                      KWWBHK
+                                      BHWKBH
+                                      HKBHKP
+                                      KBHKPB
+                                      BHKBHK");
+        scene.Level.Tiles = scene.Level.Tiles.Concat(new[] { scene.Prefab("Weapon", null) }).ToArray();
+        scene.Level.NewTileSpawnPercentage = new float[scene.Level.Tiles.Length];
+        Play(scene);
+        Assert.Equal("WWBHK", scene.Board().Substring(8, 5));
+        Assert.Equal("Weapon_Leo", scene.At(1, 1).TileName);
+
+        scene.Drag((0, 0), (0, 1), (0, 2), (0, 3), (0, 4), (0, 5));
+        Assert.Equal(1000f - (4 * 6 + 3), EnemyHealth(scene));
+        Assert.Equal("Weapon_Leo", scene.At(0, 5).TileName);
+        Assert.Equal(3, scene.At(0, 5).GetID());
+
+        scene.Touch(1, 1, TouchPhase.Began);
+        scene.Touch(1, 2, TouchPhase.Moved);
+        scene.Touch(2, 2, TouchPhase.Moved);
+        scene.Touch(2, 2, TouchPhase.Ended);
+        Assert.True(GameplayScene.Field<bool>(scene.Match, "bigHit"));
+        EngineLoop.RunSeconds(0.4f); // the tiles above have dropped, but no new tile comes in yet
+        Assert.Equal("..", scene.Board().Substring(1, 2));
+        EngineLoop.RunSeconds(0.6f);
+        Assert.DoesNotContain(".", scene.Board());
+        Assert.False(GameplayScene.Field<bool>(scene.Match, "bigHit"));
+        Assert.Equal(1000f - 27 - 10 * 3, EnemyHealth(scene)); // weapon power 10 a tile
+    }
+
+    [Fact]
+    public void SupportChainsCallInMoreSupportTurtlesAsTheyGrowAndGainOnADamageZone()
+    {
+        GameplayScene scene = Level(@"SSSKBH
+                                      KBHKBP
+                                      SSSSSB
+                                      HKBHKP
+                                      SSSSSS
+                                      SSSKHK");
+        scene.Level.UsesSupportCharacters = true;
+        Zone(scene, @"000...
+                      ......
+                      ......
+                      ......
+                      ......
+                      ......", (BoardZone.BoardZoneType.Damage, 2));
+        Play(scene);
+        // Leo's weapon power is 10; the support turtles by power are Mikey 13, Don 12, Raph 11, each with AttackPower 1.
+        // A tier of n tiles gives a multiplier m and each turtle deals power x m, less 1 a tile short of three.
+        // Three tiles on a x2 damage zone: each term doubles, as the player's own does.
+        scene.Drag((0, 0), (0, 1), (0, 2));
+        Assert.Equal(1000f - (18 + 20), EnemyHealth(scene));
+        scene.Drag((2, 0), (2, 1), (2, 2), (2, 3), (2, 4));
+        Assert.Equal(962f - (8 + 9 + 10), EnemyHealth(scene)); // 5 tiles: Leo, Raph and Don
+        scene.Drag((4, 0), (4, 1), (4, 2), (4, 3), (4, 4), (4, 5));
+        Assert.Equal(935f - (8 + 9 + 10 + 11), EnemyHealth(scene)); // 6 tiles: and Mikey
+        scene.Drag((5, 0), (5, 1), (5, 2));
+        Assert.Equal(897f - (8 + 9), EnemyHealth(scene)); // 3 tiles off the zone: Leo and Raph
+    }
+
+    [Fact]
+    public void AHackRaisesItsTilesSpawnWeightAndBoostsTheirMatches()
+    {
+        GameplayScene scene = Level(@"PPPKBH
+                                      KBHKBP
+                                      BHKPKH
+                                      HKBHBK
+                                      KBHKBP
+                                      BHKBHK");
+        SpawnOnly(scene, "Kick"); // no punch comes in on its own
+        SystemHack hack = scene.Content.gameObject.AddComponent<SystemHack>();
+        hack.Name = "Punch";
+        hack.Percentage = new[] { 50f };
+        hack.PowerLevels = new[] { 2f };
+        Play(scene, 0, hack);
+
+        scene.Drag((0, 0), (0, 1), (0, 2));
+        Assert.Equal(1000f - 2 * 4 * 3, EnemyHealth(scene));
+        Assert.Contains('P', scene.Board().Substring(0, 3));
+    }
+}
