@@ -1073,11 +1073,11 @@ public class GameplayManager : BaseManager {
 			// This heal value is worked out but the raw multi is what gets passed on; the same
 			// applies to the block below.
 			dmg = (t.TileType as HealthTileType).HealAmount * 3 * multi;
-			fightManager.HealPlayer(multi);
+			fightManager.HealPlayer(dmg);
 		    break;
 		case (BoardDocking.BoardDockingType.Block):
 			dmg = 3 * multi;
-			fightManager.QueueBlock(multi);
+			fightManager.QueueBlock(dmg);
 		    break;
 			case (BoardDocking.BoardDockingType.Zemulaks):
 				// multi is cut to a whole number before it is added to the currency.

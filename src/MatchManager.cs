@@ -2831,7 +2831,7 @@ public class MatchManager : BaseManager
 					// size of 2.7 by 1.8.
 					zone.transform.Find("Empty").GetComponent<RectTransform>().sizeDelta = new Vector3((maxCol[i] - minCol[i] + 1) * 0.9f, (maxRow[i] - minRow[i] + 1) * 0.9f, 1);
 					zone.transform.Find("Full").GetComponent<RectTransform>().sizeDelta = new Vector3((maxCol[i] - minCol[i] + 1) * 0.9f, (maxRow[i] - minRow[i] + 1) * 0.9f, 1);
-					zone.transform.Find("Full/Number").GetComponent<TextMeshProUGUI>().text = "x" + boardZones[currentZoneIndex].BoardZoneMultiplier[0];
+					zone.transform.Find("Full/Number").GetComponent<TextMeshProUGUI>().text = "x" + boardZones[currentZoneIndex].BoardZoneMultiplier[i];
 					currentZoneCanvasObjects.Add(zone);
 				}
 			}
@@ -4047,7 +4047,7 @@ public class MatchManager : BaseManager
 				zone.transform.localPosition = new Vector3(xPos, yPos, 0);
 				zone.transform.Find("Empty").GetComponent<RectTransform>().sizeDelta = new Vector3((maxCol[i] - minCol[i] + 1) * 0.9f, (maxRow[i] - minRow[i] + 1) * 0.9f, 1);
 				zone.transform.Find("Full").GetComponent<RectTransform>().sizeDelta = new Vector3((maxCol[i] - minCol[i] + 1) * 0.9f, (maxRow[i] - minRow[i] + 1) * 0.9f, 1);
-				zone.transform.Find("Full/Number").GetComponent<TextMeshProUGUI>().text = "x" + boardZones[currentZoneIndex].BoardZoneMultiplier[0];
+				zone.transform.Find("Full/Number").GetComponent<TextMeshProUGUI>().text = "x" + boardZones[currentZoneIndex].BoardZoneMultiplier[i];
 				currentZoneCanvasObjects.Add(zone);
 			}
 		}

@@ -25,6 +25,12 @@ public class MozarProps : MonoBehaviour
                 // The escape animation reports this name to FightManager.FinishedUnlock through
                 // AnimationEventHandler.FinishedBubbleEscape.
                 t.name = turtleData[i].TurtleName;
+                // A bubbled hero is only shown: untagged, so the fight's tag lookups (shield, hands,
+                // weapons, armour) keep finding the fighting hero's parts.
+                foreach (Transform part in t.GetComponentsInChildren<Transform>(true))
+                {
+                    part.tag = "Untagged";
+                }
                 t.transform.parent = transform.Find("Bubble" + (lockedTurtles.Count + 1));
                 t.transform.localPosition = Vector3.zero;
                 t.transform.localEulerAngles = Vector3.zero;

@@ -25,7 +25,7 @@ public class ZemulakCrateTile : MonoBehaviour
         {
             timer += Time.deltaTime;
 
-            if (timer / maxZemulakCountTime >= zeumlakAddCount)
+            if (timer >= zeumlakAddCount)
             {
                 // At most one coin is added per frame.
                 SaveController.Instance.Zemulaks++;

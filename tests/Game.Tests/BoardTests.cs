@@ -67,6 +67,18 @@ public class BoardTests : GameTest
         return zone;
     }
 
+    /// <summary>The level's boss piece (BossTile[0]): a boss tile of the kind, with its glow as child 0.</summary>
+    internal static Tile Boss(GameplayScene scene, BossTileType type, int charge, string sprite = "Boss_Piece")
+    {
+        Tile boss = scene.Prefab("Boss", type, 0);
+        boss.normalTile.name = sprite;
+        boss.FullChargeCount = charge;
+        boss.transform.Find("Glow");
+        scene.Level.BossLevel = true;
+        scene.Level.BossTile = new[] { boss };
+        return boss;
+    }
+
     static float EnemyHealth(GameplayScene s) => s.Fight.GetFightHealth();
     static List<Tile> Selected(GameplayScene s) => GameplayScene.Field<List<Tile>>(s.Match, "selectedTiles");
     static List<Tile> Highlighted(GameplayScene s) => GameplayScene.Field<List<Tile>>(s.Match, "highlightedTiles");
@@ -80,10 +92,8 @@ public class BoardTests : GameTest
                                       ??????
                                       ??????
                                       HHB???");
-        SpawnOnly(scene, "Kick");
-        scene.Level.NewTileSpawnPercentage[3] = 40; // Health, by the level's own weight
-        scene.Tiles["Health"].SpawnPercent = 0;
-        scene.Tiles["Kick"].SpawnPercent = 0;
+        SpawnOnly(scene, "none"); // no tile's own weight: the level's weight for health decides
+        scene.Level.NewTileSpawnPercentage[System.Array.IndexOf(scene.Level.Tiles, scene.Tiles["Health"])] = 40;
         ShowLoading(scene);
         scene.Start(0, null, 1f);
 
@@ -370,5 +380,230 @@ public class BoardTests : GameTest
         scene.Drag((0, 0), (0, 1), (0, 2));
         Assert.Equal(1000f - 2 * 4 * 3, EnemyHealth(scene));
         Assert.Contains('P', scene.Board().Substring(0, 3));
+    }
+
+    [Fact]
+    public void BlockersTheEnemyLaysCannotBePressedAndBreakUnderAMatchBesideThem()
+    {
+        GameplayScene scene = Level(@"PPPKBH
+                                      KBLKBP
+                                      BHKPKH
+                                      HKBHBK
+                                      KBHKBP
+                                      BHKBHK");
+        SpawnOnly(scene, "Health");
+        // The enemy's blocker package: a shell tile with one hit point.
+        Tile shell = new GameObject("Blocker").AddComponent<Tile>();
+        shell.TileName = "Blocker";
+        shell.MiniumumConnection = 1;
+        shell.TileType = new TileType();
+        shell.normalTile = new Sprite { name = "Blocker_Normal" };
+        RemotePackageManager.Provide("Blocker_Triceraton", shell.gameObject);
+        shell.gameObject.SetActive(true);
+        Play(scene);
+        Assert.Equal('L', scene.Board()[7 + 2]);
+        Assert.Equal("Health", scene.At(1, 2).transform.GetChild(0).GetComponent<Tile>().TileName); // the tile under it
+
+        scene.Touch(1, 2, TouchPhase.Began);
+        Assert.Empty(Selected(scene));
+        scene.Touch(1, 2, TouchPhase.Ended);
+        EngineLoop.RunSeconds(0.5f);
+        scene.Drag((0, 0), (0, 1), (0, 2)); // (0, 2) is right above it
+        Assert.Equal("Health", scene.At(1, 2).TileName);
+        Assert.Equal(5, scene.At(1, 2).GetID());
+
+        scene.Gameplay.EnemySpecialAttackActivated(3);
+        EngineLoop.RunSeconds(0.5f);
+        Assert.InRange(scene.Board().Count(ch => ch == 'L'), 1, 3);
+        scene.Gameplay.EnemySpecialAttackActivated(30); // at least 15 tiles are always left free
+        EngineLoop.RunSeconds(0.5f);
+        Assert.InRange(scene.Board().Count(ch => ch != 'L' && ch != '\n'), 15, 20);
+    }
+
+    [Fact]
+    public void ACrateBreaksOnItsThirdMatchBesideItAndCountsItsCurrencyUp()
+    {
+        GameplayScene scene = Level(@"PPCKBH
+                                      PHKKBB
+                                      BHKPKH
+                                      HKBHBK
+                                      KBHKBP
+                                      BHKBHK");
+        SpawnOnly(scene, "Health");
+        Play(scene);
+        Transform crate = scene.Match.transform.Find("Row_0/0_2").GetChild(0);
+        int zemulaks = SaveController.Instance.Zemulaks;
+
+        scene.Drag((0, 3), (1, 2), (1, 3)); // two of its tiles touch the crate: one hit
+        Assert.False(crate.Find("CrateLightning_00").gameObject.activeSelf);
+        Assert.True(crate.Find("CrateLightning_01").gameObject.activeSelf);
+        scene.Drag((0, 0), (0, 1), (1, 0));
+        Assert.False(crate.Find("CrateLightning_01").gameObject.activeSelf);
+        Assert.Equal(zemulaks, SaveController.Instance.Zemulaks);
+        scene.Drag((1, 2), (1, 3), (0, 3));
+        EngineLoop.RunSeconds(1f);
+        Assert.Equal(zemulaks + 3, SaveController.Instance.Zemulaks);
+        Assert.False(crate);
+        Assert.NotNull(scene.At(0, 2)); // its slot takes a tile
+    }
+
+    [Fact]
+    public void ZonesMultiplyTheMatchesOnThemShowTheirMultiplierAndMoveOnWhenTheirTimeIsUp()
+    {
+        GameplayScene scene = Level(@"PPPKBH
+                                      KBHKBP
+                                      BHKPKH
+                                      KKKHBK
+                                      KBHKBP
+                                      HHHBPK");
+        Zone(scene, @"000...
+                      ......
+                      ......
+                      ......
+                      ......
+                      111...", (BoardZone.BoardZoneType.Damage, 2), (BoardZone.BoardZoneType.Health, 3)).LifeTime = 9;
+        Zone(scene, @"......
+                      ......
+                      ......
+                      ......
+                      222...
+                      ......", (BoardZone.BoardZoneType.Damage, 2), (BoardZone.BoardZoneType.Health, 3), (BoardZone.BoardZoneType.Zemulaks, 1));
+        Play(scene);
+        string[] Labels() => scene.Screen.transform.Find("Matching/ZoneBoardCanvas").GetComponentsInChildren<ZoneTimer>()
+            .Select(z => z.transform.Find("Full/Number").GetComponent<TextMeshProUGUI>().text).ToArray();
+        Assert.Equal(new[] { "x2", "x3" }, Labels());
+        Assert.InRange(scene.Screen.transform.Find("Matching/ZoneBoardCanvas").GetComponentInChildren<ZoneTimer>()
+            .transform.Find("Full").GetComponent<UnityEngine.UI.Image>().fillAmount, 0.3f, 0.6f); // drains over its life
+
+        scene.Drag((0, 0), (0, 1), (0, 2));
+        Assert.Equal(1000f - 4 * 3 * 2, EnemyHealth(scene));
+        FirstScene.SetField(scene.Fight, "currentPlayerHealth", 5f);
+        scene.Drag((5, 0), (5, 1), (5, 2));
+        Assert.Equal(95f, GameplayScene.Field<float>(scene.Fight, "currentPlayerHealth")); // 10 a tile, x3
+
+        EngineLoop.RunSeconds(2f); // the next layout
+        Assert.Equal(new[] { "x1" }, Labels());
+        int zemulaks = SaveController.Instance.Zemulaks;
+        scene.Drag((4, 0), (4, 1), (4, 2)); // the kicks that dropped a row
+        Assert.Equal(zemulaks + 3, SaveController.Instance.Zemulaks);
+        Assert.Equal(976f - 15, EnemyHealth(scene)); // no damage zone any more
+    }
+
+    [Fact]
+    public void DocksTakeTheTilesOfTheirKindThatLandOnThemAndPayOut()
+    {
+        GameplayScene scene = Level(@"KBHBKK
+                                      BHKHPP
+                                      HBKPBK
+                                      PHBBHH
+                                      KHHKBB
+                                      KKKKBB");
+        SpawnOnly(scene, "Health");
+        BoardDocking docks = scene.Level.boardDocking = scene.Level.gameObject.AddComponent<BoardDocking>();
+        docks.FilledSpace = Enumerable.Range(0, 36).Select(i => i == 30 || i == 33 || i == 35 || i == 0).ToList();
+        // 30: punch, fixed, used once; 33: block and 35: health, fixed and kept; 0: kick, moving along row 0, kept.
+        docks.SpaceType = Enumerable.Range(0, 36).Select(i => i == 30 ? 1 : i == 0 ? 2 : 0).ToList();
+        docks.SetDockIndicies = new List<int> { 30, 33, 35, 0 };
+        docks.boardDockingType = new List<BoardDocking.BoardDockingType> { BoardDocking.BoardDockingType.Punch,
+            BoardDocking.BoardDockingType.Block, BoardDocking.BoardDockingType.Health, BoardDocking.BoardDockingType.Kick };
+        docks.BoardDockingScore = new List<float> { 2, 2, 2, 1 };
+        docks.NextTiles = new List<GameObject>();
+        docks.NextTilesIndex = new List<int>();
+        docks.NextTilesIsCol = new List<bool>();
+        docks.NextTilesRowColIndex = new List<int>();
+        docks.SetDockMovingIndiciesMap = new SerializableDictionaryOfIntString { { 0, "path" } };
+        docks.SetDockMovingPathCount = new SerializableDictionaryOfStringListInt { { "path", new SerializableDictionaryList { list = new List<int> { 0, 1, 2 } } } };
+        Play(scene);
+        Transform Dock(int r, int c) => scene.Screen.transform.Find("Matching/ZoneBoard/Row_" + r + "/" + r + "_" + c);
+        TileDock moving = Dock(0, 0).GetComponentInChildren<TileDock>();
+        FirstScene.SetField(scene.Fight, "currentPlayerHealth", 20f);
+
+        scene.Drag((4, 0), (5, 0), (5, 1)); // the punch above falls onto the punch dock
+        EngineLoop.RunSeconds(1f);
+        Assert.Equal(1000f - 15 - (4 * 6 + 3), EnemyHealth(scene)); // docked: a six-tile punch
+        Assert.Null(Dock(5, 0).GetComponentInChildren<TileDock>());
+        Assert.Equal("x2", scene.Screen.transform.Find("Matching/FeedbackCanvas/DockedMultiplierText").GetComponent<TextMeshProUGUI>().text);
+        Assert.Equal("0_1", moving.transform.parent.name); // the moving dock steps on after the refill
+
+        scene.Drag((4, 5), (5, 5), (5, 4)); // a health tile lands on the health dock
+        EngineLoop.RunSeconds(1f);
+        Assert.Equal(80f, GameplayScene.Field<float>(scene.Fight, "currentPlayerHealth")); // HealAmount 10 x 3 x2
+        Assert.NotNull(Dock(5, 5).GetComponentInChildren<TileDock>());
+        Assert.Equal("0_2", moving.transform.parent.name);
+
+        scene.Drag((4, 3), (5, 3), (5, 2)); // a block tile lands on the block dock
+        EngineLoop.RunSeconds(1f);
+        Assert.Equal(3f + 6f, GameplayScene.Field<float>(scene.Fight, "currentBlock")); // the block chain's 3, then 3 x2
+        Assert.Equal("0_0", moving.transform.parent.name);
+    }
+
+    [Fact]
+    public void BossPiecesMatchedUpToTheirChargeCloseTheDoorAndLeaveTheBoard()
+    {
+        GameplayScene scene = Level(@"OOOPPP
+                                      KBHKBP
+                                      BHOOOK
+                                      HKBHBK
+                                      OKHBKO
+                                      KBHKBP");
+        SpawnOnly(scene, "Health");
+        Boss(scene, new BossTileType { BossFightType = BossTileType.BossType.CloseDoor }, 6);
+        GameObject door = new GameObject("HordeDoor");
+        door.transform.SetParent(scene.Content, false);
+        door.transform.Find("LeftDoor/Top");
+        door.transform.Find("RightDoor/Top");
+        door.AddComponent<ZombieHordeProp>().StopParticle = new GameObject("Smoke");
+        ((BossTileType)scene.Level.BossTile[0].TileType).BossProp = door;
+        Play(scene);
+        int Charge() => GameplayScene.Field<int>(scene.Match, "currentBossTiles");
+        Assert.True(scene.At(0, 0).transform.GetChild(0).gameObject.activeSelf); // the biggest boss group glows
+
+        scene.Drag((0, 3), (0, 4), (0, 5));
+        Assert.Equal(0, Charge());
+        scene.Drag((0, 0), (0, 1), (0, 2));
+        Assert.Equal(3, Charge());
+        Assert.Equal(988f, EnemyHealth(scene)); // boss pieces only score
+        Assert.Contains("\"zombieHorde\": true", SaveText);
+        scene.Drag((2, 2), (2, 3), (2, 4)); // the charge is full: the door shuts and every boss piece goes
+        Assert.DoesNotContain('O', scene.Board());
+        Assert.Equal(988f, EnemyHealth(scene));
+        Assert.Equal(2 + 2 * (15 + 3) * 3, scene.Gameplay.CurrentScore);
+    }
+
+    [Fact]
+    public void ATopBossPieceThatComesToRestOnItsBottomPieceDocksAndActsForTheBoss()
+    {
+        GameplayScene scene = Level(@"PKBHKB
+                                      KBHKBP
+                                      BHKPKH
+                                      OKBHBK
+                                      PBHKBP
+                                      PPKBHK");
+        scene.Level.TilesFromTop = false;
+        scene.Level.TilesFromBottom = true; // new pieces come in from below
+        SpawnOnly(scene, "none");
+        var helmet = new BossTileType { BossFightType = BossTileType.BossType.OpenHelmet, BossSpecialAbilityTime = 2 };
+        // The level's own boss piece is the top half (laid out); the boss tile, which spawns, the bottom half.
+        Tile top = scene.Prefab("Boss", helmet);
+        top.normalTile.name = "Boss_Helmet_Top";
+        top.transform.Find("Glow");
+        scene.Level.Tiles = scene.Level.Tiles.Concat(new[] { top }).ToArray();
+        scene.Level.NewTileSpawnPercentage = new float[scene.Level.Tiles.Length];
+        Boss(scene, helmet, 10, "Boss_Helmet_Bottom").SpawnPercent = 10;
+        Play(scene);
+        bool Invincible() => GameplayScene.Field<bool>(scene.Match, "bossInvincible");
+        Assert.True(scene.At(3, 0).GetDockBossTile() && scene.At(3, 0).GetIsTopBossTile());
+        Assert.True(Invincible());
+
+        scene.Drag((4, 0), (5, 0), (5, 1)); // bottom pieces come in under the top piece
+        Assert.True(scene.At(4, 0).GetDockBossTile() && !scene.At(4, 0).GetIsTopBossTile());
+        Assert.True(Invincible());
+        scene.Drag((0, 2), (1, 1), (2, 0)); // the next refill finds the top resting on a bottom
+        Assert.True(Logged("ActivateDockedBossTile"));
+        Assert.False(Invincible()); // the helmet is open
+        Assert.Contains("\"armaggon\": true", SaveText);
+        Assert.DoesNotContain(Enumerable.Range(0, 36).Select(i => scene.At(i / 6, i % 6)), t => t.GetIsTopBossTile());
+        EngineLoop.RunSeconds(2f);
+        Assert.True(Invincible()); // and shuts when the boss's time is up
     }
 }

@@ -7,8 +7,8 @@ using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
-/// Boss levels: each boss kind's special, and its answer from the board — the call MatchManager makes on the gameplay
-/// manager once the boss pieces are matched —, the hero swap and the freed heroes of the Unlock boss.
+/// Boss levels: each boss kind's special and its answer, three boss pieces matched on the board (MatchManager hands the
+/// kind's answer to the fight), the hero swap and the heroes the Unlock boss holds in bubbles.
 /// </summary>
 public class BossTests : GameTest
 {
@@ -26,6 +26,7 @@ public class BossTests : GameTest
         Tile tile = scene.Prefab("Boss_" + kind, boss, 10);
         tile.FullChargeCount = 3;
         tile.transform.Find("Glow");                                       // the piece's glow, its child 0
+        tile.normalTile.name = "Boss_" + kind;                             // a plain piece: no "_Top"/"_Bottom" docking half
         scene.Level.BossLevel = true;
         scene.Level.BossTile = new[] { tile };
         return scene;
@@ -47,6 +48,23 @@ public class BossTests : GameTest
         return go;
     }
 
+    /// <summary>
+    /// Starts the level on a board with two rows of boss pieces along the bottom, the loading screen up first as on a
+    /// level's first play (so the board is settled when the fight starts); on return the countdown is over and the
+    /// board takes touches.
+    /// </summary>
+    static void PlayOnBossBoard(GameplayScene scene)
+    {
+        scene.Layout("?????? ?????? ?????? ?????? OOO??? OOO???");
+        BoardTests.ShowLoading(scene.Ready());
+        scene.Start(0, null, 1f);
+        FirstScene.Press("LoadingScreen.ContinueButtonClicked");
+        EngineLoop.RunSeconds(3.5f);
+    }
+
+    /// <summary>The player matches three boss pieces: MatchManager hands the boss kind's answer to the fight.</summary>
+    static void MatchBossPieces(GameplayScene scene) => scene.Drag((5, 0), (5, 1), (5, 2));
+
     static GameObject Prop(GameplayScene s) => GameplayScene.Field<GameObject>(s.Fight, "currentBossProp");
     static TextMeshProUGUI Countdown(GameplayScene s) => s.Screen.transform.Find("GameplayCanvas/BossCountdownText").GetComponent<TextMeshProUGUI>();
 
@@ -63,7 +81,8 @@ public class BossTests : GameTest
             return grenade;
         });
         Tagged(scene.Enemies[0].GameplayPrefab, "Hand", "GrenadeHand");
-        scene.Ready().Start(seconds: 0.5f);
+        scene.Enemies[0].Strikes(5f, 6f);                                  // its next turn comes after the blast
+        PlayOnBossBoard(scene);
 
         void Throw()
         {
@@ -88,8 +107,7 @@ public class BossTests : GameTest
         // The next one is defused on the board: the hero kicks it away, and it does no harm.
         Throw();
         Grenade grenade = Prop(scene).GetComponent<Grenade>();
-        scene.Gameplay.DidDeactivateBossObject();
-        EngineLoop.RunSeconds(0.4f);
+        MatchBossPieces(scene);
         Assert.False(grenade.enabled);                                    // its countdown stops
         Assert.False(Countdown(scene).gameObject.activeSelf);
         scene.PlayerEvents().PlayerKickedGrenade();
@@ -105,7 +123,7 @@ public class BossTests : GameTest
         var scene = Boss(12, Enemy.EnemyType.Vreen, BossTileType.BossType.ChargeAttack);
         GameObject charge = Tagged(scene.Enemies[0].GameplayPrefab, "Charge", "BossCharge");
         Tagged(charge, "Fire", "BossChargeFire");
-        scene.Ready().Start(seconds: 0.5f);
+        PlayOnBossBoard(scene);
         GameObject Particle(string field) => GameplayScene.Field<GameObject>(scene.Fight, field);
 
         // Left alone, the charge runs its 5 s and the laser lands the boss's special damage.
@@ -122,8 +140,7 @@ public class BossTests : GameTest
 
         // The next charge is stopped on the board: the hero's counter kicks it and the laser never fires.
         Assert.True(EngineLoop.RunUntil(() => scene.F<bool>("bossChargingLaser"), 4f));
-        scene.Gameplay.DidStopBossChargeAttack();
-        EngineLoop.RunFrames(2);
+        MatchBossPieces(scene);
         Assert.True(scene.PlayerAnimator().GetBool("charge attack counter"));
         scene.PlayerEvents().TurtleKickedChargeAttack();
         Assert.True(scene.EnemyAnimator().GetBool("boss_stopped"));
@@ -149,7 +166,8 @@ public class BossTests : GameTest
         volley.MinSpecialAttackEffect = 2;
         volley.MaxSpecialAttackEffect = 3;                                 // the top is left out: two missiles
         scene.Level.boardInteraction = volley;
-        scene.Ready().Start(seconds: 0.5f);
+        scene.Enemies[0].Strikes(5f, 6f);                                  // its next turn comes after the volley lands
+        PlayOnBossBoard(scene);
         List<GameObject> missiles = GameplayScene.Field<List<GameObject>>(scene.Fight, "dreggMissiles");
 
         void Fire()
@@ -169,8 +187,7 @@ public class BossTests : GameTest
 
         Fire();
         List<GameObject> flying = missiles.ToList();
-        scene.Gameplay.DestroyedMissile();
-        EngineLoop.RunFrame();
+        MatchBossPieces(scene);
         Assert.All(flying, m => Assert.True(m == null));
         Assert.False(Countdown(scene).gameObject.activeSelf);
         EngineLoop.RunSeconds(6f);
@@ -181,24 +198,24 @@ public class BossTests : GameTest
     public void BossBearHugHoldsAndHurtsTheHeroUntilTheBoardPushesTheZombieOff()
     {
         var scene = Boss(36, Enemy.EnemyType.Zombie, BossTileType.BossType.BearHug);
-        scene.Ready().Start(seconds: 0.5f);
+        PlayOnBossBoard(scene);
 
         Assert.True(EngineLoop.RunUntil(() => scene.F<bool>("bossDotActive"), 4f));
         Assert.Equal(1f, scene.EnemyAnimator().GetLayerWeight(3));
         Assert.Equal(1f, scene.PlayerAnimator().GetLayerWeight(2));
-        Assert.Equal(3.2f, scene.Enemy.transform.localScale.x, 3);
+        Assert.Equal(3.2f, scene.Foe().transform.localScale.x, 3);
         scene.Match(GameplayManager.MatchType.Punch, 3);                   // held: no attack is queued
         Assert.Empty(GameplayScene.Field<System.Collections.IList>(scene.Fight, "queuedAttacks"));
         scene.EnemyEvents().ApplyZombieBossHoldDamage();
         Assert.Equal(90f, scene.PlayerHealth());
 
-        scene.Gameplay.PushedZombieOff();
+        MatchBossPieces(scene);
         Assert.False(scene.F<bool>("bossDotActive"));
         Assert.True(scene.EnemyAnimator().GetBool("boss_removed"));
         Assert.True(scene.PlayerAnimator().GetBool("zombie_ripped_off"));
         scene.EnemyEvents().BossFinishedRipOff();
         scene.PlayerEvents().PlayerFinishedZombieRipOff();
-        Assert.Equal(3.6f, scene.Enemy.transform.localScale.x, 3);
+        Assert.Equal(3.6f, scene.Foe().transform.localScale.x, 3);
         Assert.Equal(0f, scene.EnemyAnimator().GetLayerWeight(3));
         Assert.Equal(0f, scene.PlayerAnimator().GetLayerWeight(2));
         Assert.False(scene.F<bool>("enemyIsAttacking"));
@@ -210,10 +227,10 @@ public class BossTests : GameTest
     public void BossOpenHelmetIsUnmaskedFromTheBoardHitsHarderUnmaskedAndMasksAgain()
     {
         var scene = Boss(84, Enemy.EnemyType.Armaggon, BossTileType.BossType.OpenHelmet, chance: 0f);
-        scene.Ready().Start(seconds: 0.5f);
+        scene.Enemies[0].Strikes(5f, 8f);
+        PlayOnBossBoard(scene);
 
-        Assert.True(scene.Gameplay.DidStopUnmask());
-        EngineLoop.RunFrames(2);
+        MatchBossPieces(scene);
         Assert.True(scene.PlayerAnimator().GetBool("open_helmet"));
         Assert.True(scene.F<bool>("takingHelmetOff"));
         scene.PlayerEvents().EnemyWeaknessExposed();
@@ -225,18 +242,17 @@ public class BossTests : GameTest
         Assert.False(scene.Gameplay.DidStopUnmask());                     // already open
 
         // Unmasked, its next blow is rolled with the special damage on top.
-        Assert.True(EngineLoop.RunUntil(scene.EnemyAttacks, 3f));
+        Assert.True(EngineLoop.RunUntil(scene.EnemyAttacks, 4f));
         scene.EnemyEvents().HitPlayer(0);
         scene.EnemyEvents().EnemyFinishedAttack();
         Assert.InRange(scene.F<float>("currentEnemyDamage"), 15f, 16f);
 
-        // The weak spot's time is up on the board: the boss masks again and loses the bonus.
-        scene.Gameplay.EnemyWeaknessCovered(true);
-        Assert.True(EngineLoop.RunUntil(() => scene.EnemyAnimator().GetBool("helmet on"), 1f));
+        // The weak spot's 5 s are up on the board: the boss masks again and loses the bonus.
+        Assert.True(EngineLoop.RunUntil(() => scene.EnemyAnimator().GetBool("helmet on"), 4f));
         Assert.True(FightContent.Played("sfx_armagon_helmetclosed"));
         scene.EnemyEvents().FinishedPuttingHelmetOn();
         Assert.Equal(0f, scene.EnemyAnimator().GetLayerWeight(3));
-        Assert.True(EngineLoop.RunUntil(scene.EnemyAttacks, 3f));
+        Assert.True(EngineLoop.RunUntil(scene.EnemyAttacks, 8f));
         scene.EnemyEvents().HitPlayer(0);
         scene.EnemyEvents().EnemyFinishedAttack();
         Assert.InRange(scene.F<float>("currentEnemyDamage"), 5f, 6f);
@@ -251,9 +267,10 @@ public class BossTests : GameTest
             door.AddComponent<ZombieHordeProp>().StopParticle = Content(s, "Smoke");
             return door;
         }, chance: 0f);
-        scene.Enemies[0].Shield = 10f;
+        scene.Enemies[0].Strikes(5f, 1000f).Shield = 10f;
         scene.AddEnemy("Horde Zombie", Enemy.EnemyType.Zombie, 10f);
-        scene.Ready().Start(seconds: 1f);
+        scene.Level.BossTile[0].FullChargeCount = 6;
+        PlayOnBossBoard(scene);
         Transform door = Prop(scene).transform;
         Assert.Equal(0f, door.position.y, 3);                              // dropped in from y = 10
 
@@ -261,18 +278,18 @@ public class BossTests : GameTest
         scene.Match(GameplayManager.MatchType.Kick, 6);
         Assert.False(scene.F<bool>("finalTakedown"));
         scene.PlayerEvents().HitEnemy(0);
+        EngineLoop.RunSeconds(0.2f);
         scene.PlayerEvents().PlayerFinishedAttack("Kick");
         EngineLoop.RunSeconds(3f);
         Assert.Equal(2, GameplayScene.Field<List<Enemy>>(scene.Fight, "enemyList").Count);
         Assert.Equal(10f, scene.EnemyHealth());
 
-        scene.Gameplay.FirstTimeCloseDoor();
-        scene.Gameplay.CloseZombieDoor(0.5f);                              // half the boss pieces matched
-        EngineLoop.RunSeconds(0.6f);
+        MatchBossPieces(scene);                                            // half of the six pieces
+
         Assert.Equal(-3.625f, door.Find("LeftDoor").localPosition.x, 3);
         Assert.Equal(3.625f, door.Find("RightDoor").localPosition.x, 3);
-        scene.Gameplay.DidCloseDoor();
-        EngineLoop.RunSeconds(1.7f);
+        MatchBossPieces(scene);                                            // all six
+        EngineLoop.RunSeconds(0.2f);
         Assert.Equal(-2.5f, door.Find("LeftDoor").localPosition.x, 3);
         Assert.Equal(-5f, door.Find("LeftDoor/Top").localPosition.y, 3);
 
@@ -296,7 +313,8 @@ public class BossTests : GameTest
             bubbles.AddComponent<MozarProps>();
             return bubbles;
         }, chance: 0f);
-        scene.Ready().Start(seconds: 0.5f);
+        scene.Enemies[0].Strikes(5f, 1000f);
+        PlayOnBossBoard(scene);
         Transform bubbles = Prop(scene).transform;
         Image Bar(string hero) => scene.Screen.transform.Find("GameplayCanvas/BossTop/PlayerHealthBars/" + hero + "/Bar").GetComponent<Image>();
 
@@ -305,7 +323,7 @@ public class BossTests : GameTest
         Assert.Equal(0.25f, Bar("Raphael").color.a, 3);
         Assert.Equal(1f, Bar("Leonardo").color.a, 3);
 
-        scene.Gameplay.DidUnlockBubble();
+        MatchBossPieces(scene);
         GameObject freed = bubbles.Find("Bubble1/Raphael").gameObject;
         Assert.True(freed.GetComponent<Animator>().GetBool("escape"));
         Assert.True(FightContent.Played("sfx_pop_bubble"));
@@ -317,10 +335,10 @@ public class BossTests : GameTest
         Assert.Equal(1f, Bar("Raphael").color.a, 3);
 
         // The swap clock brings the freed hero in, with the fight's anchors on its model.
-        Assert.True(EngineLoop.RunUntil(() => scene.Player.name == "Raph(Clone)" && !scene.F<bool>("turtleSwaping"), 25f));
+        Assert.True(EngineLoop.RunUntil(() => scene.Hero().name == "Raph(Clone)" && !scene.F<bool>("turtleSwaping"), 25f));
         Assert.Equal("Raphael", SaveController.Instance.GetCurrentTurtle());
-        Assert.Same(scene.Player.transform.Find("Shield"), GameplayScene.Field<ParticleSystem>(scene.Fight, "shieldParticle").transform.parent);
-        Assert.Same(scene.Player.transform.Find("Weapon").gameObject, GameplayScene.Field<GameObject>(scene.Fight, "playerRightWeapon"));
+        Assert.Same(scene.Hero().transform.Find("Shield"), GameplayScene.Field<ParticleSystem>(scene.Fight, "shieldParticle").transform.parent);
+        Assert.Same(scene.Hero().transform.Find("Weapon").gameObject, GameplayScene.Field<GameObject>(scene.Fight, "playerRightWeapon"));
     }
 
     [Fact]
@@ -339,25 +357,28 @@ public class BossTests : GameTest
             }
             return cave;
         }, chance: 0f);
-        scene.Ready().Start(seconds: 0.5f);
+        scene.Enemies[0].Strikes(5f, 1000f);
+        scene.Level.BossTile[0].FullChargeCount = 6;
+        PlayOnBossBoard(scene);
         GameObject sal = Content(scene, "Sal");                            // the "Sal" package's helper
         sal.AddComponent<AnimationEventHandler>();
         Tagged(sal, "Gun", "MuzzleFlash");
         FirstScene.SetField(scene.Fight, "salCommanderPrefab", sal);
-        Transform helper() => scene.Player.transform.Find("SupportPlayerHolder/Sal(Clone)");
+        Transform helper() => scene.Hero().transform.Find("SupportPlayerHolder/Sal(Clone)");
 
-        // Three boss pieces: the helper breaks the small icicle, which drops on the dragon for 200.
-        scene.Gameplay.SalCommanderShootLaser(3);
-        System.IO.File.WriteAllLines("/tmp/fight-esc.txt", Debug.Lines);
+        // Three of six boss pieces: the helper breaks the small icicle, which drops on the dragon for 200.
+        MatchBossPieces(scene);
         Assert.NotNull(helper());
         helper().GetComponent<AnimationEventHandler>().SalCommanderStartLaser();
         Assert.True(FightContent.Played("sfx_salcommander_laser"));
-        scene.Gameplay.SalCommanderShootLaser(2);                          // waits for the helper to leave
-        EngineLoop.RunSeconds(2.5f);
+        EngineLoop.RunSeconds(1f);
         Assert.Equal(800f, scene.EnemyHealth());
-        Assert.Null(Prop(scene).transform.Find("Small"));
+        Assert.Equal(new[] { "Big" }, Prop(scene).transform.Cast<Transform>().Select(t => t.name));
 
-        // The helper leaves, the waiting one breaks the big icicle: slow motion, the takedown and the win.
+        // All six: the helper is called again once the first has left, and breaks the big icicle: slow motion, the
+        // takedown and the win.
+        MatchBossPieces(scene);
+        Assert.False(scene.Screen.transform.Find("Matching/MatchCamera").gameObject.activeSelf);
         helper().GetComponent<AnimationEventHandler>().SalCommanderFinishedJumpOut();
         Assert.True(EngineLoop.RunUntil(() => scene.F<bool>("finalTakedown"), 2f));
         Assert.True(scene.F<bool>("slowForFinalTakeDown"));
@@ -371,12 +392,12 @@ public class BossTests : GameTest
     {
         var scene = Boss(48, Enemy.EnemyType.SalCommander, BossTileType.BossType.Defuse, chance: 0f);
         scene.Ready().Start(seconds: 0.5f);
-        GameObject leo = scene.Player;
+        GameObject leo = scene.Hero();
         scene.Match(GameplayManager.MatchType.Block, 10);
 
         EngineLoop.RunSeconds(18f);
-        Assert.Same(leo, scene.Player);
-        Assert.True(EngineLoop.RunUntil(() => scene.Player != leo && !scene.F<bool>("turtleSwaping"), 4f));
+        Assert.Same(leo, scene.Hero());
+        Assert.True(EngineLoop.RunUntil(() => scene.Hero() != leo && !scene.F<bool>("turtleSwaping"), 4f));
         Assert.True(leo == null);                                          // the outgoing model goes
         string hero = scene.F<Turtle>("currentTurtle").TurtleName;
         Assert.NotEqual("Leonardo", hero);
@@ -395,10 +416,8 @@ public class BossTests : GameTest
         var scene = Boss(48, Enemy.EnemyType.SalCommander, BossTileType.BossType.Defuse, chance: 0f);
         scene.Enemies[0].Strikes(150f, 2f);
         scene.Ready().Start(seconds: 0.5f);
-        GameObject leo = scene.Player;
+        GameObject leo = scene.Hero();
 
-        EngineLoop.RunSeconds(3f);
-        System.IO.File.WriteAllLines("/tmp/fight-ko.txt", Debug.Lines);
         Assert.True(EngineLoop.RunUntil(scene.EnemyAttacks, 3f));          // lethal, yet a plain attack
         Assert.False(scene.F<bool>("enemyOnLastAttack"));
         scene.EnemyEvents().HitPlayer(0);
@@ -406,7 +425,7 @@ public class BossTests : GameTest
         Assert.True(scene.PlayerAnimator().GetBool("dead"));
         Assert.False(scene.Screen.transform.Find("GameplayCanvas/BossTop/PlayerHealthBars/Leonardo").gameObject.activeSelf);
 
-        Assert.True(EngineLoop.RunUntil(() => scene.Player != leo && !scene.F<bool>("turtleSwaping"), 5f));
+        Assert.True(EngineLoop.RunUntil(() => scene.Hero() != leo && !scene.F<bool>("turtleSwaping"), 5f));
         Assert.NotEqual("Leonardo", scene.F<Turtle>("currentTurtle").TurtleName);
         Assert.Equal(0f, GameplayScene.Field<Dictionary<string, float>>(scene.Fight, "allTurtleCurrentHealth")["Leonardo"]);
         Assert.False(GameplayScene.Field<bool>(scene.Fight, "gameOver"));

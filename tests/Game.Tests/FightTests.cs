@@ -47,10 +47,13 @@ static class FightContent
         return s;
     }
 
-    public static AnimationEventHandler PlayerEvents(this GameplayScene s) => s.Player.GetComponent<AnimationEventHandler>();
-    public static AnimationEventHandler EnemyEvents(this GameplayScene s) => s.Enemy.GetComponent<AnimationEventHandler>();
-    public static Animator PlayerAnimator(this GameplayScene s) => s.Player.GetComponent<Animator>();
-    public static Animator EnemyAnimator(this GameplayScene s) => s.Enemy.GetComponent<Animator>();
+    /// <summary>The models the fight is playing now (after a swap or a jump-in, the newcomers).</summary>
+    public static GameObject Hero(this GameplayScene s) => s.F<Animator>("playerAnimator").gameObject;
+    public static GameObject Foe(this GameplayScene s) => s.F<Animator>("enemyAnimator").gameObject;
+    public static AnimationEventHandler PlayerEvents(this GameplayScene s) => s.Hero().GetComponent<AnimationEventHandler>();
+    public static AnimationEventHandler EnemyEvents(this GameplayScene s) => s.Foe().GetComponent<AnimationEventHandler>();
+    public static Animator PlayerAnimator(this GameplayScene s) => s.F<Animator>("playerAnimator");
+    public static Animator EnemyAnimator(this GameplayScene s) => s.F<Animator>("enemyAnimator");
     public static string Text(this GameplayScene s, string path) => s.Screen.transform.Find("GameplayCanvas/" + path).GetComponent<TextMeshProUGUI>().text;
     public static Image Bar(this GameplayScene s, string path) => s.Screen.transform.Find("GameplayCanvas/" + path).GetComponent<Image>();
     public static T F<T>(this GameplayScene s, string field) => GameplayScene.Field<T>(s.Fight, field);
@@ -269,7 +272,7 @@ public class FightTests : GameTest
         Assert.True(scene.EnemyAnimator().GetBool("dead"));
         scene.PlayerEvents().PlayerFinishedAttack("Punch");
         EngineLoop.RunSeconds(3f);
-        Assert.Equal("AlienBoss(Clone)", scene.Enemy.name);
+        Assert.Equal("AlienBoss(Clone)", scene.Foe().name);
         Assert.Equal("2/2", scene.Text("NormalTop/EnemyHealthBar/EnemyNum"));
         Assert.Equal("20/20", scene.Text("NormalTop/EnemyHealthBar/HealthText"));
         Assert.Equal(1, ScreenManager.Instance.CurrentEnemiesDefeated);
@@ -401,7 +404,7 @@ public class FightTests : GameTest
         var scene = Fight(5, ("Alien Grunt", 1000f));
         scene.Level.UsesSupportCharacters = true;
         scene.Start(seconds: 0.5f);
-        Transform helpers = scene.Player.transform.Find("SupportPlayerHolder") ?? scene.Fight.transform.Find("Scene/SupportPlayerHolder");
+        Transform helpers = scene.Hero().transform.Find("SupportPlayerHolder");
 
         scene.Match(GameplayManager.MatchType.SupportDon, 5);
         Assert.True(scene.PlayerAnimator().GetBool("mega weapon"));

@@ -109,6 +109,8 @@ public sealed class GameplayScene
         foreach (string fx in new[] { "MatchParticle", "ConnectionLine", "ConnectionDot", "BoostIcon", "ConnectionParticle",
                      "SupportTileParticle", "FlyingParticle", "WeaponTileSpawnParticle", "DockPrefab", "DockParticlePrefab", "TutorialFinger" })
             Set(Match, fx, Asset(fx));
+        Path(Content.Find("DockPrefab").gameObject, "Arrow/Particle");
+        Path(Content.Find("DockParticlePrefab").gameObject, "Burst");
 
         foreach (string name in new[] { "Punch", "Kick", "Block", "Health" })
             Tiles[name] = Prefab(name, name == "Health" ? new HealthTileType { HealAmount = 10 } : null, 25);
