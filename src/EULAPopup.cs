@@ -1,24 +1,6 @@
-using UnityEngine;
-
 /// <summary>
-/// End user licence agreement popup; its PageUpdater keeps the local copy of the page.
+/// End user licence agreement popup: a page popup like the privacy policy, with its own PageUpdater and page.
 /// </summary>
-public class EULAPopup : BasePopup
+public class EULAPopup : PrivacyPopup
 {
-    // Called every frame
-    void Update()
-    {
-        timeSpentOnScreen += Time.deltaTime;
-        if (Input.GetKeyDown(KeyCode.Escape))
-        {
-            CloseButtonClicked();
-        }
-    }
-
-    public void Init()
-    {
-        timeSpentOnScreen = 0;
-        // Seeds the local page on first run and refreshes it from the server.
-        GetComponentInChildren<PageUpdater>().UpdatePage();
-    }
 }
