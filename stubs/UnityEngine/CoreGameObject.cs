@@ -34,7 +34,6 @@ namespace UnityEngine
         public bool activeInHierarchy => selfActive && !destroyed && (transformComponent.parent == null || transformComponent.parent.gameObject.activeInHierarchy);
         /// <summary>The engine's old form of activeSelf / SetActive.</summary>
         public bool active { get => activeInHierarchy; set => SetActive(value); }
-        public bool isStatic { get; set; }
         /// <summary>The engine's old form of GetComponent&lt;ParticleSystem&gt;().</summary>
         public ParticleSystem particleSystem => GetComponent<ParticleSystem>();
 
@@ -228,10 +227,8 @@ namespace UnityEngine
         public static GameObject FindGameObjectWithTag(string tag) => EngineLoop.AllGameObjects().FirstOrDefault(g => g.activeInHierarchy && g.tag == tag);
         public static GameObject[] FindGameObjectsWithTag(string tag) => EngineLoop.AllGameObjects().Where(g => g.activeInHierarchy && g.tag == tag).ToArray();
 
-        public static GameObject CreatePrimitive(PrimitiveType type) => new GameObject(type.ToString());
     }
 
-    public enum PrimitiveType { Sphere, Capsule, Cylinder, Cube, Plane, Quad }
 
     public class Component : Object
     {

@@ -51,7 +51,6 @@ namespace UnityEngine
     {
         public bool isDone { get; protected internal set; }
         public float progress { get; protected internal set; }
-        public bool allowSceneActivation { get; set; } = true;
         public int priority { get; set; }
         internal int doneAtFrame = -1;
         public event Action<AsyncOperation> completed;
@@ -120,7 +119,6 @@ namespace UnityEngine
         internal readonly List<Coroutine> coroutines = new List<Coroutine>();
         internal readonly List<EngineLoop.Invocation> invokes = new List<EngineLoop.Invocation>();
 
-        public bool useGUILayout { get; set; }
 
         internal bool CallByName(string methodName, object arg)
         {
@@ -207,12 +205,6 @@ namespace UnityEngine
         void Stop(Coroutine c) { c.done = true; coroutines.Remove(c); }
 
         public void Invoke(string methodName, float time) => invokes.Add(new EngineLoop.Invocation(methodName, Time.time + time, -1));
-        public void InvokeRepeating(string methodName, float time, float repeatRate) => invokes.Add(new EngineLoop.Invocation(methodName, Time.time + time, repeatRate));
-        public void CancelInvoke() => invokes.Clear();
-        public void CancelInvoke(string methodName) => invokes.RemoveAll(i => i.method == methodName);
-        public bool IsInvoking() => invokes.Count > 0;
-        public bool IsInvoking(string methodName) => invokes.Any(i => i.method == methodName);
 
-        public static void print(object message) => Debug.Log(message);
     }
 }

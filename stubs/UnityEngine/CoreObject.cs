@@ -17,7 +17,6 @@ namespace UnityEngine
 
         public virtual string name { get => objectName; set => objectName = value; }
         public HideFlags hideFlags { get; set; }
-        public int GetInstanceID() => instanceId;
 
         internal bool IsAlive => !destroyed;
         internal static void DestroyAllButDontDestroyOnLoad() => EngineLoop.DestroySceneObjects();
@@ -36,7 +35,6 @@ namespace UnityEngine
 
         public static void Destroy(Object obj) => Destroy(obj, 0f);
         public static void Destroy(Object obj, float t) { if (!(obj is null) && !obj.destroyed) EngineLoop.ScheduleDestroy(obj, t); }
-        public static void DestroyImmediate(Object obj) { if (!(obj is null) && !obj.destroyed) EngineLoop.DestroyNow(obj); }
         public static void DontDestroyOnLoad(Object target)
         {
             GameObject go = target as GameObject ?? (target as Component)?.gameObject;
