@@ -14,32 +14,6 @@ using Object = UnityEngine.Object;
 /// </summary>
 public class CutsceneTests : SelectTest
 {
-    /// <summary>A cutscene prefab: per panel its voice lines, each "speaker:line"; panels take 0.5 s, then 1 s between.</summary>
-    static GameObject CutscenePrefab(string name, params string[][] panels)
-    {
-        GameObject prefab = Asset(name);
-        Cutscene cutscene = prefab.AddComponent<Cutscene>();
-        Type transition = typeof(Cutscene).GetNestedType("Transition", BindingFlags.NonPublic);
-        Array transitions = Array.CreateInstance(transition, panels.Length);
-        for (int i = 0; i < panels.Length; i++)
-        {
-            Node(prefab, "Page" + i + "/Panel").AddComponent<Image>();
-            object t = Activator.CreateInstance(transition);
-            void Field(string field, object value) => transition.GetField(field).SetValue(t, value);
-            Field("StartPosition", new Vector3(300, 0, 0));
-            Field("StartScale", Vector3.one);
-            Field("fadeIn", true);
-            Field("transitionTime", 0.5f);
-            Field("soundEffectCharacterNames", panels[i].Select(l => l.Split(':')[0]).ToArray());
-            Field("soundEffectNames", panels[i].Select(l => l.Split(':')[1]).ToArray());
-            Field("soundEffectDelays", new float[panels[i].Length]);
-            transitions.SetValue(t, i);
-        }
-        FirstScene.SetField(cutscene, "Transitions", transitions);
-        FirstScene.SetField(cutscene, "TimeBetweenPanels", 1f);
-        return prefab;
-    }
-
     /// <summary>The menu package: level select, planet surface (their content is the map tests'), the cutscene screen.</summary>
     static void ProvideMenu()
     {

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -40,4 +41,35 @@ public abstract class GameTest : IDisposable
     protected static bool Logged(string text) => UnityEngine.Debug.Lines.Any(l => l.Contains(text));
 
     protected static void Set(object target, string field, object value) => FirstScene.SetField(target, field, value);
+
+    /// <summary>A cutscene prefab, kept outside the scene under an inactive holder as assets are: per panel its voice
+    /// lines, each "speaker:line"; a panel fades and slides in over 0.5 s, then holds 1 s.</summary>
+    protected static GameObject CutscenePrefab(string name, params string[][] panels)
+    {
+        var holder = new GameObject("Assets");
+        holder.SetActive(false);
+        UnityEngine.Object.DontDestroyOnLoad(holder);
+        var prefab = new GameObject(name);
+        prefab.transform.SetParent(holder.transform, false);
+        Cutscene cutscene = prefab.AddComponent<Cutscene>();
+        Type transition = typeof(Cutscene).GetNestedType("Transition", BindingFlags.NonPublic);
+        Array transitions = Array.CreateInstance(transition, panels.Length);
+        for (int i = 0; i < panels.Length; i++)
+        {
+            prefab.transform.Find("Page" + i + "/Panel").gameObject.AddComponent<UnityEngine.UI.Image>();
+            object t = Activator.CreateInstance(transition);
+            void Field(string field, object value) => transition.GetField(field).SetValue(t, value);
+            Field("StartPosition", new Vector3(300, 0, 0));
+            Field("StartScale", Vector3.one);
+            Field("fadeIn", true);
+            Field("transitionTime", 0.5f);
+            Field("soundEffectCharacterNames", panels[i].Select(l => l.Split(':')[0]).ToArray());
+            Field("soundEffectNames", panels[i].Select(l => l.Split(':')[1]).ToArray());
+            Field("soundEffectDelays", new float[panels[i].Length]);
+            transitions.SetValue(t, i);
+        }
+        Set(cutscene, "Transitions", transitions);
+        Set(cutscene, "TimeBetweenPanels", 1f);
+        return prefab;
+    }
 }

@@ -88,28 +88,6 @@ public class ResultsTests : GameTest
         RemotePackageManager.Provide("Gameplay", menu);
     }
 
-    /// <summary>A level's closing cutscene (a prefab, under an inactive holder as assets are): one panel that slides in
-    /// over 0.5 s with no voice.</summary>
-    static GameObject ClosingCutscene()
-    {
-        var holder = new GameObject("Assets");
-        holder.SetActive(false);
-        Object.DontDestroyOnLoad(holder);
-        GameObject prefab = Node(holder, "Cutscene_End");
-        Node(prefab, "Panel0/Art");
-        Cutscene cutscene = prefab.AddComponent<Cutscene>();
-        FieldInfo field = typeof(Cutscene).GetField("Transitions", BindingFlags.Instance | BindingFlags.NonPublic);
-        System.Type type = field.FieldType.GetElementType();
-        object panel = System.Activator.CreateInstance(type);
-        foreach (var (name, value) in new (string, object)[] { ("StartScale", Vector3.one), ("transitionTime", 0.5f),
-                     ("soundEffectNames", new string[0]), ("soundEffectCharacterNames", new string[0]), ("soundEffectDelays", new float[0]) })
-            type.GetField(name).SetValue(panel, value);
-        System.Array transitions = System.Array.CreateInstance(type, 1);
-        transitions.SetValue(panel, 0);
-        field.SetValue(cutscene, transitions);
-        return prefab;
-    }
-
     static bool UiEvent(string name, string location) => DeltaDNA.SDK.RecordedEvents.Any(e =>
         e.Name == "uiInteraction" && Equals(e.Parameters["UIName"], name) && Equals(e.Parameters["UILocation"], location));
 
@@ -305,7 +283,7 @@ public class ResultsTests : GameTest
     public void LevelSelectAfterAWinPlaysTheLevelsClosingCutsceneThenGoesToThePlanetSurface()
     {
         Fighting(12, (100, 5));
-        scene.Level.EndCutscene = ClosingCutscene();
+        scene.Level.EndCutscene = CutscenePrefab("Cutscene_End", new string[0]);
         ProvideMenuPackage();
         save.AddLossStreak();
         screens.CurrentWinStreak = 1;

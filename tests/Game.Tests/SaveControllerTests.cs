@@ -150,22 +150,7 @@ public class SaveControllerTests : GameTest
     {
         Environment.SetEnvironmentVariable("SYSTEM_LANGUAGE", "French");
         StartSave();
-        // The cutscene prefab, kept in its (inactive) package until the screen copies it.
-        var package = new GameObject("Cutscenes");
-        package.SetActive(false);
-        var cutscene = new GameObject("Cutscene_Test");
-        cutscene.transform.SetParent(package.transform, false);
-        new GameObject("Panel").transform.SetParent(cutscene.transform, false);
-        new GameObject("Image").transform.SetParent(cutscene.transform.GetChild(0), false);
-        Type transitionType = typeof(Cutscene).GetNestedType("Transition", BindingFlags.NonPublic);
-        object transition = Activator.CreateInstance(transitionType);
-        transitionType.GetField("transitionTime").SetValue(transition, 0.5f);
-        transitionType.GetField("soundEffectNames").SetValue(transition, new[] { "cutscene_line_1" });
-        transitionType.GetField("soundEffectCharacterNames").SetValue(transition, new string[0]);
-        transitionType.GetField("soundEffectDelays").SetValue(transition, new[] { 0f });
-        Array transitions = Array.CreateInstance(transitionType, 1);
-        transitions.SetValue(transition, 0);
-        Set(cutscene.AddComponent<Cutscene>(), "Transitions", transitions);
+        GameObject cutscene = CutscenePrefab("Cutscene_Test", new[] { "leo:cutscene_line_1" });
         var screen = new GameObject("Cutscene");
         new GameObject("List").transform.SetParent(screen.transform.Find("CCBox"), false);
 
