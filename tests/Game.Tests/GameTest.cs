@@ -42,6 +42,24 @@ public abstract class GameTest : IDisposable
 
     protected static void Set(object target, string field, object value) => FirstScene.SetField(target, field, value);
 
+    /// <summary>The object at the path under parent, made on the way where missing.</summary>
+    protected static GameObject Node(GameObject parent, string path, bool active = true)
+    {
+        Transform t = parent.transform;
+        foreach (string name in path.Split('/'))
+        {
+            Transform child = Enumerable.Range(0, t.childCount).Select(t.GetChild).FirstOrDefault(c => c.name == name);
+            if (child == null)
+            {
+                child = new GameObject(name).transform;
+                child.SetParent(t, false);
+            }
+            t = child;
+        }
+        t.gameObject.SetActive(active);
+        return t.gameObject;
+    }
+
     /// <summary>A cutscene prefab, kept outside the scene under an inactive holder as assets are: per panel its voice
     /// lines, each "speaker:line"; a panel fades and slides in over 0.5 s, then holds 1 s.</summary>
     protected static GameObject CutscenePrefab(string name, params string[][] panels)
@@ -56,7 +74,7 @@ public abstract class GameTest : IDisposable
         Array transitions = Array.CreateInstance(transition, panels.Length);
         for (int i = 0; i < panels.Length; i++)
         {
-            prefab.transform.Find("Page" + i + "/Panel").gameObject.AddComponent<UnityEngine.UI.Image>();
+            Node(prefab, "Page" + i + "/Panel").AddComponent<UnityEngine.UI.Image>();
             object t = Activator.CreateInstance(transition);
             void Field(string field, object value) => transition.GetField(field).SetValue(t, value);
             Field("StartPosition", new Vector3(300, 0, 0));

@@ -48,22 +48,6 @@ public class ResultsTests : GameTest
         scene.Start();
     }
 
-    static GameObject Node(GameObject root, string path)
-    {
-        Transform parent = root.transform;
-        foreach (string name in path.Split('/'))
-        {
-            Transform child = Enumerable.Range(0, parent.childCount).Select(parent.GetChild).FirstOrDefault(c => c.name == name);
-            if (child == null)
-            {
-                child = new GameObject(name).transform;
-                child.SetParent(parent, false);
-            }
-            parent = child;
-        }
-        return parent.gameObject;
-    }
-
     /// <summary>The fight is decided with the given score: GameplayManager.GameOver goes to the results.</summary>
     void FightEnds(bool won, int score)
     {

@@ -40,24 +40,6 @@ public abstract class SelectTest : GameTest
         return Node(assets, name);
     }
 
-    /// <summary>The object at the path under parent, made on the way where missing.</summary>
-    protected static GameObject Node(GameObject parent, string path, bool active = true)
-    {
-        Transform t = parent.transform;
-        foreach (string name in path.Split('/'))
-        {
-            Transform child = Enumerable.Range(0, t.childCount).Select(t.GetChild).FirstOrDefault(c => c.name == name);
-            if (child == null)
-            {
-                child = new GameObject(name).transform;
-                child.SetParent(t, false);
-            }
-            t = child;
-        }
-        t.gameObject.SetActive(active);
-        return t.gameObject;
-    }
-
     static GameObject Package(string name)
     {
         var root = new GameObject(name);
