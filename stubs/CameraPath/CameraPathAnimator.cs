@@ -1,5 +1,6 @@
 // Stand-in for the camera path asset (CameraPathAnimator, CameraPath): the path is content and absent, so it plays as an
-// empty path that reaches its end two frames after Play and then raises its looped event. Its points are plain data.
+// empty path that reaches its end its length in seconds after Play and then raises its looped event. Its points and its
+// length are plain data.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -9,7 +10,11 @@ public class CameraPathAnimator : MonoBehaviour
 {
     CameraPath path;
     bool playing;
-    int endFrame;
+    float endTime;
+
+    /// <summary>How long the path plays, in seconds of game time; content may set it. The default outlasts the board's
+    /// set-up under the intro: its tiles find their neighbours 0.1 s after they are laid.</summary>
+    public float length = 0.3f;
 
     public event Action AnimationLoopedEvent;
 
@@ -18,14 +23,14 @@ public class CameraPathAnimator : MonoBehaviour
     public void Play()
     {
         playing = true;
-        endFrame = Time.frameCount + 2;
+        endTime = Time.time + length;
     }
 
     public void Stop() => playing = false;
 
     void Update()
     {
-        if (!playing || Time.frameCount < endFrame) return;
+        if (!playing || Time.time < endTime) return;
         playing = false;
         AnimationLoopedEvent?.Invoke();
     }

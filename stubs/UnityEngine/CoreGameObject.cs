@@ -11,6 +11,9 @@ namespace UnityEngine
         internal readonly List<Component> components = new List<Component>();
         internal bool selfActive = true;
         internal bool dontDestroyOnLoad;
+        /// <summary>Not the engine's: set by whoever builds content known to hold all its children (a test's package
+        /// content, the start), so that Transform.Find answers null for a name it lacks, as the engine does.</summary>
+        public bool holdsAllChildren;
         readonly Transform transformComponent;
 
         public GameObject() : this("New Game Object") { }
@@ -202,7 +205,7 @@ namespace UnityEngine
                 root = new GameObject(parts[0]);
                 EngineLoop.LogPlaceholder("scene object " + parts[0]);
             }
-            return parts.Length == 1 ? root : root.transform.Find(string.Join("/", parts.Skip(1))).gameObject;
+            return parts.Length == 1 ? root : root.transform.Find(string.Join("/", parts.Skip(1)))?.gameObject;
         }
 
         internal static GameObject FindExisting(string name)

@@ -88,7 +88,7 @@ namespace UnityEngine
 
         static GameObject CopyHierarchy(GameObject src, Dictionary<Object, Object> map)
         {
-            var go = new GameObject(src.name, false) { tag = src.tag, layer = src.layer };
+            var go = new GameObject(src.name, false) { tag = src.tag, layer = src.layer, holdsAllChildren = src.holdsAllChildren };
             go.selfActive = src.activeSelf;
             map[src] = go;
             Transform st = src.transform;

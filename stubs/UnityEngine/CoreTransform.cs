@@ -64,7 +64,8 @@ namespace UnityEngine
             list.Insert(Mathf.Clamp(index, 0, list.Count), this);
         }
 
-        /// <summary>Finds a child by name or a/b/c path; a missing one is a blank placeholder created there.</summary>
+        /// <summary>Finds a child by name or a/b/c path; a missing one is a blank placeholder created there, or null under an
+        /// object marked as holding all its children.</summary>
         public Transform Find(string n)
         {
             Transform t = this;
@@ -73,6 +74,7 @@ namespace UnityEngine
                 Transform next = t.children.FirstOrDefault(c => c.name == part && c);
                 if (next == null)
                 {
+                    if (t.gameObject.holdsAllChildren) return null;
                     var go = new GameObject(part, false);
                     go.transform.SetParentRaw(t);
                     EngineLoop.LogPlaceholder("child " + go.Path());

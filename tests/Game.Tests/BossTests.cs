@@ -59,7 +59,7 @@ public class BossTests : GameTest
         BoardTests.ShowLoading(scene.Ready());
         scene.Start(0, null, 1f);
         FirstScene.Press("LoadingScreen.ContinueButtonClicked");
-        EngineLoop.RunSeconds(3.5f);
+        EngineLoop.RunSeconds(3.8f);
     }
 
     /// <summary>The player matches three boss pieces: MatchManager hands the boss kind's answer to the fight.</summary>

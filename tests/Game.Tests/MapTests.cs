@@ -135,15 +135,18 @@ public abstract class MapTest : GameTest
         Set(surface, "SelectionParticle", Child(package, "SelectionParticle", false));
         Set(surface, "SpaceShipPosition", new Vector3(0, 1, 0));
         Set(surface, "SpaceShipShadowPosition", new Vector3(0, 0.1f, 0));
+        Set(surface, "SpaceShipRotation", new Vector3(0, 90, 0));
     }
 
     // ---- a surface package: LevelCanvas/<level>/WorldLevelButton with the icon (child 0, "Image"), the played mark
     // (child 1) and the boss lock mark (child 2); the given level sits at the screen centre, the others 6 units apart.
+    // The canvas holds all the planet's levels, so it has no child for a level past them.
 
     static GameObject SurfacePackage(int first, int last, int levelAtCentre)
     {
         var root = new GameObject("Surface");
         GameObject canvas = Child(root, "LevelCanvas");
+        canvas.holdsAllChildren = true;
         for (int n = first; n <= last; n++)
         {
             GameObject level = Child(canvas, n.ToString());
@@ -364,6 +367,20 @@ public class PlanetSurfaceTests : MapTest
         Assert.True(Played("sfx_level_select"));
         Assert.Equal(1f, Button(3).localScale.x, 3);
         Assert.True(EngineLoop.RunUntil(() => Logged("RemotePackageManager: load 'Level_3'"), 3f));
+    }
+
+    [Fact]
+    public void APlanetsLastLevelCanBeTappedAndTheShipTakesTheSerializedRotation()
+    {
+        BootWithMapContent(surfaceLevelAtCentre: 12);
+        Save.HighestUnlockedLevel = 12;
+        GoTo("PlanetSurface");
+
+        Transform ship = Level(12).Find("ShipFugitoid");
+        Assert.True(ship.gameObject.activeInHierarchy);
+        Assert.Equal(90f, ship.localEulerAngles.y, 1);
+        Tap(Centre);
+        Assert.Equal(12, Screens.LastLevelSelected);
     }
 
     [Fact]

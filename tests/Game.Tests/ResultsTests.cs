@@ -207,6 +207,8 @@ public class ResultsTests : GameTest
         Fighting(5, (100, 5));
         save.HighestUnlockedLevel = 9; // a level already passed: its plays count as replays
         int replays = (int)save.CurrentLevelReplays[4];
+        const string laidOut = "PPKBHK\nKPBHKB\nBHKPBH\nHKBHKP\nKBHKPB\nBHKBHK"; // it has moves: no shuffle
+        scene.Layout(laidOut);
         FightEnds(false, 500);
         EngineLoop.RunSeconds(2);
 
@@ -220,6 +222,7 @@ public class ResultsTests : GameTest
         Assert.True(scene.Screen.activeSelf);
         Assert.Equal(2, MatchesStarted);
         Assert.Equal("Grunt0(Clone)", scene.Enemy.name);
+        Assert.Equal(laidOut, scene.Board());
         Assert.Equal(replays + 1, (int)save.CurrentLevelReplays[4]);
         Assert.Equal(replays + 1, (int)Saved["tutorial"]["allLevelReplays"][4]);
     }
