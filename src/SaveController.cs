@@ -441,6 +441,9 @@ public class SaveController : MonoBehaviour
             DateTime dailyTimePlayed = DateTime.FromBinary(long.Parse(isolatedObject["dailyTime"].ToString()));
             CheckForFreeZemulaks(lastTimePlayed, ref dailyTimePlayed);
             UpdateLocalNotifications(dailyTimePlayed);
+            isolatedObject["lastTime"] = DateTime.Now.ToBinary().ToString();
+            isolatedObject["dailyTime"] = dailyTimePlayed.ToBinary().ToString();
+            File.WriteAllText(savePath, isolatedObject.ToString());
         }
     }
 

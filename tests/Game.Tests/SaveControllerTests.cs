@@ -189,18 +189,20 @@ public class SaveControllerTests : GameTest
         popup.AddComponent<FreeZemulaksPopup>();
         Set(screens, "PlanetSurfaceScreen", surface);
         Set(screens, "FreeZemulaksPopup", popup);
-        EditSave(s => s["dailyTime"] = DaysAgo(2));
+        void Resume(string key, double days)
+        {
+            EngineLoop.SendApplicationPause(true);
+            if (key != null) EditSave(s => s[key] = DaysAgo(days)); // the time away
+            EngineLoop.SendApplicationPause(false);
+            EngineLoop.RunSeconds(0.5f);
+        }
 
-        EngineLoop.SendApplicationPause(true);
-        EngineLoop.SendApplicationPause(false);
-        EngineLoop.RunSeconds(0.5f);
+        Resume("dailyTime", 2);
         Assert.Equal(50, SaveController.Instance.FreeZemulaks);
         Assert.False(popup.activeSelf); // not over the title screen
 
         Set(screens, "currentScreen", surface);
-        EngineLoop.SendApplicationPause(true);
-        EngineLoop.SendApplicationPause(false);
-        EngineLoop.RunSeconds(0.5f);
+        Resume("dailyTime", 2);
         Assert.True(popup.activeSelf);
         Assert.Equal("50", popup.transform.Find("Canvas/Amount").GetComponent<TextMeshProUGUI>().text);
 
@@ -210,6 +212,14 @@ public class SaveControllerTests : GameTest
         Assert.False(popup.activeSelf);
         Assert.Equal(300, SaveController.Instance.Zemulaks);
         Assert.Equal(300, (int)JObject.Parse(SaveText)["zemulaks"]);
+        Assert.Equal(0, SaveController.Instance.FreeZemulaks);
+
+        // The resume writes both times back: the daily grant is paid once a day, days away once.
+        Resume(null, 0);
+        Assert.Equal(0, SaveController.Instance.FreeZemulaks);
+        Resume("lastTime", 8);
+        Assert.Equal(100, SaveController.Instance.FreeZemulaks);
+        Resume(null, 0);
         Assert.Equal(0, SaveController.Instance.FreeZemulaks);
     }
 
