@@ -200,7 +200,7 @@ public partial class FightManager : BaseManager
         supportTurtleAttacksIndex = 2;
         if (supportTurtleAnimator[0] != null)
         {
-            Destroy(supportTurtleAnimator[0]);
+            Destroy(supportTurtleAnimator[0].gameObject);
         }
         supportTurtleAnimator[0] = ((GameObject)Instantiate(supportTurtleOrder[supportTurtleAttacksIndex].GameplayPrefab)).GetComponent<Animator>();
         supportTurtleAnimator[0].transform.parent = supportPlayerHolder;

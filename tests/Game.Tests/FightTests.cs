@@ -418,6 +418,15 @@ public class FightTests : GameTest
         EngineLoop.RunSeconds(3f);
         Assert.Equal(0, helpers.childCount);
         Assert.False(scene.F<bool>("doingSupportAttack"));
+
+        // The next support match, and one more while its show runs, which restarts the show: no helper stays.
+        scene.PlayerEvents().PlayerFinishedAttack("Weapon");
+        scene.Match(GameplayManager.MatchType.SupportDon, 5);
+        EngineLoop.RunSeconds(1f);
+        scene.PlayerEvents().PlayerFinishedAttack("Weapon");
+        scene.Match(GameplayManager.MatchType.SupportDon, 5);
+        EngineLoop.RunSeconds(5f);
+        Assert.Equal(0, helpers.childCount);
     }
 }
 
