@@ -492,11 +492,6 @@ public class MatchManager : BaseManager
 				}
 			}
 
-			if (doingRaphSpecial == true)
-			{
-				doingRaphSpecial = false;
-			}
-
 			SaveController.Instance.TutorialMatch = true;
 			if (currentlySelected.GetID() > 5)
 			{
@@ -684,6 +679,11 @@ public class MatchManager : BaseManager
 						swapTile = selectedTiles[selectedTiles.Count - 1];
 					}
 				}
+			}
+
+			if (doingRaphSpecial == true)
+			{
+				doingRaphSpecial = false;
 			}
 
 			// A chain against an invincible boss with non-stacking tiles, or any chain during a

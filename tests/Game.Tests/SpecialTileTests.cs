@@ -59,6 +59,7 @@ public class TilePowerTests : GameTest
         EngineLoop.RunSeconds(0.2f);
         Assert.DoesNotContain('K', scene.Board());
         Assert.DoesNotContain('X', scene.Board());
+        Assert.DoesNotContain('W', scene.Board()); // a blast leaves no weapon tile
         EngineLoop.RunSeconds(1f);
         Assert.True(scene.Fight.GetFightHealth() < 1000f - 5 * kicks);
         Assert.True(Score(scene) >= 50);
