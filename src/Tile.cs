@@ -22,10 +22,10 @@ public class Tile : MonoBehaviour
 
 	public enum QueueType
 	{
-		None, // a plain piece, which does not stack: its chain deals nothing against an invincible boss
 		Attack,
 		Block,
-		Instant
+		Instant,
+		None // a plain piece, which does not stack: its chain deals nothing against an invincible boss
 	}
 	
 	public QueueType

@@ -113,7 +113,10 @@ public sealed class GameplayScene
         Path(Content.Find("DockParticlePrefab").gameObject, "Burst");
 
         foreach (string name in new[] { "Punch", "Kick", "Block", "Health" })
+        {
             Tiles[name] = Prefab(name, name == "Health" ? new HealthTileType { HealAmount = 10 } : null, 25);
+            Tiles[name].StackType = Tile.QueueType.None; // plain pieces do not stack
+        }
         Level = Asset("Level").AddComponent<LevelData>();
         Level.LevelNumber = levelNumber;
         Level.Tiles = Tiles.Values.ToArray();

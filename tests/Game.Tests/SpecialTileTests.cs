@@ -73,6 +73,7 @@ public class TilePowerTests : GameTest
         scene.Touch(3, 3, TouchPhase.Began);
         string rows = scene.Board().Replace("\n", "");
         Assert.Single(rows.Substring(0, 14).Distinct());
+        Assert.Contains(rows[0], "PKBH"); // a plain kind, not a special
         Assert.Equal("HKB.BK", rows.Substring(18, 6)); // the rest stays; the used special has left
         scene.Touch(3, 3, TouchPhase.Ended);
         EngineLoop.RunSeconds(1f);
