@@ -91,7 +91,7 @@ public partial class FightManager : BaseManager
 					}
 					text2 = "sfx_weapon_" + turtle.TurtleName.ToLower();
 				}
-				// Types after Charge are played with the "weapon" animation and also start the
+				// Types after Booyakasha are played with the "weapon" animation and also start the
 				// DoSupportAttack coroutine. Any running one is stopped first, so only one runs at
 				// a time. The string form of StartCoroutine is required for StopCoroutine by name
 				// to work.

@@ -1070,8 +1070,6 @@ public class GameplayManager : BaseManager {
 			fightManager.QueueAttack(matchType, 3, dmg);
 		    break;
 		case (BoardDocking.BoardDockingType.Health):
-			// This heal value is worked out but the raw multi is what gets passed on; the same
-			// applies to the block below.
 			dmg = (t.TileType as HealthTileType).HealAmount * 3 * multi;
 			fightManager.HealPlayer(dmg);
 		    break;

@@ -3,7 +3,7 @@ using TMPro;
 using DG.Tweening;
 
 /// <summary>
-/// Counts down on screen once enabled, spawns landing and blast effects, and passes its Damage to
+/// Counts down on screen once Init is called, spawns landing and blast effects, and passes its Damage to
 /// the fight logic when destroyed.
 /// </summary>
 public class Grenade : MonoBehaviour {

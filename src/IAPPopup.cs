@@ -2,8 +2,8 @@ using UnityEngine;
 using TMPro;
 
 /// <summary>
-/// Store popup selling the three Zemulak packs through Google billing. A purchase is credited by
-/// SaveController when the store reports it.
+/// Store popup selling the three Zemulak packs through Google billing. Nothing listens for the billing
+/// plugin's purchase; only Upsight's purchase event credits Zemulaks (SaveController.MadePurchase).
 /// </summary>
 public class IAPPopup : BasePopup
 {
