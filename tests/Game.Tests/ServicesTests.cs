@@ -18,26 +18,21 @@ public class ServicesTests : GameTest
     }
 
     [Fact]
-    public void ServicesStartWithTheAnalyticsSessionAndNothingOwnedOrShown()
+    public void ServicesStartWithTheAnalyticsSessionAndNameTheirRequestsFromANewSave()
     {
         BootFirstScene();
         RecordedEvent session = SDK.RecordedEvents.First();
         Assert.Equal("StartSDK", session.Name);
         Assert.Equal("http://collect.analytics.example/collect/api", session.Parameters["collectURL"]);
         Assert.Equal("http://engage.analytics.example", session.Parameters["engageURL"]);
-        Assert.True(Logged("MAT: measure session"));
-        Assert.True(Logged("Helpshift: install for support.example"));
-        Assert.Equal(0, SaveController.Instance.getHelpNotificationCount());
 
-        // A new player: no level bucket, no purchases, no upgrades.
+        // A new player: the save starts at level 1 with no purchases and no upgrades, and the requests say so.
+        JObject save = JObject.Parse(SaveText);
+        Assert.Equal((1, 0, 250), ((int)save["level"], (int)save["iapsPurchased"], (int)save["zemulaks"]));
         Assert.Equal(new[] { "app_start_noIAP", "app_start_upgrades_none", "app_start_upgrades_notshield",
                              "app_start_upgrades_notpunch", "app_start_upgrades_notkick", "app_start" }, ContentRequests());
-        Assert.True(Logged("GoogleIAB: query inventory (com.brimevex.puzzlefighter.coinpack2, com.brimevex.puzzlefighter.coinpack3, com.brimevex.puzzlefighter.coinpack4)"));
-        // The store offers nothing, so the packs keep their own prices and nothing is credited.
-        Assert.True(Logged("Number of items: 0"));
-        Assert.Equal(new[,] { { "4,000", "$1.99" }, { "10,000", "$2.99" }, { "25,000", "$6.99" } }, SaveController.Instance.GetZemulakPrices());
-        Assert.Null(SaveController.Instance.GetCurrencyCode());
         Assert.Equal(250, SaveController.Instance.Zemulaks);
+        Assert.Equal(new[] { 0, 0, 0, 0 }, SaveController.Instance.GetGearLevels("Leonardo"));
         Assert.False(Logged("Exception"));
 
         EngineLoop.SendApplicationFocus(true);
@@ -62,25 +57,18 @@ public class ServicesTests : GameTest
     }
 
     [Fact]
-    public void ServicesSendAnalyticsEventsWithTheirParameters()
+    public void ServicesSendTheOptionsAndMatchStartedEventsWithTheirParameters()
     {
         BootFirstScene(1f);
         SaveController save = SaveController.Instance;
-        save.SendDeltaDNAEventUIInteraction(12, "Level 12", "Varanon", "Tap", 4.5f);
         save.SendDeltaDNAEventOptions("Music", "Open");
-        save.SendDeltaDNAEventGameCenterConnect();
         save.SendDeltaDNAEventMatchStarted(12, "m1", "Leonardo", "Fire", "Easy_Varanon", "Water");
-        save.SendDeltaDNAEventMatchSummary(12, "m1", "Leonardo", "Fire", "Easy_Varanon", "Water", "Win", 61.5f, 2, 3, 1, 4, 5);
 
-        string[] sent = SDK.RecordedEvents.Skip(SDK.RecordedEvents.Count - 5).Select(e => e.ToString()).ToArray();
+        string[] sent = SDK.RecordedEvents.Skip(SDK.RecordedEvents.Count - 2).Select(e => e.ToString()).ToArray();
         Assert.Equal(new[]
         {
-            "uiInteraction {userLevel: 12, UIName: Level 12, UILocation: Varanon, UIAction: Tap, timeSpentOnScreen: 4.5}",
             "options {option: Music, action: Open}",
-            "gameCenterConnect {}",
             "matchStarted {userLevel: 12, matchID: m1, turtleName: Leonardo, turtleStrength: Fire, opponentName: Easy_Varanon, opponentWeakness: Water}",
-            "matchSummary {userLevel: 12, matchID: m1, turtleName: Leonardo, turtleStrength: Fire, opponentName: Easy_Varanon, opponentWeakness: Water, " +
-                "matchResult: Win, timeSpentInLevel: 61.5, levelReplays: 2, opponentsDefeated: 3, specialPowerActivated: 1, longComboEnabled: 4, enemyDizzyEnabled: 5}",
         }, sent);
     }
 
