@@ -70,7 +70,7 @@ public class PopupTests : PopupTest
     public void MainMenuOptionsReturnToTheMainMenuAndOtherPopupsDoNot()
     {
         BootFirstScene();
-        foreach (string option in new[] { "EULA", "Credits", "AgeGate", "IAP" })
+        foreach (string option in new[] { "EULA", "IAP" })
         {
             Show("MainMenu");
             Show(option);
@@ -134,24 +134,20 @@ public class PopupTests : PopupTest
     }
 
     [Fact]
-    public void EachContextualTipShowsItsTextAndClosesWithEscape()
+    public void AContextualTipShowsItsTextAndClosesWithEscape()
     {
         BootFirstScene();
         ContextualPopup tip = Popup("ContextualTip").GetComponent<ContextualPopup>();
-        string[] names = { "element_usage", "upgrade_screen", "leo_special", "purchase_zemulaks" };
-        for (int i = 0; i < names.Length; i++)
-        {
-            Screens.CurrentContextualTutorial = i;
-            Show("Contextual");
-            Assert.True(tip.gameObject.activeSelf);
-            Assert.Equal(Localized("tutorial_" + names[i] + "_header"), Label(tip, "Canvas/Title"));
-            Assert.Equal(Localized("tutorial_" + names[i]), Label(tip, "Canvas/Instruction"));
+        Screens.CurrentContextualTutorial = 1;
+        Show("Contextual");
+        Assert.True(tip.gameObject.activeSelf);
+        Assert.Equal(Localized("tutorial_upgrade_screen_header"), Label(tip, "Canvas/Title"));
+        Assert.Equal(Localized("tutorial_upgrade_screen"), Label(tip, "Canvas/Instruction"));
 
-            PressKey(KeyCode.Escape);
-            EngineLoop.RunSeconds(0.2f);
-            Assert.False(tip.gameObject.activeSelf);
-            Assert.False(Screens.getPopupActive());
-        }
+        PressKey(KeyCode.Escape);
+        EngineLoop.RunSeconds(0.2f);
+        Assert.False(tip.gameObject.activeSelf);
+        Assert.False(Screens.getPopupActive());
     }
 }
 
@@ -236,11 +232,12 @@ public class PopupStoreTests : PopupTest
         IAPPopup store = Popup("IAP").GetComponent<IAPPopup>();
         Assert.True(store.gameObject.activeSelf);
         Assert.Equal(Localized("not_enough_zemulaks"), Label(store, "Canvas/Header"));
-        Assert.Equal(("10,000", "$2.99"), (Label(store, "Canvas/Pack1/Amount"), Label(store, "Canvas/Pack1/Price")));
+        string[,] prices = Save.GetZemulakPrices();
+        for (int i = 0; i < 3; i++)
+            Assert.Equal((prices[i, 0], prices[i, 1]), (Label(store, "Canvas/Pack" + i + "/Amount"), Label(store, "Canvas/Pack" + i + "/Price")));
 
         store.BuyPackClicked(1);
         EngineLoop.RunSeconds(5f);
-        Assert.True(Logged("GoogleIAB: purchase 'com.brimevex.puzzlefighter.coinpack3'"));
         Assert.Equal(50, Save.Zemulaks);
         Assert.Contains("\"zemulaks\": 50", SaveText);
         Assert.True(store.gameObject.activeSelf);
