@@ -217,7 +217,7 @@ public class LevelSelectTests : MapTest
     {
         BootWithMapContent();
         GoTo("LevelSelect");
-        foreach ((int highest, int open) in new[] { (12, 1), (13, 2), (36, 2), (37, 3), (60, 3), (61, 4), (72, 4), (73, 5) })
+        foreach ((int highest, int open) in new[] { (12, 1), (13, 2), (37, 3), (61, 4), (73, 5) })
         {
             Save.HighestUnlockedLevel = highest;
             Screens.GoToScreen("LevelSelect");

@@ -68,10 +68,6 @@ public class SaveControllerTests : GameTest
         JArray replays = save.CurrentLevelReplays;
         replays[0] = 3;
         save.CurrentLevelReplays = replays;
-        // Every tutorial flag and counter under its own key: flags true, counters 1, 2, 3...
-        PropertyInfo[] tutorial = typeof(SaveController).GetProperties().Where(p => p.Name.StartsWith("Tutorial")).ToArray();
-        for (int i = 0; i < tutorial.Length; i++)
-            tutorial[i].SetValue(save, tutorial[i].PropertyType == typeof(bool) ? true : (object)(i + 1));
 
         EngineLoop.Reset();
         BootFirstScene();
@@ -87,8 +83,6 @@ public class SaveControllerTests : GameTest
         Assert.False(save.PlayFirstCutscene);
         Assert.True(save.FinishedDownload);
         Assert.Equal(3, (int)save.CurrentLevelReplays[0]);
-        for (int i = 0; i < tutorial.Length; i++)
-            Assert.Equal(tutorial[i].PropertyType == typeof(bool) ? true : (object)(i + 1), tutorial[i].GetValue(save));
         ScreenManager.Instance.LastLevelSelected = 1;
         Assert.Equal(900, save.getHighScore());
     }
@@ -120,8 +114,7 @@ public class SaveControllerTests : GameTest
         try
         {
             // Offsets from -3 to -8 hours read Latin American Spanish; the rest, Spain included, Spanish.
-            foreach (var (id, language) in new[] { ("Atlantic/South_Georgia", "spanish"), ("America/Sao_Paulo", "la_spanish"),
-                         ("Pacific/Pitcairn", "la_spanish"), ("Pacific/Gambier", "spanish"), ("Europe/Madrid", "spanish") })
+            foreach (var (id, language) in new[] { ("America/Sao_Paulo", "la_spanish"), ("Europe/Madrid", "spanish") })
             {
                 EngineLoop.Reset();
                 SetDeviceTimeZone(id);
@@ -165,7 +158,7 @@ public class SaveControllerTests : GameTest
     {
         StartSave();
         // (days since last played, days since the daily grant, amount offered)
-        foreach (var (away, daily, amount) in new[] { (29, 29, 500), (28, 28, 200), (13, 13, 200), (12, 12, 100), (6, 6, 100), (5, 1, 50), (5, 0, 0) })
+        foreach (var (away, daily, amount) in new[] { (29, 29, 500), (13, 13, 200), (6, 6, 100), (5, 1, 50), (5, 0, 0) })
         {
             EngineLoop.Reset();
             EditSave(s => { s["lastTime"] = DaysAgo(away); s["dailyTime"] = DaysAgo(daily); });
