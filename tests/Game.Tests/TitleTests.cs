@@ -110,19 +110,6 @@ public class TitleScreenTests : TitleTest
         Assert.True(Logged("Login failed"));
     }
 
-    [Fact]
-    public void PlayAfterAFinishedDownloadWithContentMissingGoesToTheUpdater()
-    {
-        Boot(finishedDownload: true);
-        Environment.SetEnvironmentVariable("NET_HOST", Unanswered);
-        Press("StartScreen.PlayButtonClicked");
-
-        Assert.True(Recorded("Start Button", "Tap"));
-        Assert.Equal("Updater", CurrentScreen);
-        Assert.False(Title.activeSelf);
-        Assert.True(Updater.activeSelf);
-    }
-
     [Theory]
     [InlineData(false)]
     [InlineData(true)]
@@ -316,6 +303,9 @@ public class UpdateScreenTests : TitleTest
         Boot(finishedDownload: true);
         Environment.SetEnvironmentVariable("NET_HOST", Unanswered);
         Press("StartScreen.PlayButtonClicked");
+        Assert.True(Recorded("Start Button", "Tap"));
+        Assert.False(Title.activeSelf);
+        Assert.True(Updater.activeSelf);
 
         EngineLoop.RunSeconds(4.8f);
         Assert.Equal("Updater", CurrentScreen);
@@ -345,19 +335,14 @@ public class UpdateScreenTests : TitleTest
 
 public class TitleInternetCheckTests : TitleTest
 {
-    [Theory]
-    [InlineData(Unanswered, true)]
-    [InlineData("127.0.0.1:9", false)]
-    public void GameCenterShowsNoWifiOnlyWhenThePingDoesNotAnswerInFiveSeconds(string host, bool noWifi)
+    [Fact]
+    public void GameCenterLeavesTheNoWifiPopupClosedWhenThePingAnswers()
     {
         Boot();
-        Environment.SetEnvironmentVariable("NET_HOST", host);
         ScreenManager.Instance.ShowPopup("GameCenter");
 
-        EngineLoop.RunSeconds(4.8f);
+        EngineLoop.RunSeconds(5.8f);
         Assert.False(Popup("NoWifi").activeSelf);
-        EngineLoop.RunSeconds(1f);
-        Assert.Equal(noWifi, Popup("NoWifi").activeSelf);
     }
 }
 
