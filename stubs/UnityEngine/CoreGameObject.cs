@@ -15,7 +15,6 @@ namespace UnityEngine
 
         public GameObject() : this("New Game Object") { }
         public GameObject(string name) : this(name, true) { }
-        public GameObject(string name, params Type[] components) : this(name, true) { foreach (Type t in components) AddComponent(t); }
 
         internal GameObject(string name, bool activate)
         {
@@ -90,14 +89,7 @@ namespace UnityEngine
             }
             return null;
         }
-        public Component GetComponent(string type) => components.FirstOrDefault(c => c.GetType().Name == type && c);
-
-        public T[] GetComponents<T>() => components.Where(c => c is T && c).Cast<T>().ToArray();
-        public Component[] GetComponents(Type type) => components.Where(c => type.IsInstanceOfType(c) && c).ToArray();
-
         public T GetComponentInChildren<T>() => (T)(object)GetComponentInChildren(typeof(T), false);
-        public T GetComponentInChildren<T>(bool includeInactive) => (T)(object)GetComponentInChildren(typeof(T), includeInactive);
-        public Component GetComponentInChildren(Type type) => GetComponentInChildren(type, false);
         public Component GetComponentInChildren(Type type, bool includeInactive)
         {
             Component found = FindInChildren(type, includeInactive);
@@ -138,29 +130,9 @@ namespace UnityEngine
             foreach (Transform child in transformComponent.children) child.gameObject.CollectInChildren(type, includeInactive, list);
         }
 
-        public T GetComponentInParent<T>() => (T)(object)GetComponentInParent(typeof(T));
-        public Component GetComponentInParent(Type type)
-        {
-            for (Transform t = transformComponent; t != null; t = t.parent)
-                foreach (Component c in t.gameObject.components)
-                    if (type.IsInstanceOfType(c) && c) return c;
-            return null;
-        }
-
-        public T[] GetComponentsInParent<T>() => GetComponentsInParent<T>(false);
-        public T[] GetComponentsInParent<T>(bool includeInactive)
-        {
-            var list = new List<T>();
-            for (Transform t = transformComponent; t != null; t = t.parent)
-                list.AddRange(t.gameObject.components.Where(c => c is T && c).Cast<T>());
-            return list.ToArray();
-        }
-
         public bool CompareTag(string tag) => this.tag == tag;
 
         public void SendMessage(string methodName) => SendMessage(methodName, null, SendMessageOptions.RequireReceiver);
-        public void SendMessage(string methodName, object value) => SendMessage(methodName, value, SendMessageOptions.RequireReceiver);
-        public void SendMessage(string methodName, SendMessageOptions options) => SendMessage(methodName, null, options);
         public void SendMessage(string methodName, object value, SendMessageOptions options)
         {
             bool received = false;
@@ -178,14 +150,6 @@ namespace UnityEngine
                     if (c is MonoBehaviour mb && mb) received |= mb.CallByName(methodName, value);
             if (!received && options == SendMessageOptions.RequireReceiver)
                 Debug.LogError("SendMessage " + methodName + " has no receiver!");
-        }
-
-        public void SendMessageUpwards(string methodName, SendMessageOptions options) => SendMessageUpwards(methodName, null, options);
-
-        public void BroadcastMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-        {
-            foreach (MonoBehaviour mb in GetComponentsInChildren<MonoBehaviour>())
-                mb.CallByName(methodName, value);
         }
 
         internal string Path() => transformComponent.parent == null ? name : transformComponent.parent.gameObject.Path() + "/" + name;
@@ -247,23 +211,11 @@ namespace UnityEngine
         public bool active { get => owner.active; set => owner.SetActive(value); }
 
         public T GetComponent<T>() => owner.GetComponent<T>();
-        public Component GetComponent(Type type) => owner.GetComponent(type);
-        public Component GetComponent(string type) => owner.GetComponent(type);
-        public T[] GetComponents<T>() => owner.GetComponents<T>();
         public T GetComponentInChildren<T>() => owner.GetComponentInChildren<T>();
-        public T GetComponentInChildren<T>(bool includeInactive) => owner.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>() => owner.GetComponentsInChildren<T>();
-        public T[] GetComponentsInChildren<T>(bool includeInactive) => owner.GetComponentsInChildren<T>(includeInactive);
-        public T GetComponentInParent<T>() => owner.GetComponentInParent<T>();
-        public T[] GetComponentsInParent<T>() => owner.GetComponentsInParent<T>();
         public bool CompareTag(string tag) => owner.CompareTag(tag);
         public void SendMessage(string methodName) => owner.SendMessage(methodName);
-        public void SendMessage(string methodName, object value) => owner.SendMessage(methodName, value);
-        public void SendMessage(string methodName, SendMessageOptions options) => owner.SendMessage(methodName, options);
-        public void SendMessage(string methodName, object value, SendMessageOptions options) => owner.SendMessage(methodName, value, options);
         public void SendMessageUpwards(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) => owner.SendMessageUpwards(methodName, value, options);
-        public void SendMessageUpwards(string methodName, SendMessageOptions options) => owner.SendMessageUpwards(methodName, options);
-        public void BroadcastMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) => owner.BroadcastMessage(methodName, value, options);
 
         internal virtual void BecameActive() { }
         internal virtual void BecameInactive() { }

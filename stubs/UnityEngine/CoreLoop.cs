@@ -18,14 +18,6 @@ namespace UnityEngine
         internal static event Action FrameEnded;
         internal static event Action ResetDone;
 
-        internal sealed class Invocation
-        {
-            internal readonly string method;
-            internal float at;
-            internal readonly float repeat;
-            internal Invocation(string method, float at, float repeat) { this.method = method; this.at = at; this.repeat = repeat; }
-        }
-
         internal static void Register(GameObject go) => objects.Add(go);
         internal static List<GameObject> AllGameObjects() => objects.Where(o => !o.destroyed).ToList();
         internal static void Track(AsyncOperation op) => operations.Add(op);
@@ -71,7 +63,7 @@ namespace UnityEngine
             foreach (Transform child in go.transform.children.ToArray()) DestroyTree(child.gameObject);
             foreach (Component c in go.components.ToArray())
             {
-                if (c is MonoBehaviour mb) { mb.StopAllCoroutines(); mb.invokes.Clear(); if (mb.awoken) mb.Message("OnDestroy"); }
+                if (c is MonoBehaviour mb) { mb.StopAllCoroutines(); if (mb.awoken) mb.Message("OnDestroy"); }
                 c.destroyed = true;
             }
             go.destroyed = true;
@@ -97,9 +89,6 @@ namespace UnityEngine
                 if (!b.started && b && b.isActiveAndEnabled) { b.started = true; b.Message("Start"); }
             foreach (MonoBehaviour b in Behaviours())
                 if (b.started && b && b.isActiveAndEnabled) b.Message("Update");
-            foreach (GameObject go in AllGameObjects())
-                foreach (MonoBehaviour b in go.components.OfType<MonoBehaviour>().ToArray())
-                    RunInvokes(b);
             RunCoroutines(false);
             foreach (MonoBehaviour b in Behaviours())
                 if (b.started && b && b.isActiveAndEnabled) b.Message("LateUpdate");
@@ -111,16 +100,6 @@ namespace UnityEngine
             foreach (var d in destroyQueue.ToArray())
                 if (d.at <= Time.time) { destroyQueue.Remove(d); if (!d.obj.destroyed) DestroyNow(d.obj); }
             FrameEnded?.Invoke();
-        }
-
-        static void RunInvokes(MonoBehaviour b)
-        {
-            foreach (Invocation i in b.invokes.ToArray())
-            {
-                if (!b || i.at > Time.time || !b.invokes.Contains(i)) continue;
-                if (i.repeat > 0) i.at += i.repeat; else b.invokes.Remove(i);
-                b.CallByName(i.method, null);
-            }
         }
 
         static void RunCoroutines(bool endOfFrame)
@@ -169,24 +148,18 @@ namespace UnityEngine
         public static float timeScale { get; set; } = 1f;
         public static float time { get; private set; }
         public static float deltaTime { get; private set; }
-        public static float unscaledTime { get; private set; }
-        public static float unscaledDeltaTime { get; private set; }
-        public static float realtimeSinceStartup { get; private set; }
         public static int frameCount { get; private set; }
 
         internal static void Advance()
         {
-            unscaledDeltaTime = EngineLoop.FrameTime;
             deltaTime = EngineLoop.FrameTime * timeScale;
             time += deltaTime;
-            unscaledTime += unscaledDeltaTime;
-            realtimeSinceStartup += unscaledDeltaTime;
             frameCount++;
         }
 
         internal static void ResetClock()
         {
-            timeScale = 1f; time = 0; deltaTime = 0; unscaledTime = 0; unscaledDeltaTime = 0; realtimeSinceStartup = 0; frameCount = 0;
+            timeScale = 1f; time = 0; deltaTime = 0; frameCount = 0;
         }
     }
 
@@ -203,11 +176,8 @@ namespace UnityEngine
         }
 
         public static void Log(object message) => Write("", message);
-        public static void Log(object message, Object context) => Write("", message);
         public static void LogWarning(object message) => Write("Warning: ", message);
-        public static void LogWarning(object message, Object context) => Write("Warning: ", message);
         public static void LogError(object message) => Write("Error: ", message);
-        public static void LogError(object message, Object context) => Write("Error: ", message);
         public static void LogException(Exception exception) => Write("Exception: ", exception);
     }
 }

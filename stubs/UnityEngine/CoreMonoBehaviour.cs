@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (UnityEngine): script components, their messages, coroutines and invokes.
+// Stand-in for the Unity engine (UnityEngine): script components, their messages and coroutines.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -23,38 +23,13 @@ namespace UnityEngine
         public WaitForSeconds(float seconds) { this.seconds = seconds; }
     }
 
-    public class WaitForSecondsRealtime : CustomYieldInstruction
-    {
-        readonly float until;
-        public WaitForSecondsRealtime(float time) { until = Time.realtimeSinceStartup + time; }
-        public override bool keepWaiting => Time.realtimeSinceStartup < until;
-    }
-
     public sealed class WaitForEndOfFrame : YieldInstruction { }
-    public sealed class WaitForFixedUpdate : YieldInstruction { }
-
-    public sealed class WaitUntil : CustomYieldInstruction
-    {
-        readonly Func<bool> predicate;
-        public WaitUntil(Func<bool> predicate) { this.predicate = predicate; }
-        public override bool keepWaiting => !predicate();
-    }
-
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        readonly Func<bool> predicate;
-        public WaitWhile(Func<bool> predicate) { this.predicate = predicate; }
-        public override bool keepWaiting => predicate();
-    }
 
     public class AsyncOperation : YieldInstruction
     {
         public bool isDone { get; protected internal set; }
-        public float progress { get; protected internal set; }
-        public int priority { get; set; }
         internal int doneAtFrame = -1;
-        public event Action<AsyncOperation> completed;
-        protected internal void Finish() { progress = 1; isDone = true; completed?.Invoke(this); }
+        protected internal void Finish() { isDone = true; }
         /// <summary>An operation that is done on the next frame.</summary>
         internal static AsyncOperation DoneNextFrame() { var op = new AsyncOperation { doneAtFrame = Time.frameCount + 1 }; EngineLoop.Track(op); return op; }
     }
@@ -63,7 +38,6 @@ namespace UnityEngine
     {
         internal readonly MonoBehaviour owner;
         internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
-        internal readonly IEnumerator root;
         internal readonly string methodName;
         internal object waitingOn;
         internal float resumeAt;
@@ -72,7 +46,6 @@ namespace UnityEngine
         internal Coroutine(MonoBehaviour owner, IEnumerator routine, string methodName)
         {
             this.owner = owner;
-            root = routine;
             this.methodName = methodName;
             stack.Push(routine);
         }
@@ -117,7 +90,6 @@ namespace UnityEngine
     {
         internal bool started;
         internal readonly List<Coroutine> coroutines = new List<Coroutine>();
-        internal readonly List<EngineLoop.Invocation> invokes = new List<EngineLoop.Invocation>();
 
 
         internal bool CallByName(string methodName, object arg)
@@ -198,13 +170,8 @@ namespace UnityEngine
         }
 
         public void StopCoroutine(string methodName) { foreach (Coroutine c in coroutines.Where(c => c.methodName == methodName).ToList()) Stop(c); }
-        public void StopCoroutine(IEnumerator routine) { foreach (Coroutine c in coroutines.Where(c => c.root == routine).ToList()) Stop(c); }
-        public void StopCoroutine(Coroutine routine) { if (routine != null) Stop(routine); }
         public void StopAllCoroutines() { foreach (Coroutine c in coroutines.ToList()) Stop(c); }
 
         void Stop(Coroutine c) { c.done = true; coroutines.Remove(c); }
-
-        public void Invoke(string methodName, float time) => invokes.Add(new EngineLoop.Invocation(methodName, Time.time + time, -1));
-
     }
 }
