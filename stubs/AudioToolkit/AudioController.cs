@@ -22,7 +22,6 @@ public class SingletonMonoBehaviour<T> : MonoBehaviour where T : MonoBehaviour
 
 public class AudioCategory
 {
-    public string Name;
     public float Volume = 1f;
 }
 
@@ -31,7 +30,6 @@ public class AudioObject : MonoBehaviour
 {
     public string audioID;
     public string category;
-    public float volume = 1f;
     public float pitch = 1f;
     public float clipLength;
     internal bool isMusic, paused;
@@ -72,7 +70,6 @@ public class AudioController : SingletonMonoBehaviour<AudioController>
         a.transform.SetParent(transform, false);
         a.audioID = audioID;
         a.category = category;
-        a.volume = volume;
         a.isMusic = isMusic;
         a.startFrame = Time.frameCount;
         a.endTime = Time.time + delay + a.clipLength;
@@ -146,7 +143,7 @@ public class AudioController : SingletonMonoBehaviour<AudioController>
     public static void SetCategoryVolume(string name, float volume)
     {
         AudioController d = Device;
-        if (!d.categories.TryGetValue(name, out AudioCategory c)) d.categories[name] = c = new AudioCategory { Name = name };
+        if (!d.categories.TryGetValue(name, out AudioCategory c)) d.categories[name] = c = new AudioCategory();
         c.Volume = volume;
         Debug.Log("AudioController: category '" + name + "' volume " + volume);
     }

@@ -46,7 +46,7 @@ namespace DG.Tweening
         {
             if (runner == null)
             {
-                var go = new GameObject("[DOTween]") { hideFlags = HideFlags.HideAndDontSave };
+                var go = new GameObject("[DOTween]");
                 UnityEngine.Object.DontDestroyOnLoad(go);
                 runner = go.AddComponent<DOTweenRunner>();
             }
@@ -59,15 +59,6 @@ namespace DG.Tweening
             int n = 0;
             foreach (Tween t in Alive())
                 if (t.target != null && ReferenceEquals(t.target, targetOrId)) { t.Kill(complete); n++; }
-            return n;
-        }
-
-        /// <summary>Kills every tween.</summary>
-        public static int KillAll(bool complete = false)
-        {
-            int n = 0;
-            foreach (Tween t in Alive()) { t.Kill(complete); n++; }
-            tweens.Clear();
             return n;
         }
 

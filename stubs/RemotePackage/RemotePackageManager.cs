@@ -47,7 +47,7 @@ public static class RemotePackageManager
     {
         if (runner == null)
         {
-            var go = new GameObject("[RemotePackageManager]") { hideFlags = HideFlags.HideAndDontSave };
+            var go = new GameObject("[RemotePackageManager]");
             Object.DontDestroyOnLoad(go);
             runner = go.AddComponent<RemotePackageRunner>();
         }

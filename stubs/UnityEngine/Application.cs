@@ -73,7 +73,6 @@ namespace UnityEngine
             this.data = data;
         }
 
-        public byte[] bytes => data;
         public string text => new UTF8Encoding(false).GetString(data).TrimStart('\uFEFF');
     }
 

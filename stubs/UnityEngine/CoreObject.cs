@@ -16,7 +16,6 @@ namespace UnityEngine
         readonly int instanceId = ++nextId;
 
         public virtual string name { get => objectName; set => objectName = value; }
-        public HideFlags hideFlags { get; set; }
 
         internal bool IsAlive => !destroyed;
         internal static void DestroyAllButDontDestroyOnLoad() => EngineLoop.DestroySceneObjects();
@@ -58,10 +57,6 @@ namespace UnityEngine
         }
 
         public static T Instantiate<T>(T original) where T : Object => (T)Copy(original, null, false, null, null);
-        public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Copy(original, parent, false, null, null);
-        public static T Instantiate<T>(T original, Transform parent, bool instantiateInWorldSpace) where T : Object => (T)Copy(original, parent, instantiateInWorldSpace, null, null);
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => (T)Copy(original, null, false, position, rotation);
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object => (T)Copy(original, parent, false, position, rotation);
 
         static Object Copy(Object original, Transform parent, bool worldStays, Vector3? position, Quaternion? rotation)
         {

@@ -13,8 +13,6 @@ namespace UnityEngine
     {
         public Collider collider { get; internal set; }
         public Transform transform => collider != null ? collider.transform : null;
-        public Vector3 point { get; internal set; }
-        public float distance { get; internal set; }
     }
 
     // Bounds are axis-aligned, from the transform's world position and lossy scale (rotation is not applied).
@@ -95,7 +93,7 @@ namespace UnityEngine
                 float t = c.Intersect(ray);
                 if (t < 0 || t > maxDistance || t >= best) continue;
                 best = t;
-                hitInfo = new RaycastHit { collider = c, point = ray.origin + ray.direction * t, distance = t };
+                hitInfo = new RaycastHit { collider = c };
             }
             return hitInfo.collider != null;
         }
