@@ -1,6 +1,8 @@
 // Stand-in for the remote content package library (RemotePackageManager, [PackageSelector], namespace UnityRemotePackage).
-// Packages are art and absent: loading one reports progress 0.5 and then 1 over the next two frames, marks it downloaded
-// and loaded, and hands over a blank GameObject named after the package (or a copy of the content the host provided).
+// Packages are art and absent: a download (a load that reports its progress, of a package not downloaded yet) runs its
+// progress from 0 to 1 over downloadSeconds of game time; every other load reports 0.5 and then 1 over the next two
+// frames. A loaded package is marked downloaded and hands over a blank GameObject named after it (or a copy of the
+// content the host provided).
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -18,6 +20,9 @@ public static class RemotePackageManager
     static readonly List<PackageRequest> pending = new List<PackageRequest>();
     static readonly Dictionary<string, GameObject> provided = new Dictionary<string, GameObject>();
     static RemotePackageRunner runner;
+
+    /// <summary>Seconds of game time a download takes.</summary>
+    public static float downloadSeconds = 6f;
 
     // A reset of the engine forgets every package and request.
     static RemotePackageManager()
@@ -98,7 +103,9 @@ namespace UnityRemotePackage
     public class PackageRequest
     {
         internal readonly string packageName;
+        readonly float started = Time.time;
         int frames;
+        bool download;
         readonly List<Action<float, bool>> progress = new List<Action<float, bool>>();
         readonly List<Action> onLoaded = new List<Action>();
 
@@ -155,8 +162,8 @@ namespace UnityRemotePackage
         // One step a frame; true when the package is loaded.
         internal bool Step()
         {
-            frames++;
-            float p = frames >= 2 ? 1f : 0.5f;
+            if (++frames == 1) download = progress.Count > 0 && !RemotePackageManager.CheckIfFileIsDownloaded(packageName);
+            float p = download ? Mathf.Min(1f, (Time.time - started) / RemotePackageManager.downloadSeconds) : frames >= 2 ? 1f : 0.5f;
             foreach (Action<float, bool> cb in progress) Call(() => cb(p, false));
             return p == 1f;
         }

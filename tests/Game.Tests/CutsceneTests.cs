@@ -44,12 +44,14 @@ public class CutsceneTests : SelectTest
         BootFirstScene();
         ProvideMenu();
         Set(Save, "firstCutScene", CutscenePrefab("FirstCutscene", new[] { "leo:intro_a" }, new[] { "raph:intro_b", "leo:intro_c" }));
-        // The content the downloader fetched on an earlier run is loaded.
-        foreach (string bundle in Save.BundleNames) RemotePackageManager.Load(bundle);
-        EngineLoop.RunFrames(3);
+        using var server = TitleTest.Cdn();
 
+        // A first run downloads the content; the purchase notice it opens is closed while the download runs.
         Object.FindObjectOfType<StartScreen>().PlayButtonClicked();
-        EngineLoop.RunSeconds(2.5f);
+        EngineLoop.RunSeconds(2f);
+        Screens.ClosePopup();
+        Assert.True(EngineLoop.RunUntil(() => Screen != null, 15f));
+        EngineLoop.RunSeconds(1f);
         CutsceneScreen screen = Screen;
         Assert.NotNull(screen.transform.Find("FirstCutscene(Clone)"));
         Assert.True(Voiced("intro_a"));

@@ -18,7 +18,7 @@ public abstract class TitleTest : GameTest
     protected const string Unanswered = "0.0.0.1:9";
 
     /// <summary>A content server on a free local port serving the files under root; NET_HOST points at it.</summary>
-    protected sealed class ContentServer : IDisposable
+    internal sealed class ContentServer : IDisposable
     {
         readonly HttpListener listener = new HttpListener();
 
@@ -52,7 +52,7 @@ public abstract class TitleTest : GameTest
         }
     }
 
-    protected static ContentServer Cdn() => new ContentServer(Path.Combine(AppContext.BaseDirectory, "cdn"));
+    internal static ContentServer Cdn() => new ContentServer(Path.Combine(AppContext.BaseDirectory, "cdn"));
 
     protected static object ScreenManagerField(string name) =>
         typeof(ScreenManager).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(ScreenManager.Instance);
@@ -193,9 +193,10 @@ public class DownloadScreenTests : TitleTest
         {
             if (shown.LastOrDefault() != Percentage) shown.Add(Percentage);
             return Percentage == "100%";
-        }, 5f));
+        }, 15f));
 
-        Assert.Equal(new[] { "0%", "25%", "49%", "50%", "75%", "99%", "100%" }, shown);
+        // Every step in order: a package's progress stops at 49 % above its start, then the bar snaps to 50 % a package.
+        Assert.Equal(Enumerable.Range(0, 101).Select(n => n + "%"), shown);
         Assert.Equal(1f, Downloader.transform.Find("Canvas/LoadingBarFill").GetComponent<Image>().fillAmount);
         Assert.True(RemotePackageManager.IsLoaded("Master0") && RemotePackageManager.IsLoaded("Master1"));
         Assert.True(Popup("IAPNotification").activeSelf);
@@ -218,7 +219,7 @@ public class DownloadScreenTests : TitleTest
         using var server = Cdn();
         Downloader.GetComponent<DownloadScreen>().HandleGenericConfirmButton();
         Assert.False(Message.activeSelf);
-        Assert.True(EngineLoop.RunUntil(() => Percentage == "100%", 5f));
+        Assert.True(EngineLoop.RunUntil(() => Percentage == "100%", 15f));
     }
 
     [Fact]
@@ -248,7 +249,7 @@ public class DownloadScreenTests : TitleTest
         Assert.True(Shown(Message, "CancelButtons") && !Shown(Message, "OtherButtons"));
         PressEscape(); // Back says no
         Assert.False(Message.activeSelf);
-        Assert.True(EngineLoop.RunUntil(() => Percentage == "50%", 5f));
+        Assert.True(EngineLoop.RunUntil(() => Percentage == "50%", 10f));
 
         downloader.HandleCancelButton();
         downloader.HandleCancelConfirmButton();
@@ -270,7 +271,7 @@ public class DownloadScreenTests : TitleTest
         var server = Cdn();
         Press("StartScreen.PlayButtonClicked");
         float started = Time.time;
-        Assert.True(EngineLoop.RunUntil(() => Percentage == "100%", 5f));
+        Assert.True(EngineLoop.RunUntil(() => Percentage == "100%", 15f));
         server.Dispose();
 
         Assert.True(EngineLoop.RunUntil(() => Message.activeSelf, 6f));
@@ -280,7 +281,7 @@ public class DownloadScreenTests : TitleTest
         using var back = Cdn();
         Downloader.GetComponent<DownloadScreen>().HandleGenericConfirmButton();
         Assert.Equal("0%", Percentage);
-        Assert.True(EngineLoop.RunUntil(() => Percentage == "100%", 5f));
+        Assert.True(EngineLoop.RunUntil(() => Percentage == "100%", 15f));
     }
 }
 
