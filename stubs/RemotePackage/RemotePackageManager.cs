@@ -1,10 +1,12 @@
 // Stand-in for the remote content package library (RemotePackageManager, [PackageSelector], namespace UnityRemotePackage).
 // Packages are art and absent: a download (a load that reports its progress, of a package not downloaded yet) runs its
 // progress from 0 to 1 over downloadSeconds of game time; every other load reports 0.5 and then 1 over the next two
-// frames. A loaded package is marked downloaded and hands over a blank GameObject named after it (or a copy of the
-// content the host provided).
+// frames. A loaded package is stored as downloaded, as an empty file under the persistent data path's RemotePackages
+// folder, so later runs with the same folder find it there; it hands over a blank GameObject named after it (or a copy
+// of the content the host provided).
 using System;
 using System.Collections.Generic;
+using System.IO;
 using UnityEngine;
 using UnityRemotePackage;
 using Object = UnityEngine.Object;
@@ -15,7 +17,6 @@ public sealed class PackageSelectorAttribute : Attribute { }
 
 public static class RemotePackageManager
 {
-    static readonly HashSet<string> downloaded = new HashSet<string>();
     static readonly HashSet<string> loaded = new HashSet<string>();
     static readonly List<PackageRequest> pending = new List<PackageRequest>();
     static readonly Dictionary<string, GameObject> provided = new Dictionary<string, GameObject>();
@@ -33,7 +34,6 @@ public static class RemotePackageManager
             provided.Clear();
             pending.Clear();
             loaded.Clear();
-            downloaded.Clear();
         };
     }
 
@@ -72,7 +72,9 @@ public static class RemotePackageManager
 
     public static bool IsLoaded(string packageName) { return loaded.Contains(packageName); }
 
-    public static bool CheckIfFileIsDownloaded(string packageName) { return downloaded.Contains(packageName); }
+    public static bool CheckIfFileIsDownloaded(string packageName) { return File.Exists(StoredPath(packageName)); }
+
+    static string StoredPath(string packageName) => Path.Combine(Application.persistentDataPath, "RemotePackages", packageName);
 
     /// <summary>Drops every request that has not finished.</summary>
     public static void CancelDownload()
@@ -89,7 +91,8 @@ public static class RemotePackageManager
             if (r.Step())
             {
                 pending.Remove(r);
-                downloaded.Add(r.packageName);
+                Directory.CreateDirectory(Path.GetDirectoryName(StoredPath(r.packageName)));
+                File.WriteAllBytes(StoredPath(r.packageName), new byte[0]);
                 loaded.Add(r.packageName);
                 r.Deliver();
             }
