@@ -277,7 +277,7 @@ public partial class FightManager : BaseManager {
                 }
             }
         }
-		else 
+		else if (isPlayer == false)
 		{
 			// decide whether the turtle or the enemy voices the hit
 			int hitAnimationType = UnityEngine.Random.Range(0,3);

@@ -41,10 +41,11 @@ public partial class FightManager : BaseManager
             else if(queuedAttacks[0].type == AttackType.Weapon || queuedAttacks[0].type > AttackType.Weapon)
             {
                 //Weapon hits for all but leo and donny should do half damage to counter how they have a stronger weapon and special
-                if(currentTurtle.TurtleName.Substring(0, 1) == "L")
+                if(currentTurtle.TurtleName.Substring(0, 1) != "L" && currentTurtle.TurtleName.Substring(0, 1) != "D")
                 {
                     // Only the first character of the turtle's name is tested. Any turtle whose
-                    // name starts with "L" gets weapon damage halved, so damage 6 becomes 3.
+                    // name starts with neither "L" nor "D" gets weapon damage halved, so damage 6
+                    // becomes 3.
                     damage /= 2.0f;
                 }
             }

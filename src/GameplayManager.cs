@@ -690,6 +690,7 @@ public class GameplayManager : BaseManager {
 
 	public void SwapTurtles(Turtle currentTurtle, Turtle newTurtle) {
 		matchManager.SwapTurtles(currentTurtle, newTurtle);
+		this.currentTurtle = newTurtle;
 	    if (enemies.Count > 0) {
 	        CheckElementMatchUp(enemies[0], newTurtle);
 	    }
@@ -705,11 +706,15 @@ public class GameplayManager : BaseManager {
 	}
 
 	public void TogglePause(bool tutorial) {
+	    // Before Init and after the last enemy is down there is no enemy health to pause on.
+	    if (enemyHealth == null || enemyHealth.Count == 0) {
+	        return;
+	    }
 	    Debug.Log("My CURRENT ENEMY HEALTH is: " + enemyHealth[0]);
 	    Debug.Log("My CURRENT HEALTH is: " + playerHealth);
 
 		// Pausing only works while fighting, with the enemy alive and the player alive or the
-		// revive popup showing. enemyHealth must not be empty here.
+		// revive popup showing.
 		if ((CountDownText.text == "Fighting" || CountDownText.text == "Fight!") && enemyHealth[0] > 0f && (playerHealth > 0 || fightManager.GetShowRevivePopup())) {
 		    isPaused = !isPaused;
 
@@ -740,7 +745,7 @@ public class GameplayManager : BaseManager {
 		{
 			if (CountDownText.text == "Fighting" || CountDownText.text == "Fight!")
 			{
-				if (enemyHealth[0] > 0f)
+				if (enemyHealth.Count > 0 && enemyHealth[0] > 0f)
 				{
 					if (!isPaused)
 					{

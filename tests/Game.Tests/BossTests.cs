@@ -408,6 +408,7 @@ public class BossTests : GameTest
         Assert.Equal(full, scene.PlayerHealth());
         Assert.Equal(6, scene.Screen.transform.Find("GameplayCanvas/BossTop/PlayerHealthBars/" + hero).GetSiblingIndex());
         Assert.Equal(100f, GameplayScene.Field<Dictionary<string, float>>(scene.Fight, "allTurtleCurrentHealth")["Leonardo"]);
+        Assert.Equal(full / 10, scene.Match(GameplayManager.MatchType.Block, 10), 3);   // the new hero's shield gear blocks
     }
 
     [Fact]

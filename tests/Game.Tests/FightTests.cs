@@ -172,7 +172,33 @@ public class FightTests : GameTest
         Assert.Equal(27f / 3, Hit(GameplayManager.MatchType.Punch, 6, "mega punch"), 3);   // a strong punch lands a third
         Assert.Equal(15f / 2, Hit(GameplayManager.MatchType.Kick, 3, "kick"), 3);          // a kick lands half
         Assert.Equal(33f, Hit(GameplayManager.MatchType.Kick, 6, "mega kick"), 3);         // a strong kick lands whole
-        Assert.Equal(30f / 2, Hit(GameplayManager.MatchType.Weapon, 3, "weapon"), 3);      // Leonardo's weapon lands half
+        Assert.Equal(30f, Hit(GameplayManager.MatchType.Weapon, 3, "weapon"), 3);          // Leonardo's weapon lands whole
+    }
+
+    [Fact]
+    public void FightWeaponHitsOfHeroesOtherThanLeonardoAndDonatelloLandHalf()
+    {
+        var scene = Fight(5, ("Alien Grunt", 1000f));
+        scene.Start(hero: 1, seconds: 0.5f);
+
+        scene.Match(GameplayManager.MatchType.Weapon, 3);                  // Raphael: 11 a tile
+        scene.PlayerEvents().HitEnemy(0);
+        EngineLoop.RunSeconds(0.3f);
+        Assert.Equal(1000f - 33f / 2, scene.EnemyHealth(), 3);
+    }
+
+    [Fact]
+    public void FightHitOnTheHeroWhileInvincibleHurtsNeitherTheHeroNorTheEnemy()
+    {
+        var scene = Fight(5, ("Alien Grunt", 1000f));
+        scene.Enemies[0].Strikes(20f, 1f);
+        SaveController.Instance.PlayerInvincible = true;
+        scene.Start(seconds: 0.5f);
+
+        Assert.True(EngineLoop.RunUntil(scene.EnemyAttacks, 3f));
+        scene.EnemyEvents().HitPlayer(0);
+        Assert.Equal(100f, scene.PlayerHealth());
+        Assert.Equal(1000f, scene.EnemyHealth());
     }
 
     [Fact]
@@ -281,6 +307,10 @@ public class FightTests : GameTest
         scene.Match(GameplayManager.MatchType.Kick, 6);
         Assert.True(scene.F<bool>("finalTakedown"));
         Assert.True(scene.PlayerAnimator().GetBool("mega kick"));
+        UnityEngine.Input.SetKeyDown(KeyCode.Escape);                      // no enemy left to pause on: nothing happens
+        EngineLoop.RunFrame();
+        Assert.DoesNotContain(Debug.Lines, l => l.Contains("ArgumentOutOfRange"));
+        Assert.False(GameplayScene.Field<bool>(scene.Gameplay, "paused"));
         Assert.False(scene.Screen.transform.Find("GameplayCanvas").gameObject.activeSelf);
         scene.PlayerEvents().StartPlayerTakedownSlow();
         Assert.Equal(streak + 1, ScreenManager.Instance.CurrentWinStreak);
