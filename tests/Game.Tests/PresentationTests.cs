@@ -113,6 +113,7 @@ public class PresentationTests : GameTest
         eye.transform.localEulerAngles = new Vector3(10, 20, 0);
         EngineLoop.RunSeconds(0.5f);
         Vector3 half = eye.transform.localEulerAngles;
+        Assert.InRange(half.z, 60f, 300f);                                 // half a second turns it well round, not by a degree
 
         EngineLoop.RunSeconds(3f);
 
