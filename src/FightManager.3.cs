@@ -165,7 +165,10 @@ public partial class FightManager : BaseManager {
 			playerBar.fillAmount = currentPlayerHealth / maxPlayerHealth;;
 			playerText.text = ((int)currentPlayerHealth) + "/" + maxPlayerHealth;
 
-
+            // A running strobe is completed first, so the bar is back at its tier colour before
+            // the new tier is read and set.
+            if (playerHealthBarStrobe != null)
+                playerHealthBarStrobe.Kill(true);
             if (isBossLevel == false) {
                 // update health bar
                 if (playerBar.fillAmount > 0.5F) {
@@ -206,7 +209,7 @@ public partial class FightManager : BaseManager {
             // A red strobe is skipped while shield remains, so a fully blocked hit does not look
             // like health loss.
             if (!useBlockColors) {
-                DOTween.To(() => playerBar.color, x => playerBar.color = x, new Color(1f, 0f, 0f, 1f), 0.125f).SetLoops(4, LoopType.Yoyo).SetEase(Ease.Linear);
+                playerHealthBarStrobe = DOTween.To(() => playerBar.color, x => playerBar.color = x, new Color(1f, 0f, 0f, 1f), 0.125f).SetLoops(4, LoopType.Yoyo).SetEase(Ease.Linear);
             }
 
             // In a boss fight this turtle's 0 health is stored first. The fight is lost only if no

@@ -136,9 +136,9 @@ public partial class FightManager : BaseManager
         // An enemyDashIndex of -1 means the enemy has no dash layer to reset.
         if (enemyDashIndex != -1)
         {
-            val = enemyAnimator.GetLayerWeight(enemyDashIndex);
+            float enemyVal = enemyAnimator.GetLayerWeight(enemyDashIndex);
             enemyDashBlendTween.Kill();
-            enemyDashBlendTween = DOTween.To(() => val, x => val = x, 0.0f, 0.25f).OnUpdate(delegate { BlendLayerWeights(false, val); });
+            enemyDashBlendTween = DOTween.To(() => enemyVal, x => enemyVal = x, 0.0f, 0.25f).OnUpdate(delegate { BlendLayerWeights(false, enemyVal); });
         }
 
         #endregion

@@ -280,7 +280,7 @@ public partial class FightManager : BaseManager
     /// Tween handles are kept so a running strobe, flash or fade can be killed before a new one
     /// starts on the same bar or text.
     /// </summary>
-    Tween enemyHealthBarStrobe, enemyHealthBarFlash;
+    Tween enemyHealthBarStrobe, enemyHealthBarFlash, playerHealthBarStrobe;
     Tweener playerFlashingBarTween;
     Tweener comboFadeTween, comboHitsFadeTween;
     #endregion

@@ -575,6 +575,7 @@ public class GameplayManager : BaseManager {
 	public void RestartGame()
 	{
 	    isBossLevel = false;
+	    bossType = BossTileType.BossType.NoDamage;
 		init = false;
 		isPaused = false;
 	    if (fightManager == null) {

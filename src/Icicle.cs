@@ -37,8 +37,9 @@ public class Icicle : MonoBehaviour {
 		FallAmount-=amount;
 		// Example: 3 of 4 left gives weight 100 - 75 = 25.
 		smr.SetBlendShapeWeight(0, 100- (((float)FallAmount / (float)maxFallAmount) * 100));
-		// A hit landing during the drop passes this check again and starts another drop tween.
-		if(FallAmount <= 0) {
+		// Only the hit that brings the count to zero or below starts the drop; later hits during
+		// the drop start no other.
+		if(FallAmount <= 0 && FallAmount + amount > 0) {
 			transform.DOMoveY(0.0f, 1.0f, false).SetEase(Ease.InExpo).OnComplete(FinishedIcicleDrop);
 			if(id == 3) {
 				fightManager.StartDoingIcicleSlowmo();

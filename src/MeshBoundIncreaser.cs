@@ -21,6 +21,8 @@ public class MeshBoundIncreaser : MonoBehaviour {
 		{
 			foreach (MeshFilter filter in GetComponentsInChildren<MeshFilter>())
 			{
+				// The own mesh filter is in this list too and was done above.
+				if (filter.gameObject == gameObject) continue;
 				Mesh mesh = filter.mesh;
 				Bounds bounds = mesh.bounds;
 				mesh.bounds = new Bounds(Vector3.zero, mesh.bounds.size * 5);

@@ -7,8 +7,11 @@ public class SetRenderQueue : MonoBehaviour
     // Start is called before the first frame update
     void Start()
     {
-        // Higher queue values draw later, so this image renders over lower ones.
-        GetComponent<Image>().material.renderQueue = level;
+        // Higher queue values draw later, so this image renders over lower ones. The image gets a
+        // copy of its material, so the shared (or default UI) material keeps its queue.
+        Image image = GetComponent<Image>();
+        image.material = new Material(image.material);
+        image.material.renderQueue = level;
     }
 
     // Update is called once per frame

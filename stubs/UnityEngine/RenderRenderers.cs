@@ -51,6 +51,7 @@ namespace UnityEngine
         public int renderQueue { get; set; } = 2000;
 
         public Material() { }
+        public Material(Material source) : this(source, null) { }
 
         internal Material(Material source, Renderer owner)
         {
