@@ -16,6 +16,8 @@ public partial class FightManager : BaseManager{
 			// entry of allTurtleCurrentHealth, so every unlocked hero counts.
 			ScreenManager.Instance.HealthBonus = Mathf.RoundToInt((currentPlayerHealth) / 1000);
 		}else{
+			// The active hero's entry is brought up to its health now before the sum.
+			allTurtleCurrentHealth[currentTurtle.TurtleName] = currentPlayerHealth;
 			ScreenManager.Instance.HealthBonus = 0;
 			foreach(KeyValuePair<string, float> item in allTurtleCurrentHealth){
 				

@@ -412,6 +412,23 @@ public class BossTests : GameTest
     }
 
     [Fact]
+    public void BossHealthBonusCountsTheActiveHeroAtTheHealthItHasLeft()
+    {
+        var scene = Boss(48, Enemy.EnemyType.SalCommander, BossTileType.BossType.Defuse, chance: 0f);
+        scene.Enemies[0].Strikes(1500f, 1f);
+        scene.Turtles[0].ShieldPerLevel[0] = 2600;
+        scene.Turtles[0].KickPowerPerLevel[0] = 1000;
+        scene.Ready().Start(seconds: 0.5f);
+
+        Assert.True(EngineLoop.RunUntil(scene.EnemyAttacks, 3f));
+        scene.EnemyEvents().HitPlayer(0);
+        scene.EnemyEvents().EnemyFinishedAttack();
+        scene.Match(GameplayManager.MatchType.Kick, 5);                    // the final blow
+        scene.PlayerEvents().StartPlayerTakedownSlow();
+        Assert.Equal(1f, ScreenManager.Instance.HealthBonus);              // Leonardo's 1099-1100 left, the others under 500
+    }
+
+    [Fact]
     public void BossHeroKnockedOutIsSwappedOutWhileAnotherStandsAndTheFightGoesOn()
     {
         var scene = Boss(48, Enemy.EnemyType.SalCommander, BossTileType.BossType.Defuse, chance: 0f);
