@@ -507,6 +507,8 @@ public partial class FightManager : BaseManager {
         // Set stat values (power levels and attack frequency)
         enemyPower = enemyList[index].Power;
         enemyWaitTime = enemyList[index].AttackRate;
+        // The new enemy's first blow is rolled from its own power, as Init does for the first.
+        currentEnemyDamage = UnityEngine.Random.Range(enemyPower[0], enemyPower[1] + 1) + enemyAttackBoost;
 
         // health
         currentEnemyHealth = enemyList[index].Shield;

@@ -327,6 +327,24 @@ public class FightTests : GameTest
     }
 
     [Fact]
+    public void FightNextEnemysFirstBlowIsRolledFromItsOwnPower()
+    {
+        var scene = Fight(5, ("Alien Grunt", 10f), ("Alien Boss", 1000f));
+        scene.Enemies[0].Strikes(1f, 2f);
+        scene.Enemies[1].Strikes(50f, 2f);
+        scene.Start(seconds: 0.5f);
+
+        scene.Match(GameplayManager.MatchType.Kick, 6);                    // 33: the first enemy is out
+        scene.PlayerEvents().HitEnemy(0);
+        EngineLoop.RunSeconds(0.2f);
+        scene.PlayerEvents().PlayerFinishedAttack("Kick");
+        Assert.True(EngineLoop.RunUntil(() => scene.Foe().name == "AlienBoss(Clone)" && scene.EnemyAttacks(), 8f));
+        float health = scene.PlayerHealth();
+        scene.EnemyEvents().HitPlayer(0);
+        Assert.InRange(health - scene.PlayerHealth(), 50f, 51f);
+    }
+
+    [Fact]
     public void FightResultBonusesCountTheHealthLeftTheTimeAgainstTheEnemysHealthAndTheStreak()
     {
         var scene = Fight(5, ("Alien Boss", 5000f));
