@@ -426,6 +426,10 @@ public partial class FightManager : BaseManager
                         comboCountText.transform.GetChild(0).GetComponent<TextMeshProUGUI>().color = new Color(1, 1, 1, 1);
                         comboFadeTween = DOTween.To(() => comboCountText.color, x => comboCountText.color = x, new Color(1, 1, 1, 0), enemyHitWaitTime);
                         comboHitsFadeTween = DOTween.To(() => comboCountText.transform.GetChild(0).GetComponent<TextMeshProUGUI>().color, x => comboCountText.transform.GetChild(0).GetComponent<TextMeshProUGUI>().color = x,  new Color(1, 1, 1, 0), enemyHitWaitTime);
+                        comboFadeTween.Kill();
+                        comboHitsFadeTween.Kill();
+                        comboFadeTween = DOTween.To(() => comboCountText.color, x => comboCountText.color = x, new Color(1, 1, 1, 0), enemyHitWaitTime);
+                        comboHitsFadeTween = DOTween.To(() => comboCountText.transform.GetChild(0).GetComponent<TextMeshProUGUI>().color, x => comboCountText.transform.GetChild(0).GetComponent<TextMeshProUGUI>().color = x, new Color(1, 1, 1, 0), enemyHitWaitTime);
                     }
                 }
             }
