@@ -1499,7 +1499,7 @@ public class MatchManager : BaseManager
 	{
 		foreach (Tile t in neighbors)
 		{
-			if (!selectedTiles.Contains(t) && !highlightedTiles.Contains(t))
+			if (t != null && !selectedTiles.Contains(t) && !highlightedTiles.Contains(t))
 			{
 				highlightedTiles.Add(t);
 				t.Activate();
@@ -2753,8 +2753,17 @@ public class MatchManager : BaseManager
 
 		BoardZoneList zoneList = data.boardZone;
 		currentZoneIndex = 0;
+		for (int i = 0; i < currentZones.Count; i++)
+		{
+			Destroy(currentZones[i]);
+		}
 		currentZones.Clear();
+		for (int i = 0; i < currentZoneCanvasObjects.Count; i++)
+		{
+			Destroy(currentZoneCanvasObjects[i]);
+		}
 		currentZoneCanvasObjects.Clear();
+		boardZones = new List<BoardZone>();
 		List<int> minRow = new List<int>();
 		List<int> maxRow = new List<int>();
 		List<int> minCol = new List<int>();
@@ -2839,6 +2848,10 @@ public class MatchManager : BaseManager
 		#endregion
 
 		#region Setup Dockings
+		foreach (TileDock dock in ZoneBoard.GetComponentsInChildren<TileDock>())
+		{
+			Destroy(dock.gameObject);
+		}
 		movingDocks.Clear();
 		boardDocking = data.boardDocking;
 
@@ -3085,6 +3098,8 @@ public class MatchManager : BaseManager
 		}
 
 		#region Setup Tiles to Spawn for Special Levels
+		tilesToSpawn.Clear();
+		dockTilesToSpawn.Clear();
 		for (int i = 0; i < data.boardLayout.NextTiles.Count; i++)
 		{
 			GameObject tile = null;

@@ -606,4 +606,66 @@ public class BoardTests : GameTest
         EngineLoop.RunSeconds(2f);
         Assert.True(Invincible()); // and shuts when the boss's time is up
     }
+
+    /// <summary>The level played again on the same screen, as a replay or the next level does.</summary>
+    static void Replay()
+    {
+        ScreenManager.Instance.GoToScreen("Gameplay");
+        EngineLoop.RunSeconds(6f);
+    }
+
+    [Fact]
+    public void ScriptedNextTilesLeftOverFromAnUnfinishedLevelDoNotCarryIntoTheNextOne()
+    {
+        const string rows = @"PPPKBH
+                              KBHKBP
+                              BHKPKH
+                              HKBHBK
+                              KBHKBP
+                              BHKBHK";
+        GameplayScene scene = Level(rows, 2, 2, 2, 2, 2, 2); // six kicks come in first
+        SpawnOnly(scene, "Health");
+        Play(scene);
+        scene.Drag((0, 0), (0, 1), (0, 2));
+        Assert.Equal("KKK", scene.Board().Substring(0, 3));
+
+        scene.Layout(rows); // left with three kicks unused; the next level scripts none
+        Replay();
+        scene.Drag((0, 0), (0, 1), (0, 2));
+        Assert.Equal("HHH", scene.Board().Substring(0, 3));
+    }
+
+    [Fact]
+    public void ALevelPlayedAgainOrFollowedByOneWithoutZonesOrDocksKeepsNoneOfTheLevelBefore()
+    {
+        GameplayScene scene = Level(null);
+        Zone(scene, @"000...
+                      ......
+                      ......
+                      ......
+                      ......
+                      111...", (BoardZone.BoardZoneType.Damage, 2), (BoardZone.BoardZoneType.Health, 3)).LifeTime = 2;
+        BoardDocking docks = scene.Level.boardDocking = scene.Level.gameObject.AddComponent<BoardDocking>();
+        docks.FilledSpace = Enumerable.Range(0, 36).Select(i => i == 35).ToList();
+        docks.SpaceType = new List<int>(new int[36]); // a fixed dock that stays
+        docks.SetDockIndicies = new List<int> { 35 };
+        docks.boardDockingType = new List<BoardDocking.BoardDockingType> { BoardDocking.BoardDockingType.Kick };
+        docks.BoardDockingScore = new List<float> { 2 };
+        docks.NextTiles = new List<GameObject>();
+        Play(scene);
+        Transform matching = scene.Screen.transform.Find("Matching");
+        (int, int, int) Left() => (matching.Find("ZoneBoard").GetComponentsInChildren<TileZone>().Length,
+            matching.Find("ZoneBoardCanvas").GetComponentsInChildren<ZoneTimer>().Length, matching.GetComponentsInChildren<TileDock>().Length);
+        Assert.Equal((6, 2, 1), Left());
+
+        Replay();
+        Assert.Equal((6, 2, 1), Left());
+
+        scene.Level.boardZone = null;
+        scene.Level.boardDocking = null;
+        Replay();
+        Assert.Equal((0, 0, 0), Left());
+        EngineLoop.RunSeconds(3f); // past the old zone's life
+        Assert.Equal((0, 0, 0), Left());
+    }
 }

@@ -103,4 +103,19 @@ public class TilePowerTests : GameTest
         Assert.Equal(before.Skip(6).Take(15), Ids().Skip(6).Take(15));
         Assert.Equal(kind, scene.At(3, 3).GetID());
     }
+
+    [Fact]
+    public void RaphsTurboBlasterPressedRightAfterAMatchBesideItOpensOnlyTheNeighboursLeft()
+    {
+        GameplayScene scene = Hero(1, new TurboBlasterTileType { ActivationParticle = Particle("Blast") }, Tile.ActivationType.Connect);
+
+        scene.Touch(3, 4, TouchPhase.Began); // blocks: two of them beside the special
+        scene.Touch(4, 4, TouchPhase.Moved);
+        for (int i = 0; i < 12; i++) scene.Touch(5, 3, TouchPhase.Moved); // held past the press lock
+        scene.Touch(5, 3, TouchPhase.Ended);
+        scene.Touch(3, 3, TouchPhase.Began); // before the refill
+        List<Tile> open = GameplayScene.Field<List<Tile>>(scene.Match, "highlightedTiles");
+        Assert.Equal(6, open.Count);
+        Assert.All(open, t => Assert.True(t));
+    }
 }
