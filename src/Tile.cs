@@ -660,7 +660,7 @@ public class Tile : MonoBehaviour
 			
 			if (id > 10 && id < 15)
 			{
-				transform.GetChild(0).particleSystem.active = true;
+				transform.GetChild(0).gameObject.SetActive(true);
 			}
 		}
 		
@@ -694,7 +694,7 @@ public class Tile : MonoBehaviour
 			
 			if (id > 10 && id < 15)
 			{
-				transform.GetChild(0).particleSystem.active = true;
+				transform.GetChild(0).gameObject.SetActive(true);
 			}
 		}
 		
@@ -912,9 +912,7 @@ public class Tile : MonoBehaviour
 			t.id = 5;
 			break;
 		case "Support":
-			// This sets the field on this piece even when t is another piece, as in
-			// SwapBlockerTile.
-			support = true;
+			t.support = true;
 			switch (tileCamps[1]) {
 			case "Leo":
 				t.id = 6;
@@ -951,21 +949,21 @@ public class Tile : MonoBehaviour
 			break;
 		case "Boss":
 			t.id = 15;
-			dockBossTile = false;
+			t.dockBossTile = false;
 			// The third underscore part of the normal sprite name marks the top half; "Boss_X_Top"
 			// sets isTopBossTile, names with fewer parts leave it unchanged.
-			string[] bossTileID = normalTile.name.Split('_');
+			string[] bossTileID = t.normalTile.name.Split('_');
 
 			if (bossTileID.Length > 2)
 			{
-				dockBossTile = true;
-				if (normalTile.name.Split('_')[2].ToLower() == "top")
+				t.dockBossTile = true;
+				if (t.normalTile.name.Split('_')[2].ToLower() == "top")
 				{
-					isTopBossTile = true;
+					t.isTopBossTile = true;
 				}
 				else
 				{
-					isTopBossTile = false;
+					t.isTopBossTile = false;
 				}
 			}
 			break;
@@ -1150,6 +1148,9 @@ public class Tile : MonoBehaviour
 					Debug.Log(supportIndicies[2]);
 					Debug.Log(helper.GetComponent<HelperTile>().One[supportIndicies[2]]);
 					
+					helper.GetChild(0).gameObject.SetActive(true);
+					helper.GetChild(0).GetChild(0).GetComponent<SpriteRenderer>().sprite =
+						helper.GetComponent<HelperTile>().One[supportIndicies[2]];
 					helper.GetChild(1).gameObject.SetActive(false);
 					helper.GetChild(2).gameObject.SetActive(false);
 				}

@@ -668,4 +668,55 @@ public class BoardTests : GameTest
         EngineLoop.RunSeconds(3f); // past the old zone's life
         Assert.Equal((0, 0, 0), Left());
     }
+
+    [Fact]
+    public void ASupportChainBackedUpFromFiveToFourShowsItsOnePartHelperArtAgain()
+    {
+        GameplayScene scene = Level(@"SSSSSK
+                                      KBHKBP
+                                      BHKPKH
+                                      HKBHBK
+                                      KBHKBP
+                                      BHKBHK");
+        scene.Level.UsesSupportCharacters = true;
+        scene.Content.Find("Support_Don/Helper").GetComponent<HelperTile>().One =
+            Enumerable.Range(0, 4).Select(i => new Sprite { name = "One" + i }).ToArray();
+        Play(scene);
+        Transform one = scene.At(0, 0).transform.Find("Helper").GetChild(0);
+
+        for (int c = 0; c < 5; c++) scene.Touch(0, c, c == 0 ? TouchPhase.Began : TouchPhase.Moved);
+        Assert.False(one.gameObject.activeSelf); // five tiles show the two-part art
+        for (int i = 0; i < 100 && Selected(scene).Count == 5; i++) scene.Touch(0, 3, TouchPhase.Moved);
+        Assert.Equal(4, Selected(scene).Count);
+        Assert.True(one.gameObject.activeSelf);
+        Assert.StartsWith("One", one.GetChild(0).GetComponent<SpriteRenderer>().sprite.name);
+    }
+
+    [Fact]
+    public void ABlockerSwappedToASupportOrTopBossPieceMarksTheCoveredPieceNotItself()
+    {
+        GameplayScene scene = Level(@"PPPKBH
+                                      KBLKBP
+                                      BHKPKH
+                                      HKBHBK
+                                      KBHKBP
+                                      BHKBHK");
+        Tile shell = new GameObject("Blocker").AddComponent<Tile>();
+        shell.TileName = "Blocker";
+        shell.TileType = new TileType();
+        shell.normalTile = new Sprite { name = "Blocker_Normal" };
+        RemotePackageManager.Provide("Blocker_Triceraton", shell.gameObject);
+        Tile top = scene.Prefab("Boss", new BossTileType());
+        top.normalTile.name = "Boss_Helmet_Top";
+        Play(scene);
+        Tile blocker = scene.At(1, 2), covered = blocker.GetBlockerCoveredTiled();
+
+        blocker.SwapBlockerTile(scene.Content.Find("Support_Don").GetComponent<Tile>());
+        Assert.True(covered.IsSupportTile());
+        Assert.False(blocker.IsSupportTile());
+        Assert.Equal("Support_Don_Normal", covered.GetComponent<SpriteRenderer>().sprite.name);
+        blocker.SwapBlockerTile(top);
+        Assert.True(covered.GetDockBossTile() && covered.GetIsTopBossTile());
+        Assert.False(blocker.GetDockBossTile() || blocker.GetIsTopBossTile());
+    }
 }
