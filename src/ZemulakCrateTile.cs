@@ -46,7 +46,7 @@ public class ZemulakCrateTile : MonoBehaviour
             // Child names take the break index, e.g. "CrateLightning_00" on the first hit. If a
             // child is missing, Find returns null and this line throws.
             transform.Find("CrateLightning_0" + currentBreakCount).gameObject.SetActive(false);
-            transform.Find("CrateLightning_Burst_0" + currentBreakCount).particleSystem.Play();
+            transform.Find("CrateLightning_Burst_0" + currentBreakCount).GetComponent<ParticleSystem>().Play();
             currentBreakCount++;
 
             // Returns true only on the hit that reaches BreakNumber. Any later call returns false.
