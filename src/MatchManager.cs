@@ -1073,7 +1073,7 @@ public class MatchManager : BaseManager
 									newConnectionP = InstantiateObject(ConnectionParticle, "Particles");
 									connectionParticles.Add(newConnectionP);
 									newConnectionP.transform.position = selectedTiles[i].transform.position + new Vector3(0, 0, -0.162f);
-									if (ci.IsSupportTile())
+									if (selectedTiles[i].IsSupportTile())
 									{
 										newConnectionP = InstantiateObject(SupportTileParticle, "Particles");
 										supportConnectionParticles.Add(newConnectionP);

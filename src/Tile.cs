@@ -221,7 +221,7 @@ public class Tile : MonoBehaviour
 			GetComponent<BoxCollider>().isTrigger = true;
 			GetComponent<BoxCollider>().size = startColliderSize;
 		}
-		else
+		else if (id == 16 || id == 17 || dockBossTile)
 		{
 			// A random angle of zero to just under 360 degrees; StartRotateLoop later picks its
 			// swing direction from which half of the circle this angle falls in.
