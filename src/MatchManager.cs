@@ -2752,6 +2752,7 @@ public class MatchManager : BaseManager
 		#region Setup Boardzones
 
 		BoardZoneList zoneList = data.boardZone;
+		StopCoroutine("WaitToSwapZone");
 		currentZoneIndex = 0;
 		for (int i = 0; i < currentZones.Count; i++)
 		{
@@ -3965,7 +3966,7 @@ public class MatchManager : BaseManager
 			{
 				currentZoneCanvasObjects[i].GetComponent<ZoneTimer>().Init(boardZones[currentZoneIndex].LifeTime);
 			}
-			StartCoroutine(WaitToSwapZone(boardZones[currentZoneIndex].LifeTime));
+			StartCoroutine("WaitToSwapZone", boardZones[currentZoneIndex].LifeTime);
 		}
 
 		if (bossTile != null)
@@ -4071,7 +4072,7 @@ public class MatchManager : BaseManager
 		{
 			currentZoneCanvasObjects[i].GetComponent<ZoneTimer>().Init(boardZones[currentZoneIndex].LifeTime);
 		}
-		StartCoroutine(WaitToSwapZone(boardZones[currentZoneIndex].LifeTime));
+		StartCoroutine("WaitToSwapZone", boardZones[currentZoneIndex].LifeTime);
 	}
 
 	/// <summary>

@@ -719,4 +719,28 @@ public class BoardTests : GameTest
         Assert.True(covered.GetDockBossTile() && covered.GetIsTopBossTile());
         Assert.False(blocker.GetDockBossTile() || blocker.GetIsTopBossTile());
     }
+
+    [Fact]
+    public void AZoneLevelRestartedFromItsResultsSwapsItsZonesOnlyOnTheNewLevelsClock()
+    {
+        GameplayScene scene = Level(null);
+        Zone(scene, "000..." + new string('.', 30), (BoardZone.BoardZoneType.Damage, 2)).LifeTime = 3;
+        Zone(scene, new string('.', 30) + "000...", (BoardZone.BoardZoneType.Damage, 2)).LifeTime = 3;
+        Play(scene);
+        EngineLoop.RunSeconds(1f);
+        // The results open over the gameplay screen, which stays active; their restart starts the level again.
+        Set(ScreenManager.Instance, "currentScreen", new GameObject("Results"));
+        Replay();
+        Transform zoneBoard = scene.Screen.transform.Find("Matching/ZoneBoard");
+        string shown = null;
+        int swaps = 0;
+        for (int f = 0; f < 270; f++) // nine seconds
+        {
+            EngineLoop.RunFrame();
+            string now = string.Join(",", zoneBoard.GetComponentsInChildren<TileZone>().Select(z => z.transform.parent.name));
+            if (shown != null && now != shown) swaps++;
+            shown = now;
+        }
+        Assert.Equal(3, swaps);
+    }
 }
