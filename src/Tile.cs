@@ -357,6 +357,7 @@ public class Tile : MonoBehaviour
 				// Support pieces must have a "Helper" child with at least three children, or this
 				// throws.
 				Transform helperTransform = transform.Find("Helper");
+				helperTransform.GetChild(0).gameObject.SetActive(true);
 				helperTransform.GetChild(1).gameObject.SetActive(false);
 				helperTransform.GetChild(2).gameObject.SetActive(false);
 				

@@ -682,7 +682,7 @@ public class BoardTests : GameTest
         scene.Content.Find("Support_Don/Helper").GetComponent<HelperTile>().One =
             Enumerable.Range(0, 4).Select(i => new Sprite { name = "One" + i }).ToArray();
         Play(scene);
-        Transform one = scene.At(0, 0).transform.Find("Helper").GetChild(0);
+        Transform one = scene.At(0, 0).transform.Find("Helper").GetChild(0), left = scene.At(0, 4).transform.Find("Helper").GetChild(0);
 
         for (int c = 0; c < 5; c++) scene.Touch(0, c, c == 0 ? TouchPhase.Began : TouchPhase.Moved);
         Assert.False(one.gameObject.activeSelf); // five tiles show the two-part art
@@ -690,6 +690,7 @@ public class BoardTests : GameTest
         Assert.Equal(4, Selected(scene).Count);
         Assert.True(one.gameObject.activeSelf);
         Assert.StartsWith("One", one.GetChild(0).GetComponent<SpriteRenderer>().sprite.name);
+        Assert.True(left.gameObject.activeSelf); // and so does the tile left out of the chain
     }
 
     [Fact]
