@@ -1073,7 +1073,7 @@ public class MatchManager : BaseManager
 									newConnectionP = InstantiateObject(ConnectionParticle, "Particles");
 									connectionParticles.Add(newConnectionP);
 									newConnectionP.transform.position = selectedTiles[i].transform.position + new Vector3(0, 0, -0.162f);
-									if (ci.IsSupportTile())
+									if (selectedTiles[i].IsSupportTile())
 									{
 										newConnectionP = InstantiateObject(SupportTileParticle, "Particles");
 										supportConnectionParticles.Add(newConnectionP);
@@ -1499,7 +1499,7 @@ public class MatchManager : BaseManager
 	{
 		foreach (Tile t in neighbors)
 		{
-			if (!selectedTiles.Contains(t) && !highlightedTiles.Contains(t))
+			if (t != null && !selectedTiles.Contains(t) && !highlightedTiles.Contains(t))
 			{
 				highlightedTiles.Add(t);
 				t.Activate();
@@ -2752,9 +2752,19 @@ public class MatchManager : BaseManager
 		#region Setup Boardzones
 
 		BoardZoneList zoneList = data.boardZone;
+		StopCoroutine("WaitToSwapZone");
 		currentZoneIndex = 0;
+		for (int i = 0; i < currentZones.Count; i++)
+		{
+			Destroy(currentZones[i]);
+		}
 		currentZones.Clear();
+		for (int i = 0; i < currentZoneCanvasObjects.Count; i++)
+		{
+			Destroy(currentZoneCanvasObjects[i]);
+		}
 		currentZoneCanvasObjects.Clear();
+		boardZones = new List<BoardZone>();
 		List<int> minRow = new List<int>();
 		List<int> maxRow = new List<int>();
 		List<int> minCol = new List<int>();
@@ -2839,6 +2849,10 @@ public class MatchManager : BaseManager
 		#endregion
 
 		#region Setup Dockings
+		foreach (TileDock dock in ZoneBoard.GetComponentsInChildren<TileDock>())
+		{
+			Destroy(dock.gameObject);
+		}
 		movingDocks.Clear();
 		boardDocking = data.boardDocking;
 
@@ -3085,6 +3099,8 @@ public class MatchManager : BaseManager
 		}
 
 		#region Setup Tiles to Spawn for Special Levels
+		tilesToSpawn.Clear();
+		dockTilesToSpawn.Clear();
 		for (int i = 0; i < data.boardLayout.NextTiles.Count; i++)
 		{
 			GameObject tile = null;
@@ -3950,7 +3966,7 @@ public class MatchManager : BaseManager
 			{
 				currentZoneCanvasObjects[i].GetComponent<ZoneTimer>().Init(boardZones[currentZoneIndex].LifeTime);
 			}
-			StartCoroutine(WaitToSwapZone(boardZones[currentZoneIndex].LifeTime));
+			StartCoroutine("WaitToSwapZone", boardZones[currentZoneIndex].LifeTime);
 		}
 
 		if (bossTile != null)
@@ -4056,7 +4072,7 @@ public class MatchManager : BaseManager
 		{
 			currentZoneCanvasObjects[i].GetComponent<ZoneTimer>().Init(boardZones[currentZoneIndex].LifeTime);
 		}
-		StartCoroutine(WaitToSwapZone(boardZones[currentZoneIndex].LifeTime));
+		StartCoroutine("WaitToSwapZone", boardZones[currentZoneIndex].LifeTime);
 	}
 
 	/// <summary>

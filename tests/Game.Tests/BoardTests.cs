@@ -606,4 +606,142 @@ public class BoardTests : GameTest
         EngineLoop.RunSeconds(2f);
         Assert.True(Invincible()); // and shuts when the boss's time is up
     }
+
+    /// <summary>The level played again on the same screen, as a replay or the next level does.</summary>
+    static void Replay()
+    {
+        ScreenManager.Instance.GoToScreen("Gameplay");
+        EngineLoop.RunSeconds(6f);
+    }
+
+    [Fact]
+    public void ScriptedNextTilesLeftOverFromAnUnfinishedLevelDoNotCarryIntoTheNextOne()
+    {
+        const string rows = @"PPPKBH
+                              KBHKBP
+                              BHKPKH
+                              HKBHBK
+                              KBHKBP
+                              BHKBHK";
+        GameplayScene scene = Level(rows, 2, 2, 2, 2, 2, 2); // six kicks come in first
+        SpawnOnly(scene, "Health");
+        Play(scene);
+        scene.Drag((0, 0), (0, 1), (0, 2));
+        Assert.Equal("KKK", scene.Board().Substring(0, 3));
+
+        scene.Layout(rows); // left with three kicks unused; the next level scripts none
+        Replay();
+        scene.Drag((0, 0), (0, 1), (0, 2));
+        Assert.Equal("HHH", scene.Board().Substring(0, 3));
+    }
+
+    [Fact]
+    public void ALevelPlayedAgainOrFollowedByOneWithoutZonesOrDocksKeepsNoneOfTheLevelBefore()
+    {
+        GameplayScene scene = Level(null);
+        Zone(scene, @"000...
+                      ......
+                      ......
+                      ......
+                      ......
+                      111...", (BoardZone.BoardZoneType.Damage, 2), (BoardZone.BoardZoneType.Health, 3)).LifeTime = 2;
+        BoardDocking docks = scene.Level.boardDocking = scene.Level.gameObject.AddComponent<BoardDocking>();
+        docks.FilledSpace = Enumerable.Range(0, 36).Select(i => i == 35).ToList();
+        docks.SpaceType = new List<int>(new int[36]); // a fixed dock that stays
+        docks.SetDockIndicies = new List<int> { 35 };
+        docks.boardDockingType = new List<BoardDocking.BoardDockingType> { BoardDocking.BoardDockingType.Kick };
+        docks.BoardDockingScore = new List<float> { 2 };
+        docks.NextTiles = new List<GameObject>();
+        Play(scene);
+        Transform matching = scene.Screen.transform.Find("Matching");
+        (int, int, int) Left() => (matching.Find("ZoneBoard").GetComponentsInChildren<TileZone>().Length,
+            matching.Find("ZoneBoardCanvas").GetComponentsInChildren<ZoneTimer>().Length, matching.GetComponentsInChildren<TileDock>().Length);
+        Assert.Equal((6, 2, 1), Left());
+
+        Replay();
+        Assert.Equal((6, 2, 1), Left());
+
+        scene.Level.boardZone = null;
+        scene.Level.boardDocking = null;
+        Replay();
+        Assert.Equal((0, 0, 0), Left());
+        EngineLoop.RunSeconds(3f); // past the old zone's life
+        Assert.Equal((0, 0, 0), Left());
+    }
+
+    [Fact]
+    public void ASupportChainBackedUpFromFiveToFourShowsItsOnePartHelperArtAgain()
+    {
+        GameplayScene scene = Level(@"SSSSSK
+                                      KBHKBP
+                                      BHKPKH
+                                      HKBHBK
+                                      KBHKBP
+                                      BHKBHK");
+        scene.Level.UsesSupportCharacters = true;
+        scene.Content.Find("Support_Don/Helper").GetComponent<HelperTile>().One =
+            Enumerable.Range(0, 4).Select(i => new Sprite { name = "One" + i }).ToArray();
+        Play(scene);
+        Transform one = scene.At(0, 0).transform.Find("Helper").GetChild(0), left = scene.At(0, 4).transform.Find("Helper").GetChild(0);
+
+        for (int c = 0; c < 5; c++) scene.Touch(0, c, c == 0 ? TouchPhase.Began : TouchPhase.Moved);
+        Assert.False(one.gameObject.activeSelf); // five tiles show the two-part art
+        for (int i = 0; i < 100 && Selected(scene).Count == 5; i++) scene.Touch(0, 3, TouchPhase.Moved);
+        Assert.Equal(4, Selected(scene).Count);
+        Assert.True(one.gameObject.activeSelf);
+        Assert.StartsWith("One", one.GetChild(0).GetComponent<SpriteRenderer>().sprite.name);
+        Assert.True(left.gameObject.activeSelf); // and so does the tile left out of the chain
+    }
+
+    [Fact]
+    public void ABlockerSwappedToASupportOrTopBossPieceMarksTheCoveredPieceNotItself()
+    {
+        GameplayScene scene = Level(@"PPPKBH
+                                      KBLKBP
+                                      BHKPKH
+                                      HKBHBK
+                                      KBHKBP
+                                      BHKBHK");
+        Tile shell = new GameObject("Blocker").AddComponent<Tile>();
+        shell.TileName = "Blocker";
+        shell.TileType = new TileType();
+        shell.normalTile = new Sprite { name = "Blocker_Normal" };
+        RemotePackageManager.Provide("Blocker_Triceraton", shell.gameObject);
+        Tile top = scene.Prefab("Boss", new BossTileType());
+        top.normalTile.name = "Boss_Helmet_Top";
+        Play(scene);
+        Tile blocker = scene.At(1, 2), covered = blocker.GetBlockerCoveredTiled();
+
+        blocker.SwapBlockerTile(scene.Content.Find("Support_Don").GetComponent<Tile>());
+        Assert.True(covered.IsSupportTile());
+        Assert.False(blocker.IsSupportTile());
+        Assert.Equal("Support_Don_Normal", covered.GetComponent<SpriteRenderer>().sprite.name);
+        blocker.SwapBlockerTile(top);
+        Assert.True(covered.GetDockBossTile() && covered.GetIsTopBossTile());
+        Assert.False(blocker.GetDockBossTile() || blocker.GetIsTopBossTile());
+    }
+
+    [Fact]
+    public void AZoneLevelRestartedFromItsResultsSwapsItsZonesOnlyOnTheNewLevelsClock()
+    {
+        GameplayScene scene = Level(null);
+        Zone(scene, "000..." + new string('.', 30), (BoardZone.BoardZoneType.Damage, 2)).LifeTime = 3;
+        Zone(scene, new string('.', 30) + "000...", (BoardZone.BoardZoneType.Damage, 2)).LifeTime = 3;
+        Play(scene);
+        EngineLoop.RunSeconds(1f);
+        // The results open over the gameplay screen, which stays active; their restart starts the level again.
+        Set(ScreenManager.Instance, "currentScreen", new GameObject("Results"));
+        Replay();
+        Transform zoneBoard = scene.Screen.transform.Find("Matching/ZoneBoard");
+        string shown = null;
+        int swaps = 0;
+        for (int f = 0; f < 270; f++) // nine seconds
+        {
+            EngineLoop.RunFrame();
+            string now = string.Join(",", zoneBoard.GetComponentsInChildren<TileZone>().Select(z => z.transform.parent.name));
+            if (shown != null && now != shown) swaps++;
+            shown = now;
+        }
+        Assert.Equal(3, swaps);
+    }
 }
