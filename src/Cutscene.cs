@@ -327,10 +327,15 @@ public class Cutscene : MonoBehaviour
 
     /// <summary>
     /// Skips forward: stops both coroutines, clears the subtitles instantly, and restarts on the
-    /// next panel.
+    /// next panel. On the last panel there is no next one, so it does nothing and the cutscene
+    /// ends on its own.
     /// </summary>
     public void GoToNextPanel()
     {
+        if (currentPanelNum + 1 >= Transitions.Length)
+        {
+            return;
+        }
         AudioController.Play("sfx_results_swoosh");
         StopAllCoroutines();
         currentPanelNum++;
@@ -341,8 +346,7 @@ public class Cutscene : MonoBehaviour
         DOTween.To(() => subtitleList.transform.GetChild(0).GetComponent<TMPro.TextMeshProUGUI>().color,
                    x => subtitleList.transform.GetChild(0).GetComponent<TMPro.TextMeshProUGUI>().color = x,
                    new Color(0, 0, 0, 0), 0);
-        // On the last panel no next panel exists, so the box stays where it is. ShowPanel then
-        // indexes Transitions past its end.
+        // The box moves onto the next panel, which the check above makes sure exists.
         if (currentPanelNum < Transitions.Length)
         {
             subtitleList.transform.parent.parent = transform.GetChild(currentPanelNum).GetChild(0);

@@ -109,6 +109,24 @@ public class CutsceneTests : SelectTest
     }
 
     [Fact]
+    public void CutsceneATapOnTheLastPanelOfOneWithAFrameBesideItsPagesLetsItEnd()
+    {
+        TurtleSelectScreen select = GoToTurtleSelect(7, () =>
+            Node(Level.StartCutscene = CutscenePrefab("Opening", new[] { "leo:open_a" }, new[] { "leo:open_b" }), "Frame"));
+        ProvideMenu();
+        ProvideGameplayItems();
+
+        select.GoToNextScreen();
+        EngineLoop.RunSeconds(2f);
+        Screen.ScreenTapped();
+        EngineLoop.RunFrames(2);
+        Screen.ScreenTapped();
+        EngineLoop.RunSeconds(5f);
+        Assert.False(Logged("Exception"));
+        Assert.True(Logged("Loading environment"));
+    }
+
+    [Fact]
     public void CutsceneClosingOneShowsSubtitlesWithTheSpeakerOutsideEnglishThenGoesToTheMap()
     {
         Environment.SetEnvironmentVariable("SYSTEM_LANGUAGE", "French");
