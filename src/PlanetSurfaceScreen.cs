@@ -94,18 +94,19 @@ public class PlanetSurfaceScreen : BaseScreen
 
 		Vector3 currentMousePos = initialMousePos - mousePosition;
 
-		// didDrag ends up true when the pointer is still within 20 px of where the press began.
-		// Release only starts a level when it is true.
-		if(currentMousePos.magnitude < maxDragDistance)
+		// didDrag turns true once the pointer moves 20 px or more from where the press began.
+		// Release only starts a level when it is still false.
+		if(currentMousePos.magnitude >= maxDragDistance)
 		{
 			didDrag = true;
 		}
 
-		if(Input.GetMouseButtonDown(0) && ! ScreenManager.Instance.getPopupActive())
+		if(Input.GetMouseButtonDown(0) && ! ScreenManager.Instance.getPopupActive() && currentSurface != null)
 		{
 
 			//initiate drag steering
 			initialMousePos = mousePosition;
+			didDrag = false;
 			
 			//LOOP THROUGH LEVELS, DETERMINE IF MOUSE CLICKED ON ONE
 			
@@ -209,7 +210,7 @@ public class PlanetSurfaceScreen : BaseScreen
 			
 			// The icon position is recomputed at release, so letting go away from the pressed icon
 			// cancels the selection.
-			if( didDrag
+			if( !didDrag
 				&& position.x >= mousePosition.x - touchAreaCheck && position.x <= mousePosition.x + touchAreaCheck && position.y >= mousePosition.y - touchAreaCheck && position.y <= mousePosition.y + touchAreaCheck 
 				&& !SaveController.Instance.IsButtonPressed())
 			{
@@ -245,6 +246,12 @@ public class PlanetSurfaceScreen : BaseScreen
 				ScreenManager.Instance.LastLevelSelected = selectedLevel;
 				transform.Find("Canvas/MenuButton").gameObject.SetActive(false);
 				transform.Find("Canvas/PreviousButton").gameObject.SetActive(false);
+
+				// As in LevelButtonSelected, the ship objects go back under the screen so they
+				// survive when the surface is destroyed on the next load.
+				SpaceShip.transform.parent = this.transform;
+				SpaceShipShadow.transform.parent = this.transform;
+				ShipLocatorBeam.transform.parent = this.transform;
 
 				Debug.Log("WHAT THE FUCK IS GOING ON: " + SaveController.Instance.IsButtonPressed() + " " + Time.time);
 				// Setting this flag blocks further level taps and the Escape back action until it
@@ -543,14 +550,15 @@ public class PlanetSurfaceScreen : BaseScreen
 					ShipLocatorBeam.transform.parent = level;
 					
 					// On a new unlock, input stays blocked while the ship flies to the next level.
-					// FinishedLevelMove clears the flag and unblocks input.
+					// FinishedLevelMove clears the flag and unblocks input. With no next level on
+					// this surface no flight starts, so input stays free.
 					if(SaveController.Instance.NewLevelUnlocked)
 					{
-						SaveController.Instance.SetIsButtonPressed(true);
 						RectTransform nextLevel = null;
 
 						if(planetLevels.Find((i + 2 + previousPlanetLevelCount).ToString()) != null)
 						{
+							SaveController.Instance.SetIsButtonPressed(true);
 							nextLevel = planetLevels.Find((i + 2 + previousPlanetLevelCount).ToString()).GetComponent<RectTransform>();
 							
 							SpaceShip.transform.parent = nextLevel.Find("WorldLevelButton");
@@ -579,7 +587,7 @@ public class PlanetSurfaceScreen : BaseScreen
 								Vector3 spaceShipEulers = Quaternion.LookRotation(pos1 - pos2).eulerAngles; 
 								
 								// This helper object only works out the shadow's flattened
-								// rotation and is never destroyed here.
+								// rotation and is destroyed once it has been read.
 								GameObject temp = new GameObject();
 								
 								temp.transform.rotation = Quaternion.LookRotation(pos1 - pos2);
@@ -587,6 +595,7 @@ public class PlanetSurfaceScreen : BaseScreen
 								
 								SpaceShip.transform.DORotate(spaceShipEulers, 1f, true).SetEase(Ease.OutQuad).SetDelay(0.5f);
 								SpaceShipShadow.transform.DORotate(temp.transform.localEulerAngles, 1f, true).SetEase(Ease.OutQuad).SetDelay(0.5f);
+								Destroy(temp);
 							}
 							
 						}

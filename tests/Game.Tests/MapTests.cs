@@ -370,6 +370,23 @@ public class PlanetSurfaceTests : MapTest
     }
 
     [Fact]
+    public void PressingALevelThenDraggingAwayAndBackPicksNothing()
+    {
+        BootWithMapContent(surfaceLevelAtCentre: 3);
+        Save.HighestUnlockedLevel = 5;
+        GoTo("PlanetSurface");
+
+        Drag(Centre, new Vector2(840, 360), release: false);
+        Input.SetTouches(new Touch { position = Centre, phase = TouchPhase.Moved });
+        EngineLoop.RunFrame();
+        Release(Centre);
+
+        Assert.Equal(1, Screens.LastLevelSelected);
+        Assert.False(Played("sfx_level_select"));
+        Assert.Equal(1f, Button(3).localScale.x, 3);
+    }
+
+    [Fact]
     public void APlanetsLastLevelCanBeTappedAndTheShipTakesTheSerializedRotation()
     {
         BootWithMapContent(surfaceLevelAtCentre: 12);
@@ -480,6 +497,22 @@ public class PlanetSurfaceTests : MapTest
         Assert.Equal(4, Screens.LastLevelSelected);
         Assert.False(Save.IsButtonPressed());
         Assert.True(Under(Surface, "Surface(Clone)/LevelCanvas/4/FugitoidShipMapLocator").GetComponent<ParticleSystem>().enableEmission);
+    }
+
+    [Fact]
+    public void AfterWinningAPlanetsLastLevelItsSurfaceLeavesInputFreeAndEscapeGoesBack()
+    {
+        BootWithMapContent(surfaceLevelAtCentre: 12);
+        Save.HighestUnlockedLevel = 13;
+        Save.NewLevelUnlocked = true;
+        Screens.LastLevelSelected = 12;
+        GoTo("PlanetSurface");
+
+        // No level 13 on this surface, so the ship has nowhere to fly.
+        Assert.False(Save.IsButtonPressed());
+        Press(KeyCode.Escape);
+        EngineLoop.RunSeconds(1f);
+        Assert.True(Ring.gameObject.activeInHierarchy);
     }
 
     [Fact]
