@@ -140,9 +140,10 @@ public class ResultsScreen : BaseScreen
       if ((UnityEngine.Object) this.CurrentZemulaksText != (UnityEngine.Object) null)
         this.CurrentZemulaksText.text = UnityEngine.Mathf.Lerp(0.0f, (float) this.countUpZemulaks, this.timer / this.maxTime).ToString("#,##0");
     }
-    // This runs every frame after the count-up writes above, so the label shows the stored
-    // currency total at the end of each frame.
-    this.ZemulaksText.text = SaveController.Instance.Zemulaks.ToString();
+    // Outside a win tally (the skip button shows while one runs) the label shows the stored
+    // currency total; during it the count-up above owns the label.
+    if (!this.SkipButton.activeSelf)
+      this.ZemulaksText.text = SaveController.Instance.Zemulaks.ToString();
   }
 
   public void LevelSelectButtonSelected()
@@ -659,7 +660,8 @@ public class ResultsScreen : BaseScreen
         leaderBoard.Find("List/UpgradePrefab").gameObject.SetActive(false);
         Transform content = leaderBoard.Find("List/Content");
         this.leaderBoardList = content.GetComponent<RectTransform>();
-        this.leaderBoardItemCount = Mathf.Min(uResult.Length, 100);
+        // Rows run from minRank to the end of the loaded scores, at most 100.
+        this.leaderBoardItemCount = Mathf.Min(uResult.Length - minRank, 100);
         Transform userScore = (Transform) null;
         for (int index = content.childCount - 1; index >= 0; --index)
           UnityEngine.Object.Destroy((UnityEngine.Object) content.GetChild(index).gameObject);
@@ -707,7 +709,8 @@ public class ResultsScreen : BaseScreen
         {
           GameObject gameObject = (GameObject) UnityEngine.Object.Instantiate((UnityEngine.Object) this.LeaderboardItemPrefab);
           gameObject.transform.SetParent(content);
-          gameObject.transform.localPosition = new Vector3(0.0f, (float) (-30 + index * -70), 0.0f);
+          // The trailing spacers follow the two leading ones and the real rows, in content order.
+          gameObject.transform.localPosition = new Vector3(0.0f, (float) (-30 + (this.leaderBoardItemCount + 2 + index) * -70), 0.0f);
           gameObject.transform.localScale = new Vector3(1.15f, 1.35f, 1.25f);
           for (int childIndex = 0; childIndex < gameObject.transform.childCount; ++childIndex)
             UnityEngine.Object.Destroy((UnityEngine.Object) gameObject.transform.GetChild(childIndex).gameObject);
@@ -718,6 +721,9 @@ public class ResultsScreen : BaseScreen
         this.leaderBoardList.sizeDelta = new Vector2(this.leaderBoardList.sizeDelta.x, (float) this.maxListSize);
         this.leaderBoardList.localScale = Vector3.zero;
         this.leaderBoardList.DOScale(Vector3.one, 0.5f);
+        // With no scores there is no row of the player's to scroll to or highlight.
+        if (uResult.Length == 0)
+          return;
         Debug.Log((object) ("maxListSize: " + (object) this.maxListSize));
         Debug.Log((object) ("minRank: " + (object) minRank));
         Debug.Log((object) ("maxRank: " + (object) maxRank));
