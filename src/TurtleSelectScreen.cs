@@ -430,7 +430,13 @@ public class TurtleSelectScreen : BaseScreen
 
 		transform.Find ("EnemyInfo").GetComponent<EnemyInfoScreen> ().Init (data, TileIcons);
 		Dictionary<string, List<List<GameObject>>> d = new Dictionary<string, List<List<GameObject>>> ();
-		// Rebuilt on every Init, so the gear pieces follow the current saved gear levels.
+		// Rebuilt on every Init, so the gear pieces follow the current saved gear levels. The
+		// pieces the last Init hid are shown first, since the lookup by tag finds only active ones.
+		foreach (Dictionary<string, List<List<GameObject>>> turtleUpgrades in allPlayerUpgrades.Values)
+			foreach (List<List<GameObject>> levels in turtleUpgrades.Values)
+				foreach (List<GameObject> pieces in levels)
+					foreach (GameObject piece in pieces)
+						piece.SetActive (true);
 		allPlayerUpgrades.Clear ();
 		SetupPlayerUpgrades ("Leonardo");
 		// The outer dictionary is copied because the next SetupPlayerUpgrades call clears and
@@ -465,8 +471,9 @@ public class TurtleSelectScreen : BaseScreen
 			ScreenManager.Instance.ShowPopup ("Tutorial");
 		}
 
-		// Scale is reset before the endless yoyo so the pulse runs between 1 and 1.1. The animator
-		// stays off until a button press turns it on.
+		// The pulse of an earlier Init is killed and the scale reset before the endless yoyo, so
+		// one pulse runs between 1 and 1.1. The animator stays off until a button press turns it on.
+		NextButton.DOKill ();
 		NextButton.transform.localScale = Vector3.one;
 		NextButton.GetComponent<Animator> ().enabled = false;
 		NextButton.DOScale (new Vector3(1.1f, 1.1f, 1.1f), 0.5f).SetLoops(-1, LoopType.Yoyo);
@@ -902,8 +909,8 @@ public class TurtleSelectScreen : BaseScreen
 		playerUpgrades.Clear ();
 
 		string upgradeType = "LegUpgrade";
-		// FindGameObjectsWithTag returns only active objects. Pieces hidden here and not shown
-		// again below are not found by later calls.
+		// FindGameObjectsWithTag returns only active objects, so Init shows the pieces hidden
+		// here again before it calls this once more.
 		GameObject[] legTags = GameObject.FindGameObjectsWithTag (upgradeType);
 		playerUpgrades.Add (upgradeType, new List<List<GameObject>> ());
 		for (int i = 0; i < legTags.Length; ++i)

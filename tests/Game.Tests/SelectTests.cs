@@ -298,6 +298,19 @@ public class TurtleSelectTests : SelectTest
     }
 
     [Fact]
+    public void TurtleSelectShownAgainWearsTheGearBoughtSinceTheFirstVisit()
+    {
+        GoToTurtleSelect(4);
+        Assert.Null(GameObject.FindWithTag("ArmUpgrade"));
+
+        Save.UpgradeGearLevels("Leonardo", 1);
+        Screens.GoToScreen("TurtleSelect");
+        EngineLoop.RunSeconds(1f);
+        Assert.Equal("L_ArmUpgrade_1_A", GameObject.FindWithTag("ArmUpgrade")?.name);
+        Assert.Null(GameObject.FindWithTag("ChestUpgrade"));
+    }
+
+    [Fact]
     public void TurtleSelectUpgradeButtonBelowLevelThreeStartsTheFightInstead()
     {
         TurtleSelectScreen screen = GoToTurtleSelect(2);
