@@ -171,9 +171,9 @@ public class ModifierSelectScreen : BaseScreen
                     newItem.GetComponent<Button>().onClick.AddListener(() => SelectedHack(index));
                     currentHacks.Add(SystemHacks[n]);
                 }
-                // Only the first real entry starts clickable. OnDrag enables the entry that
-                // becomes centred.
-                if(i != 1)
+                // Only the first entry placed after the padding slot starts clickable, unless it
+                // is locked (see below). OnDrag enables the entry that becomes centred.
+                if(addition != 1 || i >= 4)
                 {
                     newItem.GetComponent<Button>().enabled = false;
                 }

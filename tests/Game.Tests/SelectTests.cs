@@ -494,6 +494,27 @@ public class ModifierSelectTests : SelectTest
         Assert.False(screen.gameObject.activeSelf);
         Assert.True(items.transform.Find("Screens/Gameplay").gameObject.activeSelf);
     }
+
+    [Fact]
+    public void ModifierSelectStartsWithTheFirstShownEntryClickableWhenTheLevelLacksTheFirstHack()
+    {
+        TurtleSelectScreen select = GoToTurtleSelect(9, () =>
+        {
+            Tile t = Asset("Kick_Raph").AddComponent<Tile>();
+            t.TileName = "Kick_Raph";
+            Level.Tiles = new[] { t };
+            Level.UsesSupportCharacters = false;
+        });
+        ProvideGameplayItems("Punch", "Kick", "Special");
+        select.GoToNextScreen();
+        EngineLoop.RunSeconds(6f);
+        Click(GameObject.Find("GameplayItems(Clone)").transform.Find("Screens/Results").GetComponent<ResultsScreen>().ModiferButtonSelected);
+        EngineLoop.RunFrame();
+
+        Transform list = Object.FindObjectOfType<ModifierSelectScreen>().transform.Find("Canvas/List/Contents");
+        Assert.Equal("HackItemKick(Clone)", Entry(list, 1).name);
+        Assert.Equal(new[] { false, true, false, false }, Enumerable.Range(0, 4).Select(i => Clickable(list, i)));
+    }
 }
 
 public class LoadingTests : SelectTest
