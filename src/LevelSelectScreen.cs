@@ -453,7 +453,7 @@ public class LevelSelectScreen : BaseScreen {
 					// play their line at once, unless an unlock animation is running and will play
 					// the line itself.
 					if (transform.Find ("Scene/RotationPoint/Planet_" + (currentRotationPointIndex + 1) + "/PlanetDescription/LockIcon").gameObject.activeSelf) {
-						StartCoroutine (WaitToPlaySound (currentRotationPointIndex));
+						StartCoroutine ("WaitToPlaySound", currentRotationPointIndex);
 					} else if (!unlockedLevel) {
 						SaveController.Instance.PlayVoiceOver ("fugitoid_level_select_" + currentRotationPointIndex);
 					}
@@ -675,8 +675,8 @@ public class LevelSelectScreen : BaseScreen {
 						currentRotationPointIndex = i;
 						universeTransform.GetChild (i).Find ("Planet").eulerAngles = Vector3.zero;
 						universeTransform.GetChild (i).Find ("Planet").DORotate (new Vector3 (0, 359.9f, 0), 64f, false).SetEase (Ease.Linear).SetLoops (-1);
+						transform.Find ("Scene/RotationPoint/Planet_" + (i + 1) + "/PlanetHighlight").gameObject.SetActive (true);
 					}
-					transform.Find ("Scene/RotationPoint/Planet_" + (i + 1) + "/PlanetHighlight").gameObject.SetActive (true);
 				}
 				break;
 			}
@@ -742,8 +742,11 @@ public class LevelSelectScreen : BaseScreen {
 		currentRotationPointIndex = currentPlanet;
 		// Every description is hidden again, including the one just shown, so that the snap logic
 		// in Update is what fades the description in.
+		// The previous planet's highlight and spin go too, as on a swipe.
 		for (int i = 0; i < universeTransform.childCount; i++) {
 			universeTransform.GetChild (i).Find ("PlanetDescription").gameObject.SetActive (false);
+			universeTransform.GetChild (i).Find ("Planet").DOKill ();
+			universeTransform.GetChild (i).Find ("PlanetHighlight").gameObject.SetActive (false);
 		}
 		universeTransform.GetChild (currentRotationPointIndex).Find ("Planet").eulerAngles = Vector3.zero;
 		chosenSnapVector = universeSnapLocations [currentRotationPointIndex];
