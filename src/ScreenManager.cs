@@ -751,6 +751,7 @@ public class ScreenManager : BaseManager
                     }
                     else
                     {
+                        currentScreen = null;
                         StartCoroutine(LoadMainMenu("LevelSelect"));
                         popupActive = false;
                     }
@@ -842,6 +843,7 @@ public class ScreenManager : BaseManager
                     }
                     else
                     {
+                        currentScreen = null;
                         StartCoroutine(LoadTurtleSelect());
                     }
                     break;
@@ -934,6 +936,7 @@ public class ScreenManager : BaseManager
                     }
                     else
                     {
+                        currentScreen = null;
                         StartCoroutine(LoadGameplay());
                     }
                     break;
@@ -970,6 +973,7 @@ public class ScreenManager : BaseManager
                     }
                     else
                     {
+                        currentScreen = null;
                         StartCoroutine(LoadMainMenu("PlanetSurface"));
                         popupActive = false;
                     }
@@ -985,13 +989,14 @@ public class ScreenManager : BaseManager
                     }
                     else
                     {
+                        currentScreen = null;
                         StartCoroutine(LoadMainMenu("Cutscene"));
                     }
                     break;
             }
 
             // Final activation and localization for whichever screen was chosen. It is skipped
-            // when a loader coroutine has taken over and currentScreen is still null.
+            // when a loader coroutine has taken over, which clears currentScreen before it starts.
             if (currentScreen != null)
             {
                 Debug.Log(currentScreen);
