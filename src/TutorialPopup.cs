@@ -124,10 +124,10 @@ public class TutorialPopup : BasePopup
                 instructionText.text = SaveController.Instance.GetLocalizedText("tutorial_board_interact");
                 SaveController.Instance.TutorialBoardInteract = true;
                 break;
-            // No save flag is set here either, unlike the other three specials.
             case "LeoSpecial":
                 headerText.text = SaveController.Instance.GetLocalizedText("tutorial_leo_special_header");
                 instructionText.text = SaveController.Instance.GetLocalizedText("tutorial_leo_special");
+                SaveController.Instance.TutorialLeoSpecial = true;
                 break;
             case "MikeySpecial":
                 headerText.text = SaveController.Instance.GetLocalizedText("tutorial_mikey_special_header");
