@@ -16,6 +16,7 @@ public class StartScreen : BaseScreen
 {
 
     private bool buildNotesSeen;
+    private Tweener playButtonPulse;
 
     [SerializeField]
     private TextMeshProUGUI Privacy;
@@ -64,7 +65,9 @@ public class StartScreen : BaseScreen
         playButton.GetComponent<Animator>().enabled = false;
 
         // Loops of -1 repeat forever, pulsing scale between 1 and 1.1 every half second.
-        playButton.DOScale(new Vector3(1.1f, 1.1f, 1.1f), 0.5f).SetLoops(-1, LoopType.Yoyo);
+        // It runs while the screen is hidden, so it can pulse again when the screen comes back,
+        // and is killed when the screen is destroyed.
+        playButtonPulse = playButton.DOScale(new Vector3(1.1f, 1.1f, 1.1f), 0.5f).SetLoops(-1, LoopType.Yoyo);
 
         Image moreNick = transform.Find("Canvas/MoreNick/MoreNickMover/Image").GetComponent<Image>();
         Image battle = transform.Find("Canvas/Logo_Battle").GetComponent<Image>();
@@ -151,6 +154,11 @@ public class StartScreen : BaseScreen
                 }
             );
         }
+    }
+
+    private void OnDestroy()
+    {
+        playButtonPulse.Kill();
     }
 
     private void Update()
