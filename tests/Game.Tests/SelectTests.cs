@@ -298,6 +298,19 @@ public class TurtleSelectTests : SelectTest
     }
 
     [Fact]
+    public void TurtleSelectShownAgainWearsTheGearBoughtSinceTheFirstVisit()
+    {
+        GoToTurtleSelect(4);
+        Assert.Null(GameObject.FindWithTag("ArmUpgrade"));
+
+        Save.UpgradeGearLevels("Leonardo", 1);
+        Screens.GoToScreen("TurtleSelect");
+        EngineLoop.RunSeconds(1f);
+        Assert.Equal("L_ArmUpgrade_1_A", GameObject.FindWithTag("ArmUpgrade")?.name);
+        Assert.Null(GameObject.FindWithTag("ChestUpgrade"));
+    }
+
+    [Fact]
     public void TurtleSelectUpgradeButtonBelowLevelThreeStartsTheFightInstead()
     {
         TurtleSelectScreen screen = GoToTurtleSelect(2);
@@ -480,6 +493,27 @@ public class ModifierSelectTests : SelectTest
         Assert.Equal("Kick", Screens.CurrentHack.Name);
         Assert.False(screen.gameObject.activeSelf);
         Assert.True(items.transform.Find("Screens/Gameplay").gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void ModifierSelectStartsWithTheFirstShownEntryClickableWhenTheLevelLacksTheFirstHack()
+    {
+        TurtleSelectScreen select = GoToTurtleSelect(9, () =>
+        {
+            Tile t = Asset("Kick_Raph").AddComponent<Tile>();
+            t.TileName = "Kick_Raph";
+            Level.Tiles = new[] { t };
+            Level.UsesSupportCharacters = false;
+        });
+        ProvideGameplayItems("Punch", "Kick", "Special");
+        select.GoToNextScreen();
+        EngineLoop.RunSeconds(6f);
+        Click(GameObject.Find("GameplayItems(Clone)").transform.Find("Screens/Results").GetComponent<ResultsScreen>().ModiferButtonSelected);
+        EngineLoop.RunFrame();
+
+        Transform list = Object.FindObjectOfType<ModifierSelectScreen>().transform.Find("Canvas/List/Contents");
+        Assert.Equal("HackItemKick(Clone)", Entry(list, 1).name);
+        Assert.Equal(new[] { false, true, false, false }, Enumerable.Range(0, 4).Select(i => Clickable(list, i)));
     }
 }
 
