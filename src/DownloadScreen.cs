@@ -11,6 +11,7 @@ public class DownloadScreen : MonoBehaviour
     private GameObject CancelButton;
 
     private bool finishedDownload = false;
+    private bool downloadFailed = false;
     private int currentDownload = 0;
     private int bundleNum;
     private bool noInternet = false;
@@ -42,6 +43,7 @@ public class DownloadScreen : MonoBehaviour
         checkingInternetTimer = 0;
 
         finishedDownload = false;
+        downloadFailed = false;
         bundleNum = SaveController.Instance.BundleNames.Length;
 
         RemotePackageManager.Unload(true, string.Empty);
@@ -94,11 +96,17 @@ public class DownloadScreen : MonoBehaviour
             RemotePackageManager.Load("Master" + i)
                             .OnDownloadProgress(new Action<float, bool>(OnDownloadProgress))
                             .OnError(new Action(OnError));
-            // Polls until OnDownloadProgress reports p == 1. An error never sets the flag, so the
-            // loop keeps waiting.
-            while (!finishedDownload)
+            // Polls until OnDownloadProgress reports p == 1, or OnError reports a failed download.
+            while (!finishedDownload && !downloadFailed)
             {
                 yield return new WaitForSeconds(.2f);
+            }
+
+            if (downloadFailed)
+            {
+                downloadFailed = false;
+                ShowNoServerPopup();
+                yield break;
             }
 
             finishedDownload = false;
@@ -131,7 +139,7 @@ public class DownloadScreen : MonoBehaviour
         }
         CancelButton.SetActive(true);
         SaveController.Instance.FinishedDownload = false;
-        StartCoroutine(StartDownload());
+        StartCoroutine("StartDownload");
     }
 
     private void Update()
@@ -179,11 +187,15 @@ public class DownloadScreen : MonoBehaviour
             yield return null;
         }
 
-        if (noInternet)
+        // As in StartDownload, missing internet only matters while the current package isn't stored
+        // locally, and the message box is left to any message it already shows.
+        if (noInternet && !ErrorPopup.activeSelf && !RemotePackageManager.CheckIfFileIsDownloaded("Master" + Mathf.Min(currentDownload, 1)))
         {
             ShowNoServerPopup();
             yield break;
         }
+        // Cleared, as ShowNoServerPopup does, so the periodic check in Update goes on.
+        noInternet = false;
     }
 
     void OnDownloadProgress(float p, bool processing)
@@ -203,6 +215,7 @@ public class DownloadScreen : MonoBehaviour
     void OnError()
     {
         Debug.LogError("SOMETHING HAPPENED WHILE DOWNLOADING BUNDLES");
+        downloadFailed = true;
     }
 
     IEnumerator CheckForInternet()
@@ -283,8 +296,10 @@ public class DownloadScreen : MonoBehaviour
     //Used for all generic popups. Will cancel background downloading
     public void HandleGenericConfirmButton()
     {
-        // Any in-progress download is cancelled before acting, whichever popup was confirmed.
+        // Any in-progress download, and the coroutine waiting on it, is cancelled before acting,
+        // whichever popup was confirmed.
         RemotePackageManager.CancelDownload();
+        StopCoroutine("StartDownload");
         switch (currentError)
         {
             //Go back when the player hits cancel and then hits yes
@@ -298,14 +313,14 @@ public class DownloadScreen : MonoBehaviour
             case 1:
                 ErrorPopup.SetActive(false);
                 RemotePackageManager.Unload(true, string.Empty);
-                StartCoroutine(StartDownload());
+                StartCoroutine("StartDownload");
                 break;
 
             //No wifi on check
             case 2:
                 ErrorPopup.SetActive(false);
                 RemotePackageManager.Unload(true, string.Empty);
-                StartCoroutine(StartDownload());
+                StartCoroutine("StartDownload");
                 break;
         }
     }

@@ -3,7 +3,7 @@
 // progress from 0 to 1 over downloadSeconds of game time; every other load reports 0.5 and then 1 over the next two
 // frames. A loaded package is stored as downloaded, as an empty file under the persistent data path's RemotePackages
 // folder, so later runs with the same folder find it there; it hands over a blank GameObject named after it (or a copy
-// of the content the host provided).
+// of the content the host provided). Nothing fails unless the host fails a pending download (FailDownload).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -76,6 +76,12 @@ public static class RemotePackageManager
 
     static string StoredPath(string packageName) => Path.Combine(Application.persistentDataPath, "RemotePackages", packageName);
 
+    /// <summary>Host API: the pending loads of the named package fail; their error callbacks run.</summary>
+    public static void FailDownload(string packageName)
+    {
+        foreach (PackageRequest r in pending.FindAll(r => r.packageName == packageName)) { pending.Remove(r); r.Fail(); }
+    }
+
     /// <summary>Drops every request that has not finished.</summary>
     public static void CancelDownload()
     {
@@ -111,6 +117,7 @@ namespace UnityRemotePackage
         bool download;
         readonly List<Action<float, bool>> progress = new List<Action<float, bool>>();
         readonly List<Action> onLoaded = new List<Action>();
+        readonly List<Action> onError = new List<Action>();
 
         internal PackageRequest(string packageName) { this.packageName = packageName; }
 
@@ -159,8 +166,8 @@ namespace UnityRemotePackage
 
         public PackageRequest OnDownloadProgress(Action<float, bool> callback) { progress.Add(callback); return this; }
 
-        /// <summary>Nothing fails: an absent package loads as a blank one.</summary>
-        public PackageRequest OnError(Action callback) => this;
+        /// <summary>An absent package loads as a blank one; only the host's FailDownload runs these.</summary>
+        public PackageRequest OnError(Action callback) { onError.Add(callback); return this; }
 
         // One step a frame; true when the package is loaded.
         internal bool Step()
@@ -175,6 +182,12 @@ namespace UnityRemotePackage
         {
             Debug.Log("RemotePackageManager: '" + packageName + "' loaded");
             foreach (Action a in onLoaded) Call(a);
+        }
+
+        internal void Fail()
+        {
+            Debug.Log("RemotePackageManager: '" + packageName + "' failed");
+            foreach (Action a in onError) Call(a);
         }
 
         static void Call(Action a)

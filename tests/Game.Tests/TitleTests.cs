@@ -245,6 +245,7 @@ public class DownloadScreenTests : TitleTest
 
         downloader.HandleCancelButton();
         Assert.True(Message.activeSelf);
+        System.IO.File.WriteAllLines("/tmp/dbg36.log", UnityEngine.Debug.Lines);
         Assert.Equal("Cancel the download?", Text(Message, "DownloadMessage"));
         Assert.True(Shown(Message, "CancelButtons") && !Shown(Message, "OtherButtons"));
         PressEscape(); // Back says no
@@ -271,8 +272,8 @@ public class DownloadScreenTests : TitleTest
         var server = Cdn();
         Press("StartScreen.PlayButtonClicked");
         float started = Time.time;
-        Assert.True(EngineLoop.RunUntil(() => Percentage == "100%", 15f));
-        server.Dispose();
+        Assert.True(EngineLoop.RunUntil(() => Percentage == "50%", 15f));
+        server.Dispose(); // while Master1, not stored yet, downloads
 
         Assert.True(EngineLoop.RunUntil(() => Message.activeSelf, 6f));
         Assert.True(Time.time - started > 5f);
@@ -282,6 +283,70 @@ public class DownloadScreenTests : TitleTest
         Downloader.GetComponent<DownloadScreen>().HandleGenericConfirmButton();
         Assert.Equal("0%", Percentage);
         Assert.True(EngineLoop.RunUntil(() => Percentage == "100%", 15f));
+    }
+
+    [Fact]
+    public void AFailedDownloadShowsTheNoWifiMessageAndItsRetryDownloads()
+    {
+        Boot();
+        using var server = Cdn();
+        Press("StartScreen.PlayButtonClicked");
+        Assert.True(EngineLoop.RunUntil(() => Logged("load 'Master0'"), 5f));
+        RemotePackageManager.FailDownload("Master0");
+        EngineLoop.RunSeconds(0.5f);
+        Assert.True(Message.activeSelf);
+        Assert.Equal("No internet connection.", Text(Message, "DownloadMessage"));
+
+        Downloader.GetComponent<DownloadScreen>().HandleGenericConfirmButton();
+        Assert.True(EngineLoop.RunUntil(() => Percentage == "100%", 15f));
+    }
+
+    // The retry pressed on each frame of the downloader's 0.2 s poll.
+    [Theory, InlineData(0), InlineData(1), InlineData(2), InlineData(3), InlineData(4), InlineData(5)]
+    public void RetryAfterThePeriodicCheckLeavesOneDownloadRunning(int frames)
+    {
+        Boot();
+        var server = Cdn();
+        Press("StartScreen.PlayButtonClicked");
+        Assert.True(EngineLoop.RunUntil(() => Percentage == "10%", 5f));
+        server.Dispose();
+        Assert.True(EngineLoop.RunUntil(() => Message.activeSelf, 6f));
+
+        EngineLoop.RunFrames(frames);
+        using var back = Cdn();
+        UnityEngine.Debug.Lines.Clear();
+        Downloader.GetComponent<DownloadScreen>().HandleGenericConfirmButton();
+        var shown = new List<string>();
+        EngineLoop.RunUntil(() =>
+        {
+            if (shown.LastOrDefault() != Percentage) shown.Add(Percentage);
+            return false;
+        }, 15f);
+        Assert.Equal(Enumerable.Range(0, 101).Select(n => n + "%"), shown);
+        Assert.Single(UnityEngine.Debug.Lines, l => l.Contains("load 'Master1'"));
+    }
+
+    [Fact]
+    public void ThePeriodicCheckLeavesAShownMessageAndStoredPackagesAlone()
+    {
+        Boot();
+        var server = Cdn();
+        Press("StartScreen.PlayButtonClicked");
+        Assert.True(EngineLoop.RunUntil(() => Logged("load 'Master0'"), 5f));
+        Downloader.GetComponent<DownloadScreen>().HandleCancelButton();
+        server.Dispose();
+        EngineLoop.RunSeconds(6f);
+        Assert.Equal("Cancel the download?", Text(Message, "DownloadMessage"));
+        Assert.True(Shown(Message, "CancelButtons"));
+
+        EngineLoop.Reset();
+        Boot();
+        server = Cdn();
+        Press("StartScreen.PlayButtonClicked");
+        Assert.True(EngineLoop.RunUntil(() => Percentage == "100%", 15f)); // the first run's notice keeps the downloader up
+        server.Dispose();
+        EngineLoop.RunSeconds(6f);
+        Assert.False(Message.activeSelf);
     }
 }
 
