@@ -58,6 +58,10 @@ public class PageUpdater : MonoBehaviour {
 	void CopyDefaultPage() {
 		if(!File.Exists(LocalPath)) {
 			string path = Application.streamingAssetsPath + "/" + pageName;			
+			// The web loader needs a URL: a plain file path (no scheme) is read as a file:// URL.
+			if (!path.Contains("://")) {
+				path = "file://" + path;
+			}
 			// Started by name so StopCoroutine can stop it by name.
 			StartCoroutine("GetFile", path);			
 		} else {

@@ -52,13 +52,14 @@ namespace UnityEngine
             }
         }
 
-        // file:// URLs and plain paths are read from disk; anything else goes to NET_HOST over http.
+        // file:// URLs are read from disk; a plain path is no URL and fails, as in the engine; anything else goes to
+        // NET_HOST over http.
         async Task Fetch(string url)
         {
             try
             {
                 if (url.StartsWith("file://", StringComparison.OrdinalIgnoreCase)) data = File.ReadAllBytes(new Uri(url).LocalPath);
-                else if (!url.Contains("://")) data = File.ReadAllBytes(url);
+                else if (!url.Contains("://")) failure = "<url> malformed";
                 else
                 {
                     string mapped = NetHost.MapUrl(url);
