@@ -487,9 +487,9 @@ public class SaveController : MonoBehaviour
             zemulakPurchaseData[1, 1] = GoogleIABEventListener.AvailableItems[1].price;
             zemulakPurchaseData[2, 1] = GoogleIABEventListener.AvailableItems[2].price;
 
-            zemulakPurchaseDataUnformatted[0, 1] = (GoogleIABEventListener.AvailableItems[0].priceAmountMicros / 1000000).ToString();
-            zemulakPurchaseDataUnformatted[1, 1] = (GoogleIABEventListener.AvailableItems[1].priceAmountMicros / 1000000).ToString();
-            zemulakPurchaseDataUnformatted[2, 1] = (GoogleIABEventListener.AvailableItems[2].priceAmountMicros / 1000000).ToString();
+            zemulakPurchaseDataUnformatted[0, 1] = (GoogleIABEventListener.AvailableItems[0].priceAmountMicros / 1000000.0).ToString(CultureInfo.InvariantCulture);
+            zemulakPurchaseDataUnformatted[1, 1] = (GoogleIABEventListener.AvailableItems[1].priceAmountMicros / 1000000.0).ToString(CultureInfo.InvariantCulture);
+            zemulakPurchaseDataUnformatted[2, 1] = (GoogleIABEventListener.AvailableItems[2].priceAmountMicros / 1000000.0).ToString(CultureInfo.InvariantCulture);
 
             Debug.Log("MY PRICES ARE: " + GoogleIABEventListener.AvailableItems[0].price + " " + GoogleIABEventListener.AvailableItems[1].price + " " + GoogleIABEventListener.AvailableItems[2].price);
             currencyCode = GoogleIABEventListener.AvailableItems[0].priceCurrencyCode;
@@ -1045,6 +1045,10 @@ public class SaveController : MonoBehaviour
 
         File.WriteAllText(savePath, newSaveData);
 
+        // Start runs again below: its event subscriptions and config map entries are dropped first, so none is doubled.
+        UpsightManager.unlockedRewardEvent -= UnlockedReward;
+        UpsightManager.makePurchaseEvent -= MadePurchase;
+        configMap.Clear();
         Start();
     }
 

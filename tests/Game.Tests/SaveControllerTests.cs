@@ -217,6 +217,33 @@ public class SaveControllerTests : GameTest
     }
 
     [Fact]
+    public void SaveControllerResetStartsAgainWithoutDoublingTheEventsOrTheConfigMap()
+    {
+        Environment.SetEnvironmentVariable("SYSTEM_LANGUAGE", "German");
+        SaveController save = StartSave();
+        save.Zemulaks = 1000;
+        save.ResetSaveData();
+        Assert.Equal(250, save.Zemulaks);
+        UpsightManager.RaiseMakePurchaseEvent(new UpsightPurchase { productIdentifier = "com.brimevex.puzzlefighter.coinpack1.D1" });
+        Assert.Equal(250 + 4000, save.Zemulaks);
+    }
+
+    [Fact]
+    public void SaveControllerKeepsTheCentsOfTheStorePrices()
+    {
+        foreach (long micros in new long[] { 1990000, 2990000, 6990000 })
+            GoogleIABEventListener.AvailableItems.Add(new GoogleSkuInfo { price = "$" + micros / 1e6, priceAmountMicros = micros, priceCurrencyCode = "USD" });
+        try
+        {
+            SaveController save = StartSave();
+            EngineLoop.RunSeconds(3.5f);
+            string[,] prices = save.GetZemulakPricesUnformatted();
+            Assert.Equal(new[] { "1.99", "2.99", "6.99" }, new[] { prices[0, 1], prices[1, 1], prices[2, 1] });
+        }
+        finally { GoogleIABEventListener.AvailableItems.Clear(); }
+    }
+
+    [Fact]
     public void SaveControllerSchedulesFiveNotificationsOnStartAndOnResume()
     {
         StartSave();
