@@ -165,13 +165,14 @@ public class DownloadScreen : MonoBehaviour
         if (startTimeout)
         {
             timeOutTimer += Time.deltaTime;
-            // The timeout marks the connection as down and stops only CheckForInternet. A stalled
-            // CheckForServer is not stopped here.
+            // The timeout marks the connection as down and stops CheckForInternet and CheckForServer,
+            // so a stalled check cannot set the shared flags later.
             if (timeOutTimer >= maxTimeOut)
             {
                 timeOutTimer = 0;
                 noInternet = true;
                 StopCoroutine("CheckForInternet");
+                StopCoroutine("CheckForServer");
                 startTimeout = false;
                 Debug.Log("Timeout");
             }
@@ -237,6 +238,7 @@ public class DownloadScreen : MonoBehaviour
             noInternet = false;
             startTimeout = false;
         }
+        www.Dispose();
     }
 
     IEnumerator CheckForServer()
@@ -257,6 +259,7 @@ public class DownloadScreen : MonoBehaviour
             noInternet = false;
             startTimeout = false;
         }
+        www.Dispose();
     }
 
     //Player hits cancel, shows a popup saying are you sure

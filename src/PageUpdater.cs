@@ -50,6 +50,7 @@ public class PageUpdater : MonoBehaviour {
 		else {
 			PageUpdated(false);
 		}
+		request.Dispose();
 	}
 
 	/// <summary>
@@ -91,6 +92,7 @@ public class PageUpdater : MonoBehaviour {
 				Debug.Log(ex.ToString());
 			}
 		}
+		www.Dispose();
 
 		// Runs even when the seed copy failed, so a refresh is still tried.
 		StartCoroutine("RefreshPage");

@@ -21,7 +21,7 @@ public class RemotePackage : MonoBehaviour
 	{
 		if (!string.IsNullOrEmpty(package) && !loaded)
 		{
-			// This is set before the request, so repeated calls from Start and OnEnabled send only
+			// This is set before the request, so repeated calls from Start and OnEnable send only
 			// one.
 			loaded = true;
 			RemotePackageManager.Load(package).GetAndInstantiate(transform.parent, OnLoad);
@@ -29,7 +29,7 @@ public class RemotePackage : MonoBehaviour
 	}
 
 	void Start () { Load(); }
-	void OnEnabled () { Load(); }
+	void OnEnable () { Load(); }
 
 	void OnLoad (GameObject go)
 	{

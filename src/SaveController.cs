@@ -448,6 +448,10 @@ public class SaveController : MonoBehaviour
     }
 
 	void OnApplicationFocus(bool pauseStatus) {
+		// The engine passes true when focus is gained; only that is a resume.
+		if (!pauseStatus) {
+			return;
+		}
 		Upsight.requestAppOpen();
         Upsight.sendContentRequest("app_resume", false, true, null);
 	}

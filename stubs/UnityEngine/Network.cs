@@ -26,7 +26,7 @@ namespace UnityEngine
 
     // The request starts at once; the frame that first asks whether it is finished waits for the reply (at most the
     // 5 s time-out), so a reply takes one frame of game time whatever the speed of the frame loop.
-    public class WWW : CustomYieldInstruction
+    public class WWW : CustomYieldInstruction, IDisposable
     {
         static readonly HttpClient client = new HttpClient { Timeout = TimeSpan.FromSeconds(5) };
         readonly Task request;
@@ -42,6 +42,9 @@ namespace UnityEngine
         public string error => Finished ? failure : null;
         public byte[] bytes => Finished ? data : new byte[0];
         public string text => new UTF8Encoding(false).GetString(bytes).TrimStart('\uFEFF');
+
+        // Releases the downloaded data.
+        public void Dispose() => data = new byte[0];
 
         bool Finished
         {
