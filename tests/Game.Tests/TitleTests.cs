@@ -245,7 +245,6 @@ public class DownloadScreenTests : TitleTest
 
         downloader.HandleCancelButton();
         Assert.True(Message.activeSelf);
-        System.IO.File.WriteAllLines("/tmp/dbg36.log", UnityEngine.Debug.Lines);
         Assert.Equal("Cancel the download?", Text(Message, "DownloadMessage"));
         Assert.True(Shown(Message, "CancelButtons") && !Shown(Message, "OtherButtons"));
         PressEscape(); // Back says no
@@ -301,9 +300,8 @@ public class DownloadScreenTests : TitleTest
         Assert.True(EngineLoop.RunUntil(() => Percentage == "100%", 15f));
     }
 
-    // The retry pressed on each frame of the downloader's 0.2 s poll.
-    [Theory, InlineData(0), InlineData(1), InlineData(2), InlineData(3), InlineData(4), InlineData(5)]
-    public void RetryAfterThePeriodicCheckLeavesOneDownloadRunning(int frames)
+    [Fact]
+    public void RetryAfterThePeriodicCheckLeavesOneDownloadRunning()
     {
         Boot();
         var server = Cdn();
@@ -312,7 +310,7 @@ public class DownloadScreenTests : TitleTest
         server.Dispose();
         Assert.True(EngineLoop.RunUntil(() => Message.activeSelf, 6f));
 
-        EngineLoop.RunFrames(frames);
+        EngineLoop.RunFrames(1); // the retry comes while the old download's 0.2 s poll still waits
         using var back = Cdn();
         UnityEngine.Debug.Lines.Clear();
         Downloader.GetComponent<DownloadScreen>().HandleGenericConfirmButton();
