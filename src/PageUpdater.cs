@@ -50,6 +50,7 @@ public class PageUpdater : MonoBehaviour {
 		else {
 			PageUpdated(false);
 		}
+		request.Dispose();
 	}
 
 	/// <summary>
@@ -58,6 +59,10 @@ public class PageUpdater : MonoBehaviour {
 	void CopyDefaultPage() {
 		if(!File.Exists(LocalPath)) {
 			string path = Application.streamingAssetsPath + "/" + pageName;			
+			// The web loader needs a URL: a plain file path (no scheme) is read as a file:// URL.
+			if (!path.Contains("://")) {
+				path = "file://" + path;
+			}
 			// Started by name so StopCoroutine can stop it by name.
 			StartCoroutine("GetFile", path);			
 		} else {
@@ -87,6 +92,7 @@ public class PageUpdater : MonoBehaviour {
 				Debug.Log(ex.ToString());
 			}
 		}
+		www.Dispose();
 
 		// Runs even when the seed copy failed, so a refresh is still tried.
 		StartCoroutine("RefreshPage");

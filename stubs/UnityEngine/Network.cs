@@ -26,7 +26,7 @@ namespace UnityEngine
 
     // The request starts at once; the frame that first asks whether it is finished waits for the reply (at most the
     // 5 s time-out), so a reply takes one frame of game time whatever the speed of the frame loop.
-    public class WWW : CustomYieldInstruction
+    public class WWW : CustomYieldInstruction, IDisposable
     {
         static readonly HttpClient client = new HttpClient { Timeout = TimeSpan.FromSeconds(5) };
         readonly Task request;
@@ -43,6 +43,9 @@ namespace UnityEngine
         public byte[] bytes => Finished ? data : new byte[0];
         public string text => new UTF8Encoding(false).GetString(bytes).TrimStart('\uFEFF');
 
+        // Releases the downloaded data.
+        public void Dispose() => data = new byte[0];
+
         bool Finished
         {
             get
@@ -52,13 +55,14 @@ namespace UnityEngine
             }
         }
 
-        // file:// URLs and plain paths are read from disk; anything else goes to NET_HOST over http.
+        // file:// URLs are read from disk; a plain path is no URL and fails, as in the engine; anything else goes to
+        // NET_HOST over http.
         async Task Fetch(string url)
         {
             try
             {
                 if (url.StartsWith("file://", StringComparison.OrdinalIgnoreCase)) data = File.ReadAllBytes(new Uri(url).LocalPath);
-                else if (!url.Contains("://")) data = File.ReadAllBytes(url);
+                else if (!url.Contains("://")) failure = "<url> malformed";
                 else
                 {
                     string mapped = NetHost.MapUrl(url);
