@@ -4,10 +4,6 @@ public class BaseManager : MonoBehaviour {
 
     protected bool gameOver = false;
     protected bool paused = false;
-    // The fight, input and gameplay managers read the pause flag under these names.
-    protected bool uq { get { return paused; } set { paused = value; } }
-    protected bool IsPaused { get { return paused; } }
-    protected bool isPaused { get { return paused; } set { paused = value; } }
 
     // Use this for initialization
     void Start () {

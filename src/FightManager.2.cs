@@ -9,14 +9,14 @@ using UnityEngine.UI;
 public partial class FightManager : BaseManager
 {
 	/// <summary>
-	/// Per-frame fight state machine. Nothing runs once gameOver or uq is set. Each frame it starts
+	/// Per-frame fight state machine. Nothing runs once gameOver or paused is set. Each frame it starts
 	/// the player's queued attack, then starts the enemy attack or boss special, then ticks the
 	/// timers and finally moves the camera. Later blocks read flags that earlier blocks set in the
 	/// same frame, so reordering them changes who acts first.
 	/// </summary>
 	private void Update()
 	{
-		if (!this.gameOver && !this.uq)
+		if (!this.gameOver && !this.paused)
 		{
 			this.fightTime += Time.deltaTime;
 			this.timeSinceLastSpecial += Time.deltaTime;
@@ -24,7 +24,7 @@ public partial class FightManager : BaseManager
 			// turn flag is forced back to neutral so neither side can stay locked. It is skipped
 			// while a boss charges its special and on levels 1 and 2. lastDamageTime is reset
 			// first so the reset fires at most once per interval.
-			if (Time.time - this.lastDamageTime > this.TIMETOFIXIMPOSSIBLEBUG && !this.uq && !this.bossChargingSpecial && ScreenManager.Instance.LastLevelSelected > 2)
+			if (Time.time - this.lastDamageTime > this.TIMETOFIXIMPOSSIBLEBUG && !this.paused && !this.bossChargingSpecial && ScreenManager.Instance.LastLevelSelected > 2)
 			{
 				this.lastDamageTime = Time.time;
 				this.playerCanAttack = false;

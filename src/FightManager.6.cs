@@ -22,9 +22,9 @@ public partial class FightManager : BaseManager
         // rescheduling itself, so the idle loop stops until something calls it again.
         if ((isPlayer && playerCanShift) || (isPlayer == false && enemyCanShift))
         {
-            // A reset sets uq to true and StartFight sets it back to false, so no idle movement
+            // A reset sets paused to true and StartFight sets it back to false, so no idle movement
             // starts between a reset and the next fight.
-            if (uq == false)
+            if (paused == false)
             {
                 float pos = 0;
                 float val = 0f;
@@ -370,7 +370,7 @@ public partial class FightManager : BaseManager
         startFightCameraHolderY = fightCameraHolder.transform.position.y;
         cameraStartRotateX = fightCamera.transform.eulerAngles.x;
 
-        uq = false;
+        paused = false;
 
         gameStarted = true;
         DoCameraBobble();
@@ -512,8 +512,8 @@ public partial class FightManager : BaseManager
 
         gameOver = false;
 
-        // uq goes true to block idle movement until StartFight clears it.
-        uq = true;
+        // paused goes true to block idle movement until StartFight clears it.
+        paused = true;
 
         gameStarted = false;
 

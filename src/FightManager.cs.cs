@@ -164,8 +164,8 @@ public partial class FightManager : BaseManager
         // The animators are toggled only after the fight has started.
         if (gameStarted)
         {
-            playerAnimator.enabled = !IsPaused;
-            enemyAnimator.enabled = !IsPaused;
+            playerAnimator.enabled = !paused;
+            enemyAnimator.enabled = !paused;
         }
         // Missiles are paused only while dreggMissileTimer is below 15. Null entries are skipped.
         if (dreggMissileTimer < 15)

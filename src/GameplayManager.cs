@@ -67,7 +67,7 @@ public class GameplayManager : BaseManager {
 
 	private void Update () {
 		// Escape only pauses; it never unpauses.
-		if (Input.GetKeyDown(KeyCode.Escape) && !isPaused) {
+		if (Input.GetKeyDown(KeyCode.Escape) && !paused) {
 			TogglePause(false);
 		}
 
@@ -577,7 +577,7 @@ public class GameplayManager : BaseManager {
 	    isBossLevel = false;
 	    bossType = BossTileType.BossType.NoDamage;
 		init = false;
-		isPaused = false;
+		paused = false;
 	    if (fightManager == null) {
 	        fightManager = FindObjectOfType<FightManager>();
 	        matchManager = FindObjectOfType<MatchManager>();
@@ -717,14 +717,14 @@ public class GameplayManager : BaseManager {
 		// Pausing only works while fighting, with the enemy alive and the player alive or the
 		// revive popup showing.
 		if ((CountDownText.text == "Fighting" || CountDownText.text == "Fight!") && enemyHealth[0] > 0f && (playerHealth > 0 || fightManager.GetShowRevivePopup())) {
-		    isPaused = !isPaused;
+		    paused = !paused;
 
-		    if (isPaused && !tutorial && !fightManager.GetShowRevivePopup()) {
+		    if (paused && !tutorial && !fightManager.GetShowRevivePopup()) {
 		        SaveController.Instance.SendDeltaDNAEventUIInteraction(ScreenManager.Instance.LastLevelSelected, "Pause", "Gameplay", "Tap", timeSpentOnScreen);
 		        ScreenManager.Instance.ShowPopup("Pause");
 		    }
 		
-		    if (isPaused) {
+		    if (paused) {
 		        // Music is cut to a third when paused and tripled on resume; this only evens out
 		        // if each pause is followed by one resume.
 		        AudioController.SetCategoryVolume("Music", AudioController.GetCategoryVolume("Music")/3);
@@ -748,14 +748,14 @@ public class GameplayManager : BaseManager {
 			{
 				if (enemyHealth.Count > 0 && enemyHealth[0] > 0f)
 				{
-					if (!isPaused)
+					if (!paused)
 					{
 						if(playerHealth > 0)
 						{
 							ScreenManager.Instance.ShowPopup("Pause");
 							SaveController.Instance.SendDeltaDNAEventUIInteraction(ScreenManager.Instance.LastLevelSelected, "Pause", "Gameplay", "Tap", timeSpentOnScreen);
 							AudioController.SetCategoryVolume("Music", AudioController.GetCategoryVolume("Music")/3);
-							isPaused = !isPaused;
+							paused = !paused;
 							fightManager.PauseManager();
 							matchManager.PauseManager();
 							inputManager.PauseManager();

@@ -16,7 +16,7 @@ public class InputManager : BaseManager {
 	}
 
 	void Update () {
-		if (uq == false && gameOver == false) {
+		if (paused == false && gameOver == false) {
 			bool beganInputTouch = false;
 			bool didReleaseInputTouch = false;
 			bool movedInputTouch = false;
