@@ -447,9 +447,9 @@ public class SaveController : MonoBehaviour
         }
     }
 
-	void OnApplicationFocus(bool pauseStatus) {
+	void OnApplicationFocus(bool hasFocus) {
 		// The engine passes true when focus is gained; only that is a resume.
-		if (!pauseStatus) {
+		if (!hasFocus) {
 			return;
 		}
 		Upsight.requestAppOpen();
@@ -547,7 +547,6 @@ public class SaveController : MonoBehaviour
     // ====================================================================== //
     private void LoadLanguageData()
     {
-        string languageDataFile = System.IO.Path.Combine( Application.streamingAssetsPath,"LanguageData.txt");
         JObject languageData = null;
 
         TextAsset languageDataFromFile = (TextAsset)Resources.Load("LanguageData", typeof(TextAsset));
@@ -780,8 +779,8 @@ public class SaveController : MonoBehaviour
             // Disable Helpshift Contact Us
             HelpshiftConfig.Instance.ContactUs = 1;
         }
-        configMap.Add("Current Level", (int)Instance.highestUnlockedLevel);
-        configMap.Add("Current Zemulaks", (int)Instance.zemulaks);
+        configMap.Add("Current Level", Instance.highestUnlockedLevel);
+        configMap.Add("Current Zemulaks", Instance.zemulaks);
         
         if (iapAmountPurchased >= 100 ){
             configMap.Add("hs-tags", new string[] { "Whale" });
@@ -808,8 +807,8 @@ public class SaveController : MonoBehaviour
         {
             configMap.Add("enableContactUs", "never");
         }
-        configMap.Add("Current Level", (int)Instance.highestUnlockedLevel);
-        configMap.Add("Current Zemulaks", (int)Instance.zemulaks);
+        configMap.Add("Current Level", Instance.highestUnlockedLevel);
+        configMap.Add("Current Zemulaks", Instance.zemulaks);
         if (iapAmountPurchased >= 100 )
         {
             configMap.Add("hs-tags", new string[] { "Whale" });
