@@ -215,7 +215,7 @@ public class SaveController : MonoBehaviour
                                                                         "\"tutorialDidNotMatchElement\": 0, " +
                                                                         "\"specialTilesNotUsed\": 0, " +
                                                                         "\"didPurchaseZemulaks\": false, ";
-            for (int i = 1; i < 96; i++)
+            for (int i = 1; i < totalLevelCount; i++)
             {
                 output += " \"level" + i + "\": 0,";
             }
@@ -251,7 +251,7 @@ public class SaveController : MonoBehaviour
         //Highest unlocked level
 		highestUnlockedLevel = int.Parse(isolatedObject["level"].ToString());
 
-		if (highestUnlockedLevel > 96) {
+		if (highestUnlockedLevel > totalLevelCount) {
 			Upsight.sendContentRequest("app_start_allcomplete", false, true, null);
 		} else if (highestUnlockedLevel > 84) {
 			Upsight.sendContentRequest("app_start_lvl85to96", false, true, null);
@@ -1030,7 +1030,7 @@ public class SaveController : MonoBehaviour
                                                                         "\"tutorialDidNotMatchElement\": 0, " +
                                                                         "\"specialTilesNotUsed\": 0, " +
                                                                         "\"didPurchaseZemulaks\": false, ";
-        for (int i = 1; i < 96; i++)
+        for (int i = 1; i < totalLevelCount; i++)
         {
             newSaveData += " \"level" + i + "\": 0,";
         }
