@@ -94,8 +94,8 @@ public class DownloadScreen : MonoBehaviour
                 yield break;
             }
             RemotePackageManager.Load("Master" + i)
-                            .OnDownloadProgress(new Action<float, bool>(OnDownloadProgress))
-                            .OnError(new Action(OnError));
+                            .OnDownloadProgress(OnDownloadProgress)
+                            .OnError(OnError);
             // Polls until OnDownloadProgress reports p == 1, or OnError reports a failed download.
             while (!finishedDownload && !downloadFailed)
             {
