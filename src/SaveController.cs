@@ -215,7 +215,7 @@ public class SaveController : MonoBehaviour
                                                                         "\"tutorialDidNotMatchElement\": 0, " +
                                                                         "\"specialTilesNotUsed\": 0, " +
                                                                         "\"didPurchaseZemulaks\": false, ";
-            for (int i = 1; i < 96; i++)
+            for (int i = 1; i < totalLevelCount; i++)
             {
                 output += " \"level" + i + "\": 0,";
             }
@@ -251,7 +251,7 @@ public class SaveController : MonoBehaviour
         //Highest unlocked level
 		highestUnlockedLevel = int.Parse(isolatedObject["level"].ToString());
 
-		if (highestUnlockedLevel > 96) {
+		if (highestUnlockedLevel > totalLevelCount) {
 			Upsight.sendContentRequest("app_start_allcomplete", false, true, null);
 		} else if (highestUnlockedLevel > 84) {
 			Upsight.sendContentRequest("app_start_lvl85to96", false, true, null);
@@ -447,9 +447,9 @@ public class SaveController : MonoBehaviour
         }
     }
 
-	void OnApplicationFocus(bool pauseStatus) {
+	void OnApplicationFocus(bool hasFocus) {
 		// The engine passes true when focus is gained; only that is a resume.
-		if (!pauseStatus) {
+		if (!hasFocus) {
 			return;
 		}
 		Upsight.requestAppOpen();
@@ -547,7 +547,6 @@ public class SaveController : MonoBehaviour
     // ====================================================================== //
     private void LoadLanguageData()
     {
-        string languageDataFile = System.IO.Path.Combine( Application.streamingAssetsPath,"LanguageData.txt");
         JObject languageData = null;
 
         TextAsset languageDataFromFile = (TextAsset)Resources.Load("LanguageData", typeof(TextAsset));
@@ -780,8 +779,8 @@ public class SaveController : MonoBehaviour
             // Disable Helpshift Contact Us
             HelpshiftConfig.Instance.ContactUs = 1;
         }
-        configMap.Add("Current Level", (int)Instance.highestUnlockedLevel);
-        configMap.Add("Current Zemulaks", (int)Instance.zemulaks);
+        configMap.Add("Current Level", Instance.highestUnlockedLevel);
+        configMap.Add("Current Zemulaks", Instance.zemulaks);
         
         if (iapAmountPurchased >= 100 ){
             configMap.Add("hs-tags", new string[] { "Whale" });
@@ -808,8 +807,8 @@ public class SaveController : MonoBehaviour
         {
             configMap.Add("enableContactUs", "never");
         }
-        configMap.Add("Current Level", (int)Instance.highestUnlockedLevel);
-        configMap.Add("Current Zemulaks", (int)Instance.zemulaks);
+        configMap.Add("Current Level", Instance.highestUnlockedLevel);
+        configMap.Add("Current Zemulaks", Instance.zemulaks);
         if (iapAmountPurchased >= 100 )
         {
             configMap.Add("hs-tags", new string[] { "Whale" });
@@ -1031,7 +1030,7 @@ public class SaveController : MonoBehaviour
                                                                         "\"tutorialDidNotMatchElement\": 0, " +
                                                                         "\"specialTilesNotUsed\": 0, " +
                                                                         "\"didPurchaseZemulaks\": false, ";
-        for (int i = 1; i < 96; i++)
+        for (int i = 1; i < totalLevelCount; i++)
         {
             newSaveData += " \"level" + i + "\": 0,";
         }
