@@ -2099,7 +2099,7 @@ public class MatchManager : BaseManager
 		{
 			randTile.GetComponent<Tile>().Init(itemIcon, hackLevel, true, supportIndexOrder);
 			gameplayManager.GetBlockerInfo(out BlockerTile, out BlockerMaterial, out BlockerBreakParticle);
-			GameObject newTile = (GameObject)Instantiate(BlockerTile);
+			GameObject newTile = Instantiate(BlockerTile);
 			newTile.transform.parent = parent;
 			newTile.transform.localPosition = new Vector3(0, 0, -1);
 			newTile.transform.localScale = new Vector3(0.8f, 0.8f, 0.8f);
@@ -2168,7 +2168,7 @@ public class MatchManager : BaseManager
 				return currentObj;
 			}
 		}
-		return (GameObject)Object.Instantiate(g);
+		return Object.Instantiate(g);
 	}
 
 	/// <summary>
@@ -2215,7 +2215,7 @@ public class MatchManager : BaseManager
 	/// </summary>
 	void SetEmptyTile(Transform parent, Dictionary<string, bool> neighbors)
 	{
-		GameObject empty = (GameObject)Object.Instantiate(this.EmptyTile);
+		GameObject empty = Object.Instantiate(this.EmptyTile);
 		List<string> outsideNeighbors = new List<string>();
 		List<string> insideNeighbors = new List<string>();
 		empty.transform.parent = parent;
@@ -2830,7 +2830,7 @@ public class MatchManager : BaseManager
 			{
 				if (minRow[i] != 6)
 				{
-					GameObject zone = (GameObject)Object.Instantiate(ZoneCanvasZonePrefab);
+					GameObject zone = Object.Instantiate(ZoneCanvasZonePrefab);
 					zone.transform.parent = ZoneCanvas;
 					float xPos = ZoneBoard.transform.Find("Row_" + minRow[i] + "/" + minRow[i] + "_" + minCol[i]).localPosition.x + (((ZoneBoard.transform.Find("Row_" + maxRow[i] + "/" + maxRow[i] + "_" + maxCol[i]).localPosition.x -
 																	ZoneBoard.transform.Find("Row_" + minRow[i] + "/" + minRow[i] + "_" + minCol[i]).localPosition.x)) / 2);
@@ -2877,7 +2877,7 @@ public class MatchManager : BaseManager
 							go.AddComponent<SpriteRenderer>();
 							go.AddComponent<TileDock>();
 							go.layer = 8;
-							GameObject dockP = (GameObject)Object.Instantiate(DockPrefab);
+							GameObject dockP = Object.Instantiate(DockPrefab);
 							dockP.transform.parent = go.transform;
 							dockP.transform.localPosition = Vector3.zero;
 							if (i == 0)
@@ -2929,7 +2929,7 @@ public class MatchManager : BaseManager
 							}
 
 							go.GetComponent<TileDock>().UpdateTileDock(boardDocking.BoardDockingScore[boardDocking.SetDockIndicies.IndexOf((i * 6) + j)],
-								boardDocking.SpaceType[(i * 6) + j] % 2 == 0 ? true : false,
+								boardDocking.SpaceType[(i * 6) + j] % 2 == 0,
 								emptySpaces, boardDocking.boardDockingType[boardDocking.SetDockIndicies.IndexOf((i * 6) + j)], tileImage);
 						}
 					}
@@ -3209,7 +3209,7 @@ public class MatchManager : BaseManager
 									{
 										// A neighbour counts as playable unless it is a hole.
 										// Cells that are not filled always hold tiles.
-										neighbors.Add("Top", data.boardLayout.SpaceType[(i - 1) * 6 + j] == 0 ? false : true);
+										neighbors.Add("Top", data.boardLayout.SpaceType[(i - 1) * 6 + j] != 0);
 									}
 									else
 									{
@@ -3219,7 +3219,7 @@ public class MatchManager : BaseManager
 									{
 										if (data.boardLayout.FilledSpace[(i - 1) * 6 + j - 1])
 										{
-											neighbors.Add("TopLeft", data.boardLayout.SpaceType[(i - 1) * 6 + j - 1] == 0 ? false : true);
+											neighbors.Add("TopLeft", data.boardLayout.SpaceType[(i - 1) * 6 + j - 1] != 0);
 										}
 										else
 										{
@@ -3231,7 +3231,7 @@ public class MatchManager : BaseManager
 									{
 										if (data.boardLayout.FilledSpace[(i - 1) * 6 + j + 1])
 										{
-											neighbors.Add("TopRight", data.boardLayout.SpaceType[(i - 1) * 6 + j + 1] == 0 ? false : true);
+											neighbors.Add("TopRight", data.boardLayout.SpaceType[(i - 1) * 6 + j + 1] != 0);
 										}
 										else
 										{
@@ -3243,7 +3243,7 @@ public class MatchManager : BaseManager
 								{
 									if (data.boardLayout.FilledSpace[(i + 1) * 6 + j])
 									{
-										neighbors.Add("Bottom", data.boardLayout.SpaceType[(i + 1) * 6 + j] == 0 ? false : true);
+										neighbors.Add("Bottom", data.boardLayout.SpaceType[(i + 1) * 6 + j] != 0);
 									}
 									else
 									{
@@ -3253,7 +3253,7 @@ public class MatchManager : BaseManager
 									{
 										if (data.boardLayout.FilledSpace[(i + 1) * 6 + j - 1])
 										{
-											neighbors.Add("BottomLeft", data.boardLayout.SpaceType[(i + 1) * 6 + j - 1] == 0 ? false : true);
+											neighbors.Add("BottomLeft", data.boardLayout.SpaceType[(i + 1) * 6 + j - 1] != 0);
 										}
 										else
 										{
@@ -3265,7 +3265,7 @@ public class MatchManager : BaseManager
 									{
 										if (data.boardLayout.FilledSpace[(i + 1) * 6 + j + 1])
 										{
-											neighbors.Add("BottomRight", data.boardLayout.SpaceType[(i + 1) * 6 + j + 1] == 0 ? false : true);
+											neighbors.Add("BottomRight", data.boardLayout.SpaceType[(i + 1) * 6 + j + 1] != 0);
 										}
 										else
 										{
@@ -3277,7 +3277,7 @@ public class MatchManager : BaseManager
 								{
 									if (data.boardLayout.FilledSpace[i * 6 + j - 1])
 									{
-										neighbors.Add("Left", data.boardLayout.SpaceType[i * 6 + j - 1] == 0 ? false : true);
+										neighbors.Add("Left", data.boardLayout.SpaceType[i * 6 + j - 1] != 0);
 									}
 									else
 									{
@@ -3288,7 +3288,7 @@ public class MatchManager : BaseManager
 								{
 									if (data.boardLayout.FilledSpace[i * 6 + j + 1])
 									{
-										neighbors.Add("Right", data.boardLayout.SpaceType[i * 6 + j + 1] == 0 ? false : true);
+										neighbors.Add("Right", data.boardLayout.SpaceType[i * 6 + j + 1] != 0);
 									}
 									else
 									{
@@ -3363,7 +3363,7 @@ public class MatchManager : BaseManager
 					}
 					else if (data.boardLayout.SpaceType[i * 6 + j] == 10)
 					{
-						tile = (GameObject)Object.Instantiate(ZemulakCrate);
+						tile = Object.Instantiate(ZemulakCrate);
 						tile.transform.parent = transform.GetChild(i).GetChild(j);
 						tile.transform.localPosition = Vector3.zero;
 						tile.transform.localEulerAngles = Vector3.zero;
@@ -4054,7 +4054,7 @@ public class MatchManager : BaseManager
 		{
 			if (minRow[i] != 6)
 			{
-				GameObject zone = (GameObject)Object.Instantiate(ZoneCanvasZonePrefab);
+				GameObject zone = Object.Instantiate(ZoneCanvasZonePrefab);
 				zone.transform.parent = ZoneCanvas;
 				float xPos = ZoneBoard.transform.Find("Row_" + minRow[i] + "/" + minRow[i] + "_" + minCol[i]).localPosition.x + (((ZoneBoard.transform.Find("Row_" + maxRow[i] + "/" + maxRow[i] + "_" + maxCol[i]).localPosition.x -
 																ZoneBoard.transform.Find("Row_" + minRow[i] + "/" + minRow[i] + "_" + minCol[i]).localPosition.x)) / 2);

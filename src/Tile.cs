@@ -235,7 +235,7 @@ public class Tile : MonoBehaviour
 
 		if (boostIcon != null && id != 16)
 		{
-			GameObject boostIconObject = Instantiate(boostIcon) as GameObject;
+			GameObject boostIconObject = Instantiate(boostIcon);
 			
 			Vector3 offset = boostIconObject.transform.position;
 
@@ -854,7 +854,7 @@ public class Tile : MonoBehaviour
 
 			if (t.transform.childCount > 0)
 			{
-				GameObject child = Instantiate(t.transform.GetChild(0).gameObject) as GameObject;
+				GameObject child = Instantiate(t.transform.GetChild(0).gameObject);
 				child.transform.parent = transform;
 				child.transform.localPosition = Vector3.zero;
 			}
