@@ -380,44 +380,44 @@ public class MatchManager : BaseManager
 	/// that are docking, a second press while a drag is active, and presses while a UI button is
 	/// held.
 	/// </summary>
-	public void StartInput(Tile ci, Vector3 touchStart)
+	public void StartInput(Tile touchedTile, Vector3 touchStart)
 	{
 		startBlink = false;
 		blinkTimer = 0;
-		if (ci != null)
+		if (touchedTile != null)
 		{
-			if (ci.transform.parent != null)
+			if (touchedTile.transform.parent != null)
 			{
-				if (ci.transform.parent.GetComponent<Tile>() == null)
+				if (touchedTile.transform.parent.GetComponent<Tile>() == null)
 				{
-					if (ci.GetIsDocking() == false)
+					if (touchedTile.GetIsDocking() == false)
 					{
-						if (!alreadyClicking || selectedTiles.Contains(ci))
+						if (!alreadyClicking || selectedTiles.Contains(touchedTile))
 						{
 							if (!SaveController.Instance.IsButtonPressed())
 							{
 								SaveController.Instance.StartPressButton();
 								alreadyClicking = true;
 								AudioController.Play("sfx_symbol_match");
-								selectedID = ci.GetID();
+								selectedID = touchedTile.GetID();
 								// Matchable tiles begin a chain. Any other tile fires its power
 								// right away and starts no chain.
-								if (ci.Activation != Tile.ActivationType.Tap)
+								if (touchedTile.Activation != Tile.ActivationType.Tap)
 								{
-									if (!selectedTiles.Contains(ci))
+									if (!selectedTiles.Contains(touchedTile))
 									{
-										selectedTiles.Add(ci);
-										ci.Activate(true);
-										currentlySelected = ci;
+										selectedTiles.Add(touchedTile);
+										touchedTile.Activate(true);
+										currentlySelected = touchedTile;
 									}
 
-									if (ci.TileType is TurboBlasterTileType == false)
+									if (touchedTile.TileType is TurboBlasterTileType == false)
 									{
-										ActivateMatchingNeighbors(ci.GetMatchingNeighbors());
+										ActivateMatchingNeighbors(touchedTile.GetMatchingNeighbors());
 									}
 									else
 									{
-										ActivateAllNeighbors(ci.GetAllNeighbors());
+										ActivateAllNeighbors(touchedTile.GetAllNeighbors());
 									}
 
 									// Everything that cannot join the chain is dimmed so the
@@ -431,12 +431,12 @@ public class MatchManager : BaseManager
 									}
 									GameObject connectionDotObj = InstantiateObject(ConnectionDot, "Dots");
 									connectionDots.Add(connectionDotObj);
-									connectionDotObj.transform.position = ci.transform.position + connectionLineOffset + new Vector3(0, 0, -0.1f);
+									connectionDotObj.transform.position = touchedTile.transform.position + connectionLineOffset + new Vector3(0, 0, -0.1f);
 								}
 								else
 								{
 									ScreenManager.Instance.SpecialPowersActivated++;
-									ci.TileType.ActivateTilePower(ci, this, null);
+									touchedTile.TileType.ActivateTilePower(touchedTile, this, null);
 								}
 							}
 						}
@@ -472,7 +472,7 @@ public class MatchManager : BaseManager
 	/// the tiles are removed, and the refill is scheduled. Every drag visual and selection list is
 	/// then reset either way.
 	/// </summary>
-	public void ReleasedInput(Vector3 touchEn)
+	public void ReleasedInput(Vector3 touchEnd)
 	{
 		startBlink = true;
 
@@ -1014,24 +1014,24 @@ public class MatchManager : BaseManager
 	/// Runs while dragging. It extends the chain to a highlighted tile next to the current end, or
 	/// backtracks when the finger goes back over an earlier tile.
 	/// </summary>
-	public void InputMoved(Tile ci, Vector3 currentTouch)
+	public void InputMoved(Tile touchedTile, Vector3 currentTouch)
 	{
-		if (ci != null)
+		if (touchedTile != null)
 		{
 			// Special tiles (IDs 11-14) cannot start a chain by dragging over them, only by
 			// pressing them.
-			if (selectedTiles.Count == 0 && (ci.GetID() < 11 || ci.GetID() > 14))
+			if (selectedTiles.Count == 0 && (touchedTile.GetID() < 11 || touchedTile.GetID() > 14))
 			{
-				Debug.Log("My tile id is: " + ci.GetID());
-				StartInput(ci, currentTouch);
+				Debug.Log("My tile id is: " + touchedTile.GetID());
+				StartInput(touchedTile, currentTouch);
 			}
-			else if (highlightedTiles.Contains(ci))
+			else if (highlightedTiles.Contains(touchedTile))
 			{
 				if (currentlySelected.TileType is TurboBlasterTileType == false)
 				{
 					// ID 14 can join from any highlighted position, even if it is not next to the
 					// chain end.
-					if (ci.GetMatchingNeighbors().Contains(selectedTiles[selectedTiles.Count - 1]) || ci.GetID() == 14)
+					if (touchedTile.GetMatchingNeighbors().Contains(selectedTiles[selectedTiles.Count - 1]) || touchedTile.GetID() == 14)
 					{
 						timeWaited = 0;
 						AudioObject source = AudioController.Play("sfx_symbol_match");
@@ -1044,8 +1044,8 @@ public class MatchManager : BaseManager
 						highlightedTiles.Clear();
 
 						selectedTiles[selectedTiles.Count - 1].Activate(true);
-						selectedTiles.Add(ci);
-						ci.Activate(true);
+						selectedTiles.Add(touchedTile);
+						touchedTile.Activate(true);
 
 						GameObject newConnectionP = null;
 						for (int i = 0; i < selectedTiles.Count; i++)
@@ -1056,12 +1056,12 @@ public class MatchManager : BaseManager
 						{
 							newConnectionP = InstantiateObject(ConnectionParticle, "Particles");
 							connectionParticles.Add(newConnectionP);
-							newConnectionP.transform.position = ci.transform.position + new Vector3(0, 0, -0.162f);
-							if (ci.IsSupportTile())
+							newConnectionP.transform.position = touchedTile.transform.position + new Vector3(0, 0, -0.162f);
+							if (touchedTile.IsSupportTile())
 							{
 								newConnectionP = InstantiateObject(SupportTileParticle, "Particles");
 								supportConnectionParticles.Add(newConnectionP);
-								newConnectionP.transform.position = ci.transform.position + new Vector3(0, 0, 0.1f);
+								newConnectionP.transform.position = touchedTile.transform.position + new Vector3(0, 0, 0.1f);
 							}
 
 							// At 3 tiles the chain becomes valid, so the first two tiles get the
@@ -1107,8 +1107,8 @@ public class MatchManager : BaseManager
 							}
 
 						}
-						currentlySelected = ci;
-						ActivateMatchingNeighbors(ci.GetMatchingNeighbors());
+						currentlySelected = touchedTile;
+						ActivateMatchingNeighbors(touchedTile.GetMatchingNeighbors());
 
 						for (int i = 0; i < allTiles.Count; i++)
 						{
@@ -1120,7 +1120,7 @@ public class MatchManager : BaseManager
 
 						GameObject connectionDotObj = InstantiateObject(ConnectionDot, "Dots");
 						connectionDots.Add(connectionDotObj);
-						connectionDotObj.transform.position = ci.transform.position + connectionLineOffset + new Vector3(0, 0, -0.1f);
+						connectionDotObj.transform.position = touchedTile.transform.position + connectionLineOffset + new Vector3(0, 0, -0.1f);
 
 						LineRenderer newLine = InstantiateObject(ConnectionLine, "Lines").GetComponent<LineRenderer>();
 						connectionLines.Add(newLine);
@@ -1128,18 +1128,18 @@ public class MatchManager : BaseManager
 						{
 							newLine.SetPosition(0, selectedTiles[selectedTiles.Count - 2].transform.position + connectionLineOffset);
 						}
-						newLine.SetPosition(1, ci.transform.position + connectionLineOffset);
+						newLine.SetPosition(1, touchedTile.transform.position + connectionLineOffset);
 
 					}
 				}
 				else
 				{
-					// The power selects the special itself, with every tile of ci's kind.
+					// The power selects the special itself, with every tile of touchedTile's kind.
 					selectedTiles.Remove(currentlySelected);
-					currentlySelected.TileType.ActivateTilePower(currentlySelected, this, ci);
+					currentlySelected.TileType.ActivateTilePower(currentlySelected, this, touchedTile);
 				}
 			}
-			else if (selectedTiles.Contains(ci) && ci != currentlySelected)
+			else if (selectedTiles.Contains(touchedTile) && touchedTile != currentlySelected)
 			{
 				// Backtracking only happens after the finger stays on an earlier tile past
 				// undoWaitTime. timeWaited builds up Time.time, not a delta.
@@ -1151,8 +1151,8 @@ public class MatchManager : BaseManager
 				{
 					timeWaited = 0;
 					// Pops tiles from the end, together with their line, dot and particles, until
-					// ci is the last tile.
-					for (int i = selectedTiles.IndexOf(ci), j = selectedTiles.Count - 1; j > i; j--)
+					// touchedTile is the last tile.
+					for (int i = selectedTiles.IndexOf(touchedTile), j = selectedTiles.Count - 1; j > i; j--)
 					{
 						selectedTiles.Remove(currentlySelected);
 						currentlySelected.Activate(false);
@@ -1178,7 +1178,7 @@ public class MatchManager : BaseManager
 							supportConnectionParticles.RemoveAt(supportConnectionParticles.Count - 1);
 						}
 					}
-					ActivateMatchingNeighbors(ci.GetMatchingNeighbors());
+					ActivateMatchingNeighbors(touchedTile.GetMatchingNeighbors());
 					int newParticleN = 1;
 					if (selectedTiles.Count >= 5)
 					{
@@ -1576,7 +1576,7 @@ public class MatchManager : BaseManager
 		longestChain.Clear();
 		bossChain.Clear();
 		int[] typeCounter = new int[20];
-		bool allOne = false;
+		bool matchPossible = false;
 		int minType = -1;
 		int minCount = 0;
 		Tile randTile = null;
@@ -1630,7 +1630,7 @@ public class MatchManager : BaseManager
 			}
 		}
 
-		// If any counted type has 3 or more tiles, a match is possible in principle (allOne).
+		// If any counted type has 3 or more tiles, a match is possible in principle (matchPossible).
 		// Otherwise a type with fewer than 3 tiles is picked at random to be topped up.
 		for (int i = 0; i < typeCounter.Length; i++)
 		{
@@ -1638,10 +1638,10 @@ public class MatchManager : BaseManager
 			{
 				if (typeCounter[i] > 2)
 				{
-					allOne = true;
+					matchPossible = true;
 					break;
 				}
-				else if (!allOne)
+				else if (!matchPossible)
 				{
 					if (minType == -1 || Random.value > Random.value)
 					{
@@ -1671,7 +1671,7 @@ public class MatchManager : BaseManager
 			}
 		}
 
-		if (allOne)
+		if (matchPossible)
 		{
 			// Enough tiles exist but none connect, so the board is reshuffled.
 			if (longestChain.Count < 3)
@@ -1733,7 +1733,7 @@ public class MatchManager : BaseManager
 
 		for (int i = tileCount; i < 3; i++)
 		{
-			bool found = true;
+			bool searching = true;
 			do
 			{
 				int rand = UnityEngine.Random.Range(0, allTiles.Count);
@@ -1744,10 +1744,10 @@ public class MatchManager : BaseManager
 					if (tileID != curID && curID != 16)
 					{
 						allTiles[rand].SwapTile(randTile);
-						found = false;
+						searching = false;
 					}
 				}
-			} while (found);
+			} while (searching);
 		}
 
 		UpdateAllTileNeighbors();
@@ -1998,15 +1998,15 @@ public class MatchManager : BaseManager
 		// totalPercentages holds running sums. The last entry minus the one before it is the
 		// special tile's own weight. Example: sums of ...,90,95 give a weight of 5. A weight below
 		// 1 is read as a fraction and scaled to percent.
-		float totalPercentage = totalPercentages[TilePrefabs.Length - 1] - totalPercentages[TilePrefabs.Length - 2];
-		if (totalPercentage < 1)
+		float specialPercentage = totalPercentages[TilePrefabs.Length - 1] - totalPercentages[TilePrefabs.Length - 2];
+		if (specialPercentage < 1)
 		{
-			totalPercentage *= 100;
+			specialPercentage *= 100;
 		}
 		// Random.Range with ints returns 0-99, so a weight of 5 gives the special tile a 5%
 		// chance.
-		float randUnused = Random.Range(0, 100);
-		if (randUnused < totalPercentage)
+		float specialRoll = Random.Range(0, 100);
+		if (specialRoll < specialPercentage)
 		{
 			rand = TilePrefabs.Length - 1;
 			if (SaveController.Instance.TutorialLeoSpecial == false)
@@ -2312,73 +2312,73 @@ public class MatchManager : BaseManager
 						{
 							// A short piece fills the gap where two playable neighbours meet
 							// diagonally next to this hole without a shared side.
-							Transform transform = empty.transform.Find("BottomLeft");
-							transform.GetComponent<SpriteRenderer>().sprite = empty.GetComponent<EmptyTile>().ShortPiece;
-							transform.localEulerAngles = Vector3.zero;
-							transform.localPosition = new Vector3(-1.692f, -2.105f, 0f);
-							transform.gameObject.SetActive(true);
+							Transform corner = empty.transform.Find("BottomLeft");
+							corner.GetComponent<SpriteRenderer>().sprite = empty.GetComponent<EmptyTile>().ShortPiece;
+							corner.localEulerAngles = Vector3.zero;
+							corner.localPosition = new Vector3(-1.692f, -2.105f, 0f);
+							corner.gameObject.SetActive(true);
 						}
 						if (!insideNeighbors.Contains("Right") && insideNeighbors.Contains("BottomRight"))
 						{
-							Transform transform2 = empty.transform.Find("BottomRight");
-							transform2.GetComponent<SpriteRenderer>().sprite = empty.GetComponent<EmptyTile>().ShortPiece;
-							transform2.localEulerAngles = Vector3.zero;
-							transform2.localPosition = new Vector3(1.692f, -2.105f, 0f);
-							transform2.gameObject.SetActive(true);
+							Transform corner = empty.transform.Find("BottomRight");
+							corner.GetComponent<SpriteRenderer>().sprite = empty.GetComponent<EmptyTile>().ShortPiece;
+							corner.localEulerAngles = Vector3.zero;
+							corner.localPosition = new Vector3(1.692f, -2.105f, 0f);
+							corner.gameObject.SetActive(true);
 						}
 						break;
 					case "Right":
 						if (!insideNeighbors.Contains("Top") && insideNeighbors.Contains("TopRight"))
 						{
-							Transform transform3 = empty.transform.Find("TopRight");
-							transform3.GetComponent<SpriteRenderer>().sprite = empty.GetComponent<EmptyTile>().ShortPiece;
-							transform3.localEulerAngles = new Vector3(0f, 0f, 90f);
-							transform3.localPosition = new Vector3(2.105f, 1.692f, 0f);
-							transform3.gameObject.SetActive(true);
+							Transform corner = empty.transform.Find("TopRight");
+							corner.GetComponent<SpriteRenderer>().sprite = empty.GetComponent<EmptyTile>().ShortPiece;
+							corner.localEulerAngles = new Vector3(0f, 0f, 90f);
+							corner.localPosition = new Vector3(2.105f, 1.692f, 0f);
+							corner.gameObject.SetActive(true);
 						}
 						if (!insideNeighbors.Contains("Bottom") && insideNeighbors.Contains("BottomRight"))
 						{
-							Transform transform4 = empty.transform.Find("BottomRight");
-							transform4.GetComponent<SpriteRenderer>().sprite = empty.GetComponent<EmptyTile>().ShortPiece;
-							transform4.localEulerAngles = new Vector3(0f, 0f, 90f);
-							transform4.localPosition = new Vector3(2.105f, -1.692f, 0f);
-							transform4.gameObject.SetActive(true);
+							Transform corner = empty.transform.Find("BottomRight");
+							corner.GetComponent<SpriteRenderer>().sprite = empty.GetComponent<EmptyTile>().ShortPiece;
+							corner.localEulerAngles = new Vector3(0f, 0f, 90f);
+							corner.localPosition = new Vector3(2.105f, -1.692f, 0f);
+							corner.gameObject.SetActive(true);
 						}
 						break;
 					case "Top":
 						if (!insideNeighbors.Contains("Left") && insideNeighbors.Contains("TopLeft"))
 						{
-							Transform transform5 = empty.transform.Find("TopLeft");
-							transform5.GetComponent<SpriteRenderer>().sprite = empty.GetComponent<EmptyTile>().ShortPiece;
-							transform5.localPosition = new Vector3(-1.692f, 2.105f, 0f);
-							transform5.localEulerAngles = Vector3.zero;
-							transform5.gameObject.SetActive(true);
+							Transform corner = empty.transform.Find("TopLeft");
+							corner.GetComponent<SpriteRenderer>().sprite = empty.GetComponent<EmptyTile>().ShortPiece;
+							corner.localPosition = new Vector3(-1.692f, 2.105f, 0f);
+							corner.localEulerAngles = Vector3.zero;
+							corner.gameObject.SetActive(true);
 						}
 						if (!insideNeighbors.Contains("Right") && insideNeighbors.Contains("TopRight"))
 						{
-							Transform transform6 = empty.transform.Find("TopRight");
-							transform6.GetComponent<SpriteRenderer>().sprite = empty.GetComponent<EmptyTile>().ShortPiece;
-							transform6.localPosition = new Vector3(1.692f, 2.105f, 0f);
-							transform6.localEulerAngles = Vector3.zero;
-							transform6.gameObject.SetActive(true);
+							Transform corner = empty.transform.Find("TopRight");
+							corner.GetComponent<SpriteRenderer>().sprite = empty.GetComponent<EmptyTile>().ShortPiece;
+							corner.localPosition = new Vector3(1.692f, 2.105f, 0f);
+							corner.localEulerAngles = Vector3.zero;
+							corner.gameObject.SetActive(true);
 						}
 						break;
 					case "Left":
 						if (!insideNeighbors.Contains("Top") && insideNeighbors.Contains("TopLeft"))
 						{
-							Transform transform7 = empty.transform.Find("TopLeft");
-							transform7.GetComponent<SpriteRenderer>().sprite = empty.GetComponent<EmptyTile>().ShortPiece;
-							transform7.localEulerAngles = new Vector3(0f, 0f, 90f);
-							transform7.localPosition = new Vector3(-2.105f, 1.692f, 0f);
-							transform7.gameObject.SetActive(true);
+							Transform corner = empty.transform.Find("TopLeft");
+							corner.GetComponent<SpriteRenderer>().sprite = empty.GetComponent<EmptyTile>().ShortPiece;
+							corner.localEulerAngles = new Vector3(0f, 0f, 90f);
+							corner.localPosition = new Vector3(-2.105f, 1.692f, 0f);
+							corner.gameObject.SetActive(true);
 						}
 						if (!insideNeighbors.Contains("Bottom") && insideNeighbors.Contains("BottomLeft"))
 						{
-							Transform transform8 = empty.transform.Find("BottomLeft");
-							transform8.GetComponent<SpriteRenderer>().sprite = empty.GetComponent<EmptyTile>().ShortPiece;
-							transform8.localEulerAngles = new Vector3(0f, 0f, 90f);
-							transform8.localPosition = new Vector3(-2.105f, -1.692f, 0f);
-							transform8.gameObject.SetActive(true);
+							Transform corner = empty.transform.Find("BottomLeft");
+							corner.GetComponent<SpriteRenderer>().sprite = empty.GetComponent<EmptyTile>().ShortPiece;
+							corner.localEulerAngles = new Vector3(0f, 0f, 90f);
+							corner.localPosition = new Vector3(-2.105f, -1.692f, 0f);
+							corner.gameObject.SetActive(true);
 						}
 						break;
 				}
@@ -3715,14 +3715,14 @@ public class MatchManager : BaseManager
 		doingRaphSpecial = true;
 		AudioController.Play("sfx_raphael_special");
 		SaveController.Instance.PlayVoiceOver("raphael_special", 100, 2, 2);
-		GameObject temPrefab = ((TurboBlasterTileType)special.TileType).ActivationParticle;
+		GameObject particlePrefab = ((TurboBlasterTileType)special.TileType).ActivationParticle;
 		int selID = selected.GetID();
 
-		GameObject newActivationP = InstantiateObject(temPrefab, "Particles");
+		GameObject newActivationP = InstantiateObject(particlePrefab, "Particles");
 		newActivationP.transform.position = special.transform.position;
 		StartCoroutine(WaitToPool(newActivationP, "Particles", 1));
 
-		newActivationP = InstantiateObject(temPrefab, "Particles");
+		newActivationP = InstantiateObject(particlePrefab, "Particles");
 		newActivationP.transform.position = selected.transform.position;
 		StartCoroutine(WaitToPool(newActivationP, "Particles", 1));
 
@@ -3737,7 +3737,7 @@ public class MatchManager : BaseManager
 			{
 				selectedTiles.Add(allTiles[i]);
 
-				newActivationP = InstantiateObject(temPrefab, "Particles");
+				newActivationP = InstantiateObject(particlePrefab, "Particles");
 				newActivationP.transform.position = allTiles[i].transform.position;
 				StartCoroutine(WaitToPool(newActivationP, "Particles", 1));
 			}
@@ -3777,21 +3777,21 @@ public class MatchManager : BaseManager
 		{
 			for (int j = 0; j < transform.Find("Row_" + i).childCount; j++)
 			{
-				Transform emptySpaces = transform.Find("Row_" + i).Find(i.ToString() + "_" + j);
-				if (emptySpaces.childCount > 0 && emptySpaces.GetChild(0).GetComponent<Tile>() != null)
+				Transform slot = transform.Find("Row_" + i).Find(i.ToString() + "_" + j);
+				if (slot.childCount > 0 && slot.GetChild(0).GetComponent<Tile>() != null)
 				{
 					count--;
 
 					GameObject activationPObj = InstantiateObject(particle, "Particles");
-					activationPObj.transform.position = emptySpaces.GetChild(0).position;
+					activationPObj.transform.position = slot.GetChild(0).position;
 					StartCoroutine(WaitToPool(activationPObj, "Particles", 1));
 
-					allTiles.Remove(emptySpaces.GetChild(0).GetComponent<Tile>());
-					Destroy(emptySpaces.GetChild(0).gameObject);
+					allTiles.Remove(slot.GetChild(0).GetComponent<Tile>());
+					Destroy(slot.GetChild(0).gameObject);
 
 					//Instantiate new tile
 					GameObject tile = InstantiateObject(picked, "Tiles");
-					tile.transform.parent = emptySpaces;
+					tile.transform.parent = slot;
 					tile.transform.localPosition = Vector3.zero;
 					tile.transform.localScale = new Vector3(0.75f, 0.75f, 0.75f);
 					tile.transform.localEulerAngles = Vector3.zero;
@@ -4114,11 +4114,11 @@ public class MatchManager : BaseManager
 	}
 
 	/// <summary>
-	/// Turns rand random tiles into blockers, but always leaves at least 15 non-blockers. Example:
-	/// 30 tiles with rand 20 is capped at 15. Random picks can repeat or hit a blocker, so fewer
+	/// Turns tileCount random tiles into blockers, but always leaves at least 15 non-blockers. Example:
+	/// 30 tiles with tileCount 20 is capped at 15. Random picks can repeat or hit a blocker, so fewer
 	/// may change. During the Mikey special it waits until that special ends.
 	/// </summary>
-	public void EnemySpecialActivated(int rand)
+	public void EnemySpecialActivated(int tileCount)
 	{
 		if (!mikeyTileActivated)
 		{
@@ -4139,12 +4139,12 @@ public class MatchManager : BaseManager
 					totalTiles++;
 				}
 			}
-			if (totalTiles - rand < 15)
+			if (totalTiles - tileCount < 15)
 			{
-				rand = (totalTiles - 15);
+				tileCount = (totalTiles - 15);
 			}
 			ReleasedInput(Vector3.zero);
-			for (int i = 0; i < rand; i++)
+			for (int i = 0; i < tileCount; i++)
 			{
 				int randPos = UnityEngine.Random.Range(0, allTiles.Count);
 				Tile randTile = allTiles[randPos];
@@ -4157,18 +4157,18 @@ public class MatchManager : BaseManager
 		}
 		else
 		{
-			StartCoroutine("WaitForMikeySpecialToBeOver", rand);
+			StartCoroutine("WaitForMikeySpecialToBeOver", tileCount);
 		}
 	}
 
 	/// <summary>
 	/// Waits the rest of the Mikey window, computed from when it started.
 	/// </summary>
-	IEnumerator WaitForMikeySpecialToBeOver(int rand)
+	IEnumerator WaitForMikeySpecialToBeOver(int tileCount)
 	{
 		float duration = MikeyMaxTime - (Time.time - MikeyActivationTime);
 		yield return new WaitForSeconds(duration);
-		EnemySpecialActivated(rand);
+		EnemySpecialActivated(tileCount);
 	}
 
 	IEnumerator WaitForNeighborsToUpdate()
