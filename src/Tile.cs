@@ -428,8 +428,6 @@ public class Tile : MonoBehaviour
 			}
 			else if (id != 16)
 			{
-				int last = transform.childCount -1;
-				
 				if (!mikeyActiveTile)
 				{
 					spriteRenderer.sprite = normalTile;
@@ -891,9 +889,9 @@ public class Tile : MonoBehaviour
 		// Ids come from the text before the first underscore, e.g. "Special_Raph" gives 12.
 		// "Support" and "Special" need a second part or indexing [1] throws; unknown names leave
 		// id unchanged.
-		string[] tileCamps = t.TileName.Split('_');
+		string[] nameParts = t.TileName.Split('_');
 		
-		switch (tileCamps[0]) {
+		switch (nameParts[0]) {
 		case "Punch":
 			t.id = 0;
 			break;
@@ -914,7 +912,7 @@ public class Tile : MonoBehaviour
 			break;
 		case "Support":
 			t.support = true;
-			switch (tileCamps[1]) {
+			switch (nameParts[1]) {
 			case "Leo":
 				t.id = 6;
 				break;
@@ -933,7 +931,7 @@ public class Tile : MonoBehaviour
 			t.id = 10;
 			break;
 		case "Special":
-			switch (tileCamps[1]) {
+			switch (nameParts[1]) {
 			case "Leo":
 				t.id = 11;
 				break;
@@ -953,9 +951,9 @@ public class Tile : MonoBehaviour
 			t.dockBossTile = false;
 			// The third underscore part of the normal sprite name marks the top half; "Boss_X_Top"
 			// sets isTopBossTile, names with fewer parts leave it unchanged.
-			string[] bossTileID = t.normalTile.name.Split('_');
+			string[] spriteNameParts = t.normalTile.name.Split('_');
 
-			if (bossTileID.Length > 2)
+			if (spriteNameParts.Length > 2)
 			{
 				t.dockBossTile = true;
 				if (t.normalTile.name.Split('_')[2].ToLower() == "top")
@@ -975,7 +973,7 @@ public class Tile : MonoBehaviour
 			t.id = 17;
 			break;
 		default:
-			Debug.Log("We didn't get set: " + tileCamps[0]);
+			Debug.Log("We didn't get set: " + nameParts[0]);
 			break;
 		}
 	}
