@@ -11,7 +11,7 @@ public class ZemulakCrateTile : MonoBehaviour
     bool countUpZemulaks = false;
     float timer;
     float maxZemulakCountTime = 0.5f;
-    float zeumlakAddCount;
+    float nextZemulakTime;
     // Use this for initialization
     void Start()
     {
@@ -25,11 +25,11 @@ public class ZemulakCrateTile : MonoBehaviour
         {
             timer += Time.deltaTime;
 
-            if (timer >= zeumlakAddCount)
+            if (timer >= nextZemulakTime)
             {
                 // At most one coin is added per frame.
                 SaveController.Instance.Zemulaks++;
-                zeumlakAddCount += (maxZemulakCountTime / ZemulakEarnAmount);
+                nextZemulakTime += (maxZemulakCountTime / ZemulakEarnAmount);
             }
 
             if (timer >= maxZemulakCountTime)
@@ -65,6 +65,6 @@ public class ZemulakCrateTile : MonoBehaviour
         // Coin counting starts a quarter second after the final hit.
         yield return new WaitForSeconds(0.25f);
         countUpZemulaks = true;
-        zeumlakAddCount = maxZemulakCountTime / ZemulakEarnAmount;
+        nextZemulakTime = maxZemulakCountTime / ZemulakEarnAmount;
     }
 }
