@@ -92,11 +92,11 @@ public class PlanetSurfaceScreen : BaseScreen
 		Vector3 mousePosition = Input.mousePosition;
 		timeSpentOnScreen += Time.deltaTime;
 
-		Vector3 currentMousePos = initialMousePos - mousePosition;
+		Vector3 dragOffset = initialMousePos - mousePosition;
 
 		// didDrag turns true once the pointer moves 20 px or more from where the press began.
 		// Release only starts a level when it is still false.
-		if(currentMousePos.magnitude >= maxDragDistance)
+		if(dragOffset.magnitude >= maxDragDistance)
 		{
 			didDrag = true;
 		}
@@ -239,7 +239,7 @@ public class PlanetSurfaceScreen : BaseScreen
 				
 				
 				
-				GameObject particleGO = (GameObject)Instantiate(SelectionParticle);
+				GameObject particleGO = Instantiate(SelectionParticle);
 				particleGO.transform.position = currentSurface.transform.Find("LevelCanvas/" + touchedLevel + "/WorldLevelButton").position;
 				SaveController.Instance.SendDeltaDNAEventUIInteraction(selectedLevel, "Level " + selectedLevel, planetName, "Tap", timeSpentOnScreen);
 				SaveController.Instance.TutorialLevelSelect = true;
@@ -261,9 +261,9 @@ public class PlanetSurfaceScreen : BaseScreen
 				ScreenManager.Instance.GoToScreen("TurtleSelect");
 			}
 
-			RectTransform en = icon.GetComponent<RectTransform>();
+			RectTransform level = icon.GetComponent<RectTransform>();
 			// Runs whether or not the level was started, so the pressed scale is always undone.
-			en.localScale /= 0.8f;
+			level.localScale /= 0.8f;
 			
 			touchedLevel = -1;
 			didDrag = false;
@@ -744,11 +744,9 @@ public class PlanetSurfaceScreen : BaseScreen
 		position = transform.Find("Camera").camera.worldToCameraMatrix.MultiplyPoint(position);
 
 		float angle = (position.y / 25); //angle in radians
-		Vector3 pos = transform.Find("Camera").camera.cameraToWorldMatrix.MultiplyPoint(position 
-		                                                                                + new Vector3(0, 0, 50) * angle * angle
-		                                                                               );
-
-		return pos;
+		return transform.Find("Camera").camera.cameraToWorldMatrix.MultiplyPoint(position 
+		                                                                         + new Vector3(0, 0, 50) * angle * angle
+		                                                                        );
 	}
 
 	public void BackToLevelSelect()
@@ -820,8 +818,8 @@ public class PlanetSurfaceScreen : BaseScreen
 		GameObject go = (GameObject)obj;
 
 		// The button's parent name must be an integer level number, or int.Parse throws.
-		int planetNum = int.Parse(go.transform.parent.name);
-		ScreenManager.Instance.LastLevelSelected = planetNum;
+		int selectedLevel = int.Parse(go.transform.parent.name);
+		ScreenManager.Instance.LastLevelSelected = selectedLevel;
 		AudioController.Play ("sfx_level_select");
 	}
 
