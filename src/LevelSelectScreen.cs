@@ -87,7 +87,7 @@ public class LevelSelectScreen : BaseScreen {
 
 	private Vector3 startPosition;
 	private Vector3 currentPosition;
-	private bool lerpCameraPosition;
+	private bool turningRing;
 	private Vector3 planetStartPos;
 	private bool didDrag = false;
 	private float dragDistDivisor = 20;
@@ -173,7 +173,7 @@ public class LevelSelectScreen : BaseScreen {
 					currentPosition = screenPos;
 					Debug.Log (currentPosition.y);
 					lastPosition = screenPos;
-					lerpCameraPosition = false;
+					turningRing = false;
 					currentPathPos = 0;
 					canDrag = true;
 					didDrag = false;
@@ -207,8 +207,8 @@ public class LevelSelectScreen : BaseScreen {
 										currentLevelPathPos = 0;
 									}
 									currentPlanetIndex = lerpIndex + 1;
-									Transform windChild = transform.Find ("Scene/RotationPoint/Planet_" + (lerpIndex + 1));
-									currentPlanetTransform = windChild.Find ("Planet");
+									Transform planetRoot = transform.Find ("Scene/RotationPoint/Planet_" + (lerpIndex + 1));
+									currentPlanetTransform = planetRoot.Find ("Planet");
 									LevelWorldUI = currentPlanetTransform.Find ("LevelCanvas").gameObject;
 									ShowLevelSelect ();
 									SaveController.Instance.TutorialPlanetSelect = true;
@@ -246,7 +246,7 @@ public class LevelSelectScreen : BaseScreen {
 										}
 										chosenSnapVector = universeSnapLocations [currentRotationPointIndex];
 										AudioController.Play ("sfx_planet_swipe");
-										lerpCameraPosition = true;
+										turningRing = true;
 										// FinishSwipe holds isSwiping for 0.6 s, which keeps a new
 										// swipe from starting while the ring is still turning.
 										StartCoroutine ("FinishSwipe");
@@ -271,7 +271,7 @@ public class LevelSelectScreen : BaseScreen {
 									}
 									chosenSnapVector = universeSnapLocations [currentRotationPointIndex];
 									AudioController.Play ("sfx_planet_swipe");
-									lerpCameraPosition = true;
+									turningRing = true;
 									StartCoroutine ("FinishSwipe");
 								}
 							}
@@ -296,7 +296,7 @@ public class LevelSelectScreen : BaseScreen {
 									}
 									chosenSnapVector = universeSnapLocations [currentRotationPointIndex];
 									AudioController.Play ("sfx_planet_swipe");
-									lerpCameraPosition = true;
+									turningRing = true;
 									StartCoroutine ("FinishSwipe");
 								}
 							} else if (currentPosition.y > Screen.height / 8) {
@@ -318,7 +318,7 @@ public class LevelSelectScreen : BaseScreen {
 								}
 								chosenSnapVector = universeSnapLocations [currentRotationPointIndex];
 								AudioController.Play ("sfx_planet_swipe");
-								lerpCameraPosition = true;
+								turningRing = true;
 								StartCoroutine ("FinishSwipe");
 							}
 						}
@@ -354,7 +354,7 @@ public class LevelSelectScreen : BaseScreen {
 								}
 								chosenSnapVector = universeSnapLocations [currentRotationPointIndex];
 								AudioController.Play ("sfx_planet_swipe");
-								lerpCameraPosition = true;
+								turningRing = true;
 								StartCoroutine ("FinishSwipe");
 							} else {
 								isPos = false;
@@ -372,7 +372,7 @@ public class LevelSelectScreen : BaseScreen {
 								}
 								chosenSnapVector = universeSnapLocations [currentRotationPointIndex];
 								AudioController.Play ("sfx_planet_swipe");
-								lerpCameraPosition = true;
+								turningRing = true;
 								StartCoroutine ("FinishSwipe");
 							}
 							didDrag = true;
@@ -382,7 +382,7 @@ public class LevelSelectScreen : BaseScreen {
 				}
 			}
 
-			if (lerpCameraPosition)
+			if (turningRing)
 			{
 				// The ring steps 4 degrees per frame toward the next planet; isPos flips the
 				// direction to match which way the index moved.
@@ -425,7 +425,7 @@ public class LevelSelectScreen : BaseScreen {
 						universeTransform.GetChild (i).localScale = new Vector3 (scaleAmount, scaleAmount, scaleAmount);
 						universeTransform.GetChild (i).transform.Rotate (universeTransform.transform.right, angleFromCurrentToChosen * -1, Space.World);
 					}
-					lerpCameraPosition = false;
+					turningRing = false;
 					Transform currentDescription = universeTransform.GetChild (currentRotationPointIndex).Find ("PlanetDescription");
 					// The description texts are set fully transparent and activated before fading
 					// to full alpha over 0.25 s, so they fade in instead of popping in.
@@ -751,7 +751,7 @@ public class LevelSelectScreen : BaseScreen {
 		universeTransform.GetChild (currentRotationPointIndex).Find ("Planet").eulerAngles = Vector3.zero;
 		chosenSnapVector = universeSnapLocations [currentRotationPointIndex];
 		AudioController.Play ("sfx_planet_swipe");
-		lerpCameraPosition = true;
+		turningRing = true;
 		StartCoroutine ("FinishSwipe");
 		yield return new WaitForSeconds (.6f);
 		transform.Find ("Canvas/Lock_Unlock").gameObject.SetActive (true);
@@ -770,7 +770,7 @@ public class LevelSelectScreen : BaseScreen {
 
 		AudioController.Play ("sfx_planet_zoom_out");
 
-		lerpCameraPosition = false;
+		turningRing = false;
 
 		planetSelect = true;
 
