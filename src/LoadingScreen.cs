@@ -60,15 +60,15 @@ public class LoadingScreen : MonoBehaviour
         int RNGTip = UnityEngine.Random.Range(0, numOfTips);
         LoadingText.text = SaveController.Instance.GetLocalizedText("loading");
         Tip.text = SaveController.Instance.GetLocalizedText("tips");
-        Transform normal = null;
+        Transform layout = null;
         if (bossTile==null)
         {
-            normal = transform.Find("Normal");
-            TipItems = normal.Find("Canvas/TipItems").gameObject;
+            layout = transform.Find("Normal");
+            TipItems = layout.Find("Canvas/TipItems").gameObject;
             LoadingTips = TipItems.transform.Find("TipBody").GetComponent<TextMeshProUGUI>();
-            ContinueButton = normal.Find("Canvas/ContinueButton").GetComponent<Button>();
-            LoadingItems = normal.Find("Canvas/LoadingItems").gameObject;
-            normal.gameObject.SetActive(true);
+            ContinueButton = layout.Find("Canvas/ContinueButton").GetComponent<Button>();
+            LoadingItems = layout.Find("Canvas/LoadingItems").gameObject;
+            layout.gameObject.SetActive(true);
             transform.Find("Boss").gameObject.SetActive(false);
 
             // The normal layout and the boss layout are exclusive. Each branch turns its own root
@@ -77,22 +77,22 @@ public class LoadingScreen : MonoBehaviour
         }
         else
         {
-            normal = transform.Find("Boss");
-            normal.Find("Canvas/Title").GetComponent<TextMeshProUGUI>().text = SaveController.Instance.GetLocalizedText("boss_level");
-            LoadingTips = normal.Find("Canvas/Instruction").GetComponent<TextMeshProUGUI>();
-            ContinueButton = normal.Find("Canvas/ContinueButton").GetComponent<Button>();
-            LoadingItems = normal.Find("Canvas/LoadingItems").gameObject;
+            layout = transform.Find("Boss");
+            layout.Find("Canvas/Title").GetComponent<TextMeshProUGUI>().text = SaveController.Instance.GetLocalizedText("boss_level");
+            LoadingTips = layout.Find("Canvas/Instruction").GetComponent<TextMeshProUGUI>();
+            ContinueButton = layout.Find("Canvas/ContinueButton").GetComponent<Button>();
+            LoadingItems = layout.Find("Canvas/LoadingItems").gameObject;
             // All eight instruction graphics are hidden first so the switch below can turn on
             // exactly one. The suffix order does not follow the enum order, so check the case
             // mapping before renaming.
-            normal.Find("Canvas/FugitoudInstruction_Type_02_00").gameObject.SetActive(false);
-            normal.Find("Canvas/FugitoudInstruction_Type_02_01").gameObject.SetActive(false);
-            normal.Find("Canvas/FugitoudInstruction_Type_02_02").gameObject.SetActive(false);
-            normal.Find("Canvas/FugitoudInstruction_Type_02_03").gameObject.SetActive(false);
-            normal.Find("Canvas/FugitoudInstruction_Type_02_04").gameObject.SetActive(false);
-            normal.Find("Canvas/FugitoudInstruction_Type_02_05").gameObject.SetActive(false);
-            normal.Find("Canvas/FugitoudInstruction_Type_02_06").gameObject.SetActive(false);
-            normal.Find("Canvas/FugitoudInstruction_Type_02_07").gameObject.SetActive(false);
+            layout.Find("Canvas/FugitoudInstruction_Type_02_00").gameObject.SetActive(false);
+            layout.Find("Canvas/FugitoudInstruction_Type_02_01").gameObject.SetActive(false);
+            layout.Find("Canvas/FugitoudInstruction_Type_02_02").gameObject.SetActive(false);
+            layout.Find("Canvas/FugitoudInstruction_Type_02_03").gameObject.SetActive(false);
+            layout.Find("Canvas/FugitoudInstruction_Type_02_04").gameObject.SetActive(false);
+            layout.Find("Canvas/FugitoudInstruction_Type_02_05").gameObject.SetActive(false);
+            layout.Find("Canvas/FugitoudInstruction_Type_02_06").gameObject.SetActive(false);
+            layout.Find("Canvas/FugitoudInstruction_Type_02_07").gameObject.SetActive(false);
             // Boss animators stay frozen while loading. LoadFinished turns them back on.
             transform.Find("Boss/Fugitoid").GetComponent<Animator>().enabled = false;
             foreach(Animator ani in transform.Find("Boss/Fugitoid").GetComponentsInChildren<Animator>())
@@ -100,42 +100,42 @@ public class LoadingScreen : MonoBehaviour
                 ani.enabled = false;
             }
             transform.Find("Normal").gameObject.SetActive(false);
-            normal.gameObject.SetActive(true);
+            layout.gameObject.SetActive(true);
             // bossTile.TileType must be a BossTileType, or this cast throws. A boss type with no
             // case keeps the instruction label's current text and shows no graphic.
             switch (((BossTileType)bossTile.TileType).BossFightType)
             {
                 case BossTileType.BossType.BearHug:
                     LoadingTips.text = SaveController.Instance.GetLocalizedText("tutorial_captain_zombie");
-                    normal.Find("Canvas/FugitoudInstruction_Type_02_02").gameObject.SetActive(true);
+                    layout.Find("Canvas/FugitoudInstruction_Type_02_02").gameObject.SetActive(true);
                     break;
                 case BossTileType.BossType.ChargeAttack:
                     LoadingTips.text = SaveController.Instance.GetLocalizedText("tutorial_captain_vreen");
-                    normal.Find("Canvas/FugitoudInstruction_Type_02_00").gameObject.SetActive(true);
+                    layout.Find("Canvas/FugitoudInstruction_Type_02_00").gameObject.SetActive(true);
                     break;
                 case BossTileType.BossType.CloseDoor:
                     LoadingTips.text = SaveController.Instance.GetLocalizedText("tutorial_zombie_horde");
-                    normal.Find("Canvas/FugitoudInstruction_Type_02_01").gameObject.SetActive(true);
+                    layout.Find("Canvas/FugitoudInstruction_Type_02_01").gameObject.SetActive(true);
                     break;
                 case BossTileType.BossType.Defuse:
                     LoadingTips.text = SaveController.Instance.GetLocalizedText("tutorial_sal_commander");
-                    normal.Find("Canvas/FugitoudInstruction_Type_02_03").gameObject.SetActive(true);
+                    layout.Find("Canvas/FugitoudInstruction_Type_02_03").gameObject.SetActive(true);
                     break;
                 case BossTileType.BossType.Escape:
                     LoadingTips.text = SaveController.Instance.GetLocalizedText("tutorial_king_ice_dragon");
-                    normal.Find("Canvas/FugitoudInstruction_Type_02_04").gameObject.SetActive(true);
+                    layout.Find("Canvas/FugitoudInstruction_Type_02_04").gameObject.SetActive(true);
                     break;
                 case BossTileType.BossType.Missiles:
                     LoadingTips.text = SaveController.Instance.GetLocalizedText("tutorial_dregg");
-                    normal.Find("Canvas/FugitoudInstruction_Type_02_07").gameObject.SetActive(true);
+                    layout.Find("Canvas/FugitoudInstruction_Type_02_07").gameObject.SetActive(true);
                     break;
                 case BossTileType.BossType.OpenHelmet:
                     LoadingTips.text = SaveController.Instance.GetLocalizedText("tutorial_armaggon");
-                    normal.Find("Canvas/FugitoudInstruction_Type_02_06").gameObject.SetActive(true);
+                    layout.Find("Canvas/FugitoudInstruction_Type_02_06").gameObject.SetActive(true);
                     break;
                 case BossTileType.BossType.Unlock:
                     LoadingTips.text = SaveController.Instance.GetLocalizedText("tutorial_mozar");
-                    normal.Find("Canvas/FugitoudInstruction_Type_02_05").gameObject.SetActive(true);
+                    layout.Find("Canvas/FugitoudInstruction_Type_02_05").gameObject.SetActive(true);
                     break;
             }
         }
