@@ -25,7 +25,7 @@ public class CutsceneScreen : MonoBehaviour
         this.lastScreen = lastScreen;
         currentPanel = 0;
 
-        GameObject o = (GameObject)Instantiate(cutscene);
+        GameObject o = Instantiate(cutscene);
         o.transform.parent = transform;
         o.transform.localPosition = Vector3.zero;
         o.transform.localEulerAngles = Vector3.zero;

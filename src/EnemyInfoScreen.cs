@@ -26,7 +26,7 @@ public class EnemyInfoScreen : MonoBehaviour
         {
             Destroy(enemyObject);
         }
-        enemyObject = (GameObject)Instantiate(enemies[0].GameplayPrefab);
+        enemyObject = Instantiate(enemies[0].GameplayPrefab);
         enemyObject.transform.parent = transform;
         enemyObject.transform.localPosition = Vector3.zero;
         enemyObject.transform.localEulerAngles = Vector3.zero;

@@ -31,7 +31,7 @@ public class EquipPopup : BasePopup
         {
             Destroy(gear);
         }
-        gear = (GameObject)Instantiate(gearSelect.GetCurrentGear());
+        gear = Instantiate(gearSelect.GetCurrentGear());
         gear.transform.parent = transform.Find("GearPosition");
         gear.transform.localPosition = Vector3.zero;
         gear.transform.localEulerAngles = Vector3.zero;

@@ -160,7 +160,7 @@ public class ModifierSelectScreen : BaseScreen
             }
             if (existingTiles.Contains(SystemHacks[n].Name) || i == 0 || i == HackListPrefabs.Length + 1)
             {
-                GameObject newItem = Instantiate(HackListPrefabs[n]) as GameObject;
+                GameObject newItem = Instantiate(HackListPrefabs[n]);
                 newItem.transform.SetParent(HackListHolder);
                 newItem.transform.localPosition = new Vector3(500 * addition, 0, 0);
                 if(i != 0 && i != SystemHacks.Length+1)
