@@ -137,22 +137,22 @@ public class GearSelectScreen : BaseScreen
 		}
 		// Prefab order in each array is punch at 0, chest at 1, kick at 2. An unknown hero name
 		// leaves prefabs null and this throws.
-		GameObject o = (GameObject)Instantiate(prefabs[2]);
-		o.transform.parent = footHolder;
-		o.transform.localPosition = Vector3.zero;
-		o.transform.localEulerAngles = Vector3.zero;
-		o.transform.localScale = Vector3.one;
+		GameObject footObject = Instantiate(prefabs[2]);
+		footObject.transform.parent = footHolder;
+		footObject.transform.localPosition = Vector3.zero;
+		footObject.transform.localEulerAngles = Vector3.zero;
+		footObject.transform.localScale = Vector3.one;
 
-		GameObject p = (GameObject)Instantiate(prefabs[0]);
-		p.transform.parent = punchHolder;
-		p.transform.localPosition = Vector3.zero;
-		p.transform.localScale = Vector3.one;
+		GameObject punchObject = Instantiate(prefabs[0]);
+		punchObject.transform.parent = punchHolder;
+		punchObject.transform.localPosition = Vector3.zero;
+		punchObject.transform.localScale = Vector3.one;
 
-		GameObject q = (GameObject)Instantiate(prefabs[1]);
-		q.transform.parent = chestHolder;
-		q.transform.localPosition = Vector3.zero;
-		q.transform.localEulerAngles = Vector3.zero;
-		q.transform.localScale = Vector3.one;
+		GameObject chestObject = Instantiate(prefabs[1]);
+		chestObject.transform.parent = chestHolder;
+		chestObject.transform.localPosition = Vector3.zero;
+		chestObject.transform.localEulerAngles = Vector3.zero;
+		chestObject.transform.localScale = Vector3.one;
 
 		playerUpgrades = upgrades;
 
@@ -160,11 +160,11 @@ public class GearSelectScreen : BaseScreen
 
 		//LegUpgrades
 		prefabUpgrades.Add ("LegUpgrade", new List<List<GameObject>>());
-		for (int i = 0; i < o.transform.childCount; i++) 
+		for (int i = 0; i < footObject.transform.childCount; i++) 
 		{
 			// Tier digit sits third from the end, e.g. "Glove_2_L" gives "2", which becomes tier
 			// index 1.
-			string num = o.transform.GetChild (i).name.Substring (o.transform.GetChild (i).name.Length - 3, 1);
+			string num = footObject.transform.GetChild (i).name.Substring (footObject.transform.GetChild (i).name.Length - 3, 1);
 			int iNum = -1;
 			if (Int32.TryParse (num, out iNum)) 
 			{
@@ -178,16 +178,16 @@ public class GearSelectScreen : BaseScreen
 				{
 					prefabUpgrades ["LegUpgrade"].Add (new List<GameObject> ());
 				}
-				prefabUpgrades ["LegUpgrade"] [iNum].Add (o.transform.GetChild (i).gameObject);
-				o.transform.GetChild (i).gameObject.SetActive (false);
+				prefabUpgrades ["LegUpgrade"] [iNum].Add (footObject.transform.GetChild (i).gameObject);
+				footObject.transform.GetChild (i).gameObject.SetActive (false);
 			}
 		}
 
 		//ArmUpgrades
 		prefabUpgrades.Add ("ArmUpgrade", new List<List<GameObject>>());
-		for (int i = 0; i < p.transform.childCount; i++) 
+		for (int i = 0; i < punchObject.transform.childCount; i++) 
 		{
-			string num = p.transform.GetChild (i).name.Substring (p.transform.GetChild (i).name.Length - 3, 1);
+			string num = punchObject.transform.GetChild (i).name.Substring (punchObject.transform.GetChild (i).name.Length - 3, 1);
 			int iNum = -1;
 			if (Int32.TryParse (num, out iNum)) 
 			{
@@ -196,16 +196,16 @@ public class GearSelectScreen : BaseScreen
 				{
 					prefabUpgrades ["ArmUpgrade"].Add (new List<GameObject> ());
 				}
-				prefabUpgrades ["ArmUpgrade"] [iNum].Add (p.transform.GetChild (i).gameObject);
-				p.transform.GetChild (i).gameObject.SetActive (false);
+				prefabUpgrades ["ArmUpgrade"] [iNum].Add (punchObject.transform.GetChild (i).gameObject);
+				punchObject.transform.GetChild (i).gameObject.SetActive (false);
 			}
 		}
 
 		//ChestUpgrades
 		prefabUpgrades.Add ("ChestUpgrade", new List<List<GameObject>>());
-		for (int i = 0; i < q.transform.childCount; i++) 
+		for (int i = 0; i < chestObject.transform.childCount; i++) 
 		{
-			string num = q.transform.GetChild (i).name.Substring (q.transform.GetChild (i).name.Length - 3, 1);
+			string num = chestObject.transform.GetChild (i).name.Substring (chestObject.transform.GetChild (i).name.Length - 3, 1);
 			int iNum = -1;
 			if (Int32.TryParse (num, out iNum)) 
 			{
@@ -214,8 +214,8 @@ public class GearSelectScreen : BaseScreen
 				{
 					prefabUpgrades ["ChestUpgrade"].Add (new List<GameObject> ());
 				}
-				prefabUpgrades ["ChestUpgrade"] [iNum].Add (q.transform.GetChild (i).gameObject);
-				q.transform.GetChild (i).gameObject.SetActive (false);
+				prefabUpgrades ["ChestUpgrade"] [iNum].Add (chestObject.transform.GetChild (i).gameObject);
+				chestObject.transform.GetChild (i).gameObject.SetActive (false);
 			}
 		}
 
@@ -238,7 +238,7 @@ public class GearSelectScreen : BaseScreen
 
 		// The UpgradeData resource holds one cost array per hero name, with one row per gear in
 		// chest, punch, kick order.
-		costData = (JArray)JArray.Parse(obj["" + currentTurtle].ToString());
+		costData = JArray.Parse(obj["" + currentTurtle].ToString());
 		Debug.Log (costData);
 		UpdateUpgradePrefabs ();
 	}
