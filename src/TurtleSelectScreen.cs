@@ -168,86 +168,86 @@ public class TurtleSelectScreen : BaseScreen
 			break;
 		}
 
-		GameObject[] o = GameObject.FindGameObjectsWithTag ("LeftHand");
-		for (int i = 0; i < o.Length; ++i)
+		GameObject[] taggedObjects = GameObject.FindGameObjectsWithTag ("LeftHand");
+		for (int i = 0; i < taggedObjects.Length; ++i)
 		{
 			// The first letter of each object name picks the turtle index, in the L, R, D, M order
 			// used by TurtleData and UpdateSelection. Other letters are ignored. If two objects
 			// share a letter, the last one found wins.
-			switch(o [i].name.Substring (0, 1))
+			switch(taggedObjects [i].name.Substring (0, 1))
 			{
 			case "L":
-				playerLeftHand [0] = o [i];
+				playerLeftHand [0] = taggedObjects [i];
 				break;
 			case "R":
-				playerLeftHand [1] = o [i];
+				playerLeftHand [1] = taggedObjects [i];
 				break;
 			case "D":
-				playerLeftHand [2] = o [i];
+				playerLeftHand [2] = taggedObjects [i];
 				break;
 			case "M":
-				playerLeftHand [3] = o [i];
+				playerLeftHand [3] = taggedObjects [i];
 				break;
 			}
 		}
 
-		o = GameObject.FindGameObjectsWithTag ("RightHand");
-		for (int i = 0; i < o.Length; ++i)
+		taggedObjects = GameObject.FindGameObjectsWithTag ("RightHand");
+		for (int i = 0; i < taggedObjects.Length; ++i)
 		{
-			switch(o [i].name.Substring (0, 1))
+			switch(taggedObjects [i].name.Substring (0, 1))
 			{
 			case "L":
-				playerRightHand [0] = o [i];
+				playerRightHand [0] = taggedObjects [i];
 				break;
 			case "R":
-				playerRightHand [1] = o [i];
+				playerRightHand [1] = taggedObjects [i];
 				break;
 			case "D":
-				playerRightHand [2] = o [i];
+				playerRightHand [2] = taggedObjects [i];
 				break;
 			case "M":
-				playerRightHand [3] = o [i];
+				playerRightHand [3] = taggedObjects [i];
 				break;
 			}
 		}
 
-		o = GameObject.FindGameObjectsWithTag ("LeftWeapon");
-		for (int i = 0; i < o.Length; ++i)
+		taggedObjects = GameObject.FindGameObjectsWithTag ("LeftWeapon");
+		for (int i = 0; i < taggedObjects.Length; ++i)
 		{
-			switch(o [i].name.Substring (0, 1))
+			switch(taggedObjects [i].name.Substring (0, 1))
 			{
 			case "L":
-				playerLeftWeapon [0] = o [i];
+				playerLeftWeapon [0] = taggedObjects [i];
 				// Position and rotation are recorded while the weapon still sits in its holster.
 				// PlayerHolsterWeapon restores them.
 				playerLeftHolsterOffset [0] = playerLeftWeapon [0].transform.localPosition;
 				playerLeftHolsterRotation [0] = playerLeftWeapon [0].transform.localEulerAngles;
 				break;
 			case "R":
-				playerLeftWeapon [1] = o [i];
+				playerLeftWeapon [1] = taggedObjects [i];
 				playerLeftHolsterOffset [1] = playerLeftWeapon [1].transform.localPosition;
 				playerLeftHolsterRotation [1] = playerLeftWeapon [1].transform.localEulerAngles;
 				break;
 			case "D":
-				playerLeftWeapon [2] = o [i];
+				playerLeftWeapon [2] = taggedObjects [i];
 				playerLeftHolsterOffset [2] = playerLeftWeapon [2].transform.localPosition;
 				playerLeftHolsterRotation [2] = playerLeftWeapon [2].transform.localEulerAngles;
 				break;
 			case "M":
-				playerLeftWeapon [3] = o [i];
+				playerLeftWeapon [3] = taggedObjects [i];
 				playerLeftHolsterOffset [3] = playerLeftWeapon [3].transform.localPosition;
 				playerLeftHolsterRotation [3] = playerLeftWeapon [3].transform.localEulerAngles;
 				break;
 			}
 		}
 
-		o = GameObject.FindGameObjectsWithTag ("RightWeapon");
-		for (int i = 0; i < o.Length; ++i)
+		taggedObjects = GameObject.FindGameObjectsWithTag ("RightWeapon");
+		for (int i = 0; i < taggedObjects.Length; ++i)
 		{
-			switch(o [i].name.Substring (0, 1))
+			switch(taggedObjects [i].name.Substring (0, 1))
 			{
 			case "L":
-				playerRightWeapon [0] = o [i];
+				playerRightWeapon [0] = taggedObjects [i];
 				playerRightHolsterOffset [0] = playerRightWeapon [0].transform.localPosition;
 				playerRightHolsterRotation [0] = playerRightWeapon [0].transform.localEulerAngles;
 				// Only the right weapon's scale is recorded. PlayerHolsterWeapon applies it to
@@ -255,19 +255,19 @@ public class TurtleSelectScreen : BaseScreen
 				playerHolsterScale [0] = playerRightWeapon [0].transform.localScale;
 				break;
 			case "R":
-				playerRightWeapon [1] = o [i];
+				playerRightWeapon [1] = taggedObjects [i];
 				playerRightHolsterOffset [1] = playerRightWeapon [1].transform.localPosition;
 				playerRightHolsterRotation [1] = playerRightWeapon [1].transform.localEulerAngles;
 				playerHolsterScale [1] = playerRightWeapon [1].transform.localScale;
 				break;
 			case "D":
-				playerRightWeapon [2] = o [i];
+				playerRightWeapon [2] = taggedObjects [i];
 				playerRightHolsterOffset [2] = playerRightWeapon [2].transform.localPosition;
 				playerRightHolsterRotation [2] = playerRightWeapon [2].transform.localEulerAngles;
 				playerHolsterScale [2] = playerRightWeapon [2].transform.localScale;
 				break;
 			case "M":
-				playerRightWeapon [3] = o [i];
+				playerRightWeapon [3] = taggedObjects [i];
 				playerRightHolsterOffset [3] = playerRightWeapon [3].transform.localPosition;
 				playerRightHolsterRotation [3] = playerRightWeapon [3].transform.localEulerAngles;
 				playerHolsterScale [3] = playerRightWeapon [3].transform.localScale;
@@ -276,47 +276,47 @@ public class TurtleSelectScreen : BaseScreen
 		}
 
 
-		o = GameObject.FindGameObjectsWithTag ("LeftHolster");
-		for (int i = 0; i < o.Length; ++i)
+		taggedObjects = GameObject.FindGameObjectsWithTag ("LeftHolster");
+		for (int i = 0; i < taggedObjects.Length; ++i)
 		{
 			// Holsters are matched by their first child's name, so every LeftHolster object must
 			// have a child.
-			switch(o [i].transform.GetChild (0).name.Substring (0, 1))
+			switch(taggedObjects [i].transform.GetChild (0).name.Substring (0, 1))
 			{
 			case "L":
-				playerLeftHolster [0] = o [i];
+				playerLeftHolster [0] = taggedObjects [i];
 				break;
 			case "R":
-				playerLeftHolster [1] = o [i];
+				playerLeftHolster [1] = taggedObjects [i];
 				break;
 			case "D":
-				playerLeftHolster [2] = o [i];
+				playerLeftHolster [2] = taggedObjects [i];
 				break;
 			case "M":
-				playerLeftHolster [3] = o [i];
+				playerLeftHolster [3] = taggedObjects [i];
 				break;
 			}
 		}
 
-		o = GameObject.FindGameObjectsWithTag ("RightHolster");
-		for (int i = 0; i < o.Length; ++i)
+		taggedObjects = GameObject.FindGameObjectsWithTag ("RightHolster");
+		for (int i = 0; i < taggedObjects.Length; ++i)
 		{
 			// RightHolster objects with no children are skipped, and their index stays null.
-			if (o [i].transform.childCount > 0)
+			if (taggedObjects [i].transform.childCount > 0)
 			{
-				switch (o [i].transform.GetChild (0).name.Substring (0, 1))
+				switch (taggedObjects [i].transform.GetChild (0).name.Substring (0, 1))
 				{
 				case "L":
-					playerRightHolster [0] = o [i];
+					playerRightHolster [0] = taggedObjects [i];
 					break;
 				case "R":
-					playerRightHolster [1] = o [i];
+					playerRightHolster [1] = taggedObjects [i];
 					break;
 				case "D":
-					playerRightHolster [2] = o [i];
+					playerRightHolster [2] = taggedObjects [i];
 					break;
 				case "M":
-					playerRightHolster [3] = o [i];
+					playerRightHolster [3] = taggedObjects [i];
 					break;
 				}
 			}
