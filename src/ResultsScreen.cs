@@ -91,7 +91,7 @@ public class ResultsScreen : BaseScreen
     this.WinStreakBonus.text = SaveController.Instance.GetLocalizedText("winning_streak_bonus");
     this.BountyBonusText.text = SaveController.Instance.GetLocalizedText("bounty");
     this.transform.Find("Canvas/Results_Win/Leaderboard/GameCenterLogin/Text").GetComponent<TextMeshProUGUI>().text = SaveController.Instance.GetLocalizedText("login_gamecenter");
-    this.transform.Find("Canvas/Results_Lose/Header").GetComponent<TextMeshProUGUI>().text = SaveController.Instance.GetLocalizedText("lose_text_" + (object) UnityEngine.Random.Range(0, 4));
+    this.transform.Find("Canvas/Results_Lose/Header").GetComponent<TextMeshProUGUI>().text = SaveController.Instance.GetLocalizedText("lose_text_" + UnityEngine.Random.Range(0, 4));
     this.scoreParticleTarget = this.transform.Find("ScoreWinParticles/Target");
     this.zemulakParticleTarget = this.transform.Find("ZemulakWinParticles/Target");
   }
@@ -116,16 +116,16 @@ public class ResultsScreen : BaseScreen
       this.timer += UnityEngine.Time.deltaTime;
       // Mathf.Lerp clamps t to 0..1, so once timer passes maxTime the label holds the end value,
       // currentScore + countUpScore.
-      this.WinScoreText.text = UnityEngine.Mathf.Lerp((float) this.currentScore, (float) (this.currentScore + this.countUpScore), this.timer / this.maxTime).ToString("#,##0");
-      if ((UnityEngine.Object) this.CurrentBonusText != (UnityEngine.Object) null)
-        this.CurrentBonusText.text = UnityEngine.Mathf.Lerp(0.0f, (float) this.countUpScore, this.timer / this.maxTime).ToString("#,##0");
+      this.WinScoreText.text = UnityEngine.Mathf.Lerp(this.currentScore, this.currentScore + this.countUpScore, this.timer / this.maxTime).ToString("#,##0");
+      if (this.CurrentBonusText != null)
+        this.CurrentBonusText.text = UnityEngine.Mathf.Lerp(0.0f, this.countUpScore, this.timer / this.maxTime).ToString("#,##0");
       // The score particles only play once there is a nonzero running score, so they stay off
       // during the first count-up from 0.
       if (!this.scoreParticleTarget.GetChild(0).particleSystem.isPlaying && this.currentScore != 0)
         this.scoreParticleTarget.GetChild(0).particleSystem.Play();
       // The score block stops itself at maxTime. The currency block has no such stop and runs
       // until the coroutine clears countZemulaks.
-      if ((double) this.timer >= (double) this.maxTime)
+      if (this.timer >= this.maxTime)
       {
         if (this.scoreParticleTarget.GetChild(0).particleSystem.isPlaying)
           this.scoreParticleTarget.GetChild(0).particleSystem.Stop();
@@ -136,9 +136,9 @@ public class ResultsScreen : BaseScreen
     if (this.countZemulaks)
     {
       this.timer += UnityEngine.Time.deltaTime;
-      this.ZemulaksText.text = UnityEngine.Mathf.Lerp((float) this.currentZemulaks, (float) (this.currentZemulaks + this.countUpZemulaks), this.timer / this.maxTime).ToString("#,##0");
-      if ((UnityEngine.Object) this.CurrentZemulaksText != (UnityEngine.Object) null)
-        this.CurrentZemulaksText.text = UnityEngine.Mathf.Lerp(0.0f, (float) this.countUpZemulaks, this.timer / this.maxTime).ToString("#,##0");
+      this.ZemulaksText.text = UnityEngine.Mathf.Lerp(this.currentZemulaks, this.currentZemulaks + this.countUpZemulaks, this.timer / this.maxTime).ToString("#,##0");
+      if (this.CurrentZemulaksText != null)
+        this.CurrentZemulaksText.text = UnityEngine.Mathf.Lerp(0.0f, this.countUpZemulaks, this.timer / this.maxTime).ToString("#,##0");
     }
     // Outside a win tally (the skip button shows while one runs) the label shows the stored
     // currency total; during it the count-up above owns the label.
@@ -163,7 +163,7 @@ public class ResultsScreen : BaseScreen
     }
     // The end cutscene only plays after a win. After a loss, or for a level with no cutscene, the
     // player goes straight back to the planet surface.
-    if ((UnityEngine.Object) this.cutscene == (UnityEngine.Object) null || !this.wonGame)
+    if (this.cutscene == null || !this.wonGame)
       ScreenManager.Instance.GoToScreen("PlanetSurface");
     else
     {
@@ -197,7 +197,7 @@ public class ResultsScreen : BaseScreen
         JArray currentLevelReplays = SaveController.Instance.CurrentLevelReplays;
         // The stored entry is parsed from its text form, incremented and written back. The whole
         // array is then reassigned so SaveController receives the change.
-        currentLevelReplays[ScreenManager.Instance.LastLevelSelected - 1] = (JToken) (int.Parse(currentLevelReplays[ScreenManager.Instance.LastLevelSelected - 1].ToString()) + 1);
+        currentLevelReplays[ScreenManager.Instance.LastLevelSelected - 1] = int.Parse(currentLevelReplays[ScreenManager.Instance.LastLevelSelected - 1].ToString()) + 1;
         SaveController.Instance.CurrentLevelReplays = currentLevelReplays;
       }
     }
@@ -219,7 +219,7 @@ public class ResultsScreen : BaseScreen
     this.cutscene = data.EndCutscene;
     AudioController.PlayMusic("music_result_screen_loop");
     // The child lookups are cached on the first call only; later calls reuse them.
-    if ((UnityEngine.Object) this.WinScreenCanvas == (UnityEngine.Object) null)
+    if (this.WinScreenCanvas == null)
     {
       this.WinScreenCanvas = this.transform.Find("Canvas/Results_Win").gameObject;
       this.LoseScreenCanvas = this.transform.Find("Canvas/Results_Lose").gameObject;
@@ -239,8 +239,8 @@ public class ResultsScreen : BaseScreen
       // These two levels get no win voice line.
       if (ScreenManager.Instance.LastLevelSelected != 72 && ScreenManager.Instance.LastLevelSelected != 96)
         SaveController.Instance.PlayVoiceOver(turtle.TurtleName + "_win", 100, 3, 2);
-      string str = "game_win_world" + (object) ScreenManager.Instance.CurrentPlanet;
-      Upsight.sendContentRequest(str, false, true, (Dictionary<string, object>) null);
+      string str = "game_win_world" + ScreenManager.Instance.CurrentPlanet;
+      Upsight.sendContentRequest(str, false, true, null);
       SaveController.Instance.TutorialDidLoseLastBossLevel = false;
       this.transform.Find("Camera").GetChild(0).gameObject.SetActive(false);
       ScreenManager.Instance.DisableGameplay();
@@ -274,15 +274,15 @@ public class ResultsScreen : BaseScreen
     }
     else
     {
-      string str1 = "game_fail_world" + (object) ScreenManager.Instance.CurrentPlanet;
-      string str2 = "game_fail_level" + (object) ScreenManager.Instance.CurrentLevel.LevelNumber;
-      string str3 = "game_fail_retry_" + (object) ScreenManager.Instance.CurrentRetry;
-      Upsight.sendContentRequest("game_fail", false, true, (Dictionary<string, object>) null);
-      Upsight.sendContentRequest(str1, false, true, (Dictionary<string, object>) null);
-      Upsight.sendContentRequest(str2, false, true, (Dictionary<string, object>) null);
+      string str1 = "game_fail_world" + ScreenManager.Instance.CurrentPlanet;
+      string str2 = "game_fail_level" + ScreenManager.Instance.CurrentLevel.LevelNumber;
+      string str3 = "game_fail_retry_" + ScreenManager.Instance.CurrentRetry;
+      Upsight.sendContentRequest("game_fail", false, true, null);
+      Upsight.sendContentRequest(str1, false, true, null);
+      Upsight.sendContentRequest(str2, false, true, null);
       // The per-retry event is only sent for retries 1 through 4.
       if (ScreenManager.Instance.CurrentRetry > 0 && ScreenManager.Instance.CurrentRetry < 5)
-        Upsight.sendContentRequest(str3, false, true, (Dictionary<string, object>) null);
+        Upsight.sendContentRequest(str3, false, true, null);
       // The flag is set on every loss, true for a boss level and false otherwise, so it always
       // reflects the most recent loss.
       if (data.BossLevel)
@@ -301,8 +301,8 @@ public class ResultsScreen : BaseScreen
       this.LoseScreen.transform.Find("Turtle").localPosition = this.LoseScreen.transform.Find("Turtle").localPosition - new Vector3(0.0f, 7f, 0.0f);
       this.LoseScreen.transform.Find("Turtle").GetChild(0).gameObject.SetActive(false);
       this.LoseScreen.SetActive(true);
-      DOTween.To((DOGetter<Color>) (() => this.LoseScreen.transform.Find("BG").GetComponent<SpriteRenderer>().color), (DOSetter<Color>) (x => this.LoseScreen.transform.Find("BG").GetComponent<SpriteRenderer>().color = x), new Color(1f, 1f, 1f, 1f), 0.25f);
-      DOTween.To((DOGetter<Color>) (() => this.LoseScreen.transform.Find("Results_Loose_Details").GetComponent<SpriteRenderer>().color), (DOSetter<Color>) (x => this.LoseScreen.transform.Find("Results_Loose_Details").GetComponent<SpriteRenderer>().color = x), new Color(1f, 1f, 1f, 1f), 0.25f).SetDelay<TweenerCore<Color, Color, ColorOptions>>(0.25f);
+      DOTween.To(() => this.LoseScreen.transform.Find("BG").GetComponent<SpriteRenderer>().color, x => this.LoseScreen.transform.Find("BG").GetComponent<SpriteRenderer>().color = x, new Color(1f, 1f, 1f, 1f), 0.25f);
+      DOTween.To(() => this.LoseScreen.transform.Find("Results_Loose_Details").GetComponent<SpriteRenderer>().color, x => this.LoseScreen.transform.Find("Results_Loose_Details").GetComponent<SpriteRenderer>().color = x, new Color(1f, 1f, 1f, 1f), 0.25f).SetDelay<TweenerCore<Color, Color, ColorOptions>>(0.25f);
       AudioController.StopMusic(0.5f);
       this.WinScreen.SetActive(false);
       this.WinScreenCanvas.SetActive(false);
@@ -323,7 +323,7 @@ public class ResultsScreen : BaseScreen
     // These four levels get no loss voice line.
     if (ScreenManager.Instance.LastLevelSelected != 84 && ScreenManager.Instance.LastLevelSelected != 48 && ScreenManager.Instance.LastLevelSelected != 72 && ScreenManager.Instance.LastLevelSelected != 96)
       SaveController.Instance.PlayVoiceOver(currentTurtle.TurtleName + "_loss", 100, 3, 2);
-    yield return (object) new WaitForSeconds(0.5f);
+    yield return new WaitForSeconds(0.5f);
     this.LoseScreenCanvas.transform.Find("Header").localPosition = new Vector3(-600f, 322f, 0f);
     this.LoseScreenCanvas.transform.Find("Header").DOLocalMoveX(-30f, 0.25f).SetEase<Tweener>(Ease.InElastic);
     int finalIndex = 0;
@@ -347,7 +347,7 @@ public class ResultsScreen : BaseScreen
     this.LoseScreen.transform.Find("Turtle").DOLocalMoveY(-0.86f, 0.25f).SetEase<Tweener>(Ease.InElastic);
     this.LoseScreenCanvas.SetActive(true);
     ScreenManager.Instance.DisableGameplay();
-    yield return (object) new WaitForSeconds(0.5f);
+    yield return new WaitForSeconds(0.5f);
     this.LoseScreen.transform.Find("Turtle").GetChild(0).gameObject.SetActive(true);
     this.LoseScreenCanvas.transform.Find("ButtonHolder").DOLocalMove(Vector3.zero, 0.5f).SetEase<Tweener>(Ease.InElastic);
   }
@@ -370,11 +370,11 @@ public class ResultsScreen : BaseScreen
     Transform content = leaderBoardObject.Find("List/Content");
     // Rows left from an earlier showing are destroyed so the list starts empty.
     for (int index = content.childCount - 1; index >= 0; --index)
-      UnityEngine.Object.Destroy((UnityEngine.Object) content.GetChild(index).gameObject);
+      UnityEngine.Object.Destroy(content.GetChild(index).gameObject);
     buttonHolder.localScale = Vector3.zero;
     string[] bonusScoresText = new string[4];
     string[] bonusZemulaksText = new string[4];
-    topObjects.Find("HighScore_Container").GetComponent<RectTransform>().anchoredPosition3D = (Vector3) new Vector2(475f, 455f);
+    topObjects.Find("HighScore_Container").GetComponent<RectTransform>().anchoredPosition3D = new Vector2(475f, 455f);
     resultsWin.Find("BonusContainer_Main").transform.localPosition = new Vector3(0.0f, -70f, 0.0f);
     resultsWin.Find("Leaderboard").gameObject.SetActive(false);
     leaderBoardTransform.parent.gameObject.SetActive(false);
@@ -385,7 +385,7 @@ public class ResultsScreen : BaseScreen
     this.transform.Find("ScoreWinParticles/Target").localPosition = new Vector3(0.0f, 1.306f, 0.0f);
     for (int index = 0; index < 4; ++index)
     {
-      Transform container = resultsWin.Find("BonusContainer_0" + (object) index);
+      Transform container = resultsWin.Find("BonusContainer_0" + index);
       container.localPosition = new Vector3(container.localPosition.x, -600f, 0.0f);
       container.Find("Particle").gameObject.SetActive(false);
       TextMeshProUGUI scoreText = container.Find("Score").GetComponent<TextMeshProUGUI>();
@@ -418,7 +418,7 @@ public class ResultsScreen : BaseScreen
           // faces are shown one by one during the bounty tally.
           for (int faceIndex = 0; faceIndex < this.enemyBountySprites.Length; ++faceIndex)
           {
-            if ((UnityEngine.Object) this.enemyBountySprites[faceIndex] != (UnityEngine.Object) null)
+            if (this.enemyBountySprites[faceIndex] != null)
             {
               container.Find("EnemyFaces").GetChild(faceIndex).gameObject.SetActive(false);
               container.Find("EnemyFaces").GetChild(faceIndex).GetComponent<Image>().sprite = this.enemyBountySprites[faceIndex];
@@ -443,8 +443,8 @@ public class ResultsScreen : BaseScreen
     // SkipWinScreenAnimations, never by both. The skip button is hidden before the credit line
     // below.
     int earnedZemulaks = (int) (ScreenManager.Instance.HealthBonus + ScreenManager.Instance.TimeBonus + Mathf.Min((ScreenManager.Instance.CurrentWinStreak - 1) * 2, 30) + this.bonusZemulaks);
-    Debug.Log((object) ("THIS IS MY FINAL SCORE: " + (object) this.finalScore));
-    topObjects.Find("Level").GetComponent<TextMeshProUGUI>().text = "Level " + (object) ScreenManager.Instance.CurrentLevel.LevelNumber;
+    Debug.Log("THIS IS MY FINAL SCORE: " + this.finalScore);
+    topObjects.Find("Level").GetComponent<TextMeshProUGUI>().text = "Level " + ScreenManager.Instance.CurrentLevel.LevelNumber;
     this.WinScoreText.text = "0";
     float lerpTime = 0.25f;
     topObjects.DOLocalMoveX(0.0f, lerpTime).SetEase<Tweener>(Ease.InElastic, 0.0f, 0.5f);
@@ -453,19 +453,19 @@ public class ResultsScreen : BaseScreen
     // row is driven by it.
     this.countUpScore = ScreenManager.Instance.CurrentScore;
     this.timer = 0.0f;
-    this.CurrentBonusText = (TextMeshProUGUI) null;
+    this.CurrentBonusText = null;
     this.countScore = true;
-    yield return (object) new WaitForSeconds(lerpTime);
+    yield return new WaitForSeconds(lerpTime);
     // Stopped after lerpTime (0.25 s), before the lerp completes, so the exact score is written
     // directly.
     this.countScore = false;
     this.WinScoreText.text = ScreenManager.Instance.CurrentScore.ToString("#,##0");
     this.timer = 0.0f;
-    yield return (object) new WaitForSeconds(lerpTime);
+    yield return new WaitForSeconds(lerpTime);
     for (int i = 0; i < 4; ++i)
     {
-      Transform cont = resultsWin.Find("BonusContainer_0" + (object) i);
-      cont.DOLocalMoveY((float) (105 - 75 * i), lerpTime).SetEase<Tweener>(Ease.InElastic, 0.0f, 0.5f);
+      Transform cont = resultsWin.Find("BonusContainer_0" + i);
+      cont.DOLocalMoveY(105 - 75 * i, lerpTime).SetEase<Tweener>(Ease.InElastic, 0.0f, 0.5f);
       TextMeshProUGUI scoreText = cont.Find("Score").GetComponent<TextMeshProUGUI>();
       TextMeshProUGUI zemulakText = cont.Find("Zemulak").GetComponent<TextMeshProUGUI>();
       AudioController.Play("sfx_results_swoosh");
@@ -480,11 +480,11 @@ public class ResultsScreen : BaseScreen
           cont.Find("Clock_Hand_01").GetComponent<Animator>().enabled = false;
           cont.Find("Clock_Hand_00").GetComponent<Animator>().enabled = false;
         }
-        yield return (object) new WaitForSeconds(lerpTime);
+        yield return new WaitForSeconds(lerpTime);
       }
       else
       {
-        yield return (object) new WaitForSeconds(lerpTime);
+        yield return new WaitForSeconds(lerpTime);
         int forCount = 1;
         cont.Find("Particle").gameObject.SetActive(true);
         if (i == 0)
@@ -540,13 +540,13 @@ public class ResultsScreen : BaseScreen
             AudioController.Play("sfx_score_tally");
             // 0.9 s of tally, then a 0.6 s pause before the timer is reset and both count-ups
             // stop.
-            yield return (object) new WaitForSeconds(0.9f);
+            yield return new WaitForSeconds(0.9f);
             if (i == 3 && index == forCount - 1)
             {
               AudioController.Stop("sfx_score_tally");
               AudioController.Play("sfx_score_tally_end");
             }
-            yield return (object) new WaitForSeconds(0.6f);
+            yield return new WaitForSeconds(0.6f);
             this.timer = 0.0f;
             this.countZemulaks = false;
             this.countScore = false;
@@ -559,8 +559,8 @@ public class ResultsScreen : BaseScreen
     if (ScreenManager.Instance.CurrentWinStreak > 6)
       SaveController.Instance.PlayVoiceOver("fugitoid_winstreak", 20, 5, 2);
     // The high score panel slides from x 475 to 200 once all bonus rows are done.
-    DOTween.To((DOGetter<Vector2>) (() => topObjects.Find("HighScore_Container").GetComponent<RectTransform>().anchoredPosition), (DOSetter<Vector2>) (x => topObjects.Find("HighScore_Container").GetComponent<RectTransform>().anchoredPosition = x), new Vector2(200f, 455f), lerpTime).SetEase<TweenerCore<Vector2, Vector2, VectorOptions>>(Ease.InElastic, 0.0f, 0.5f);
-    yield return (object) new WaitForSeconds(lerpTime);
+    DOTween.To(() => topObjects.Find("HighScore_Container").GetComponent<RectTransform>().anchoredPosition, x => topObjects.Find("HighScore_Container").GetComponent<RectTransform>().anchoredPosition = x, new Vector2(200f, 455f), lerpTime).SetEase<TweenerCore<Vector2, Vector2, VectorOptions>>(Ease.InElastic, 0.0f, 0.5f);
+    yield return new WaitForSeconds(lerpTime);
     buttonHolder.DOLocalMoveY(150f, 0.5f).SetEase<Tweener>(Ease.InElastic, 0.0f, lerpTime);
     buttonHolder.DOScale(Vector3.one, 0.5f).SetEase<Tweener>(Ease.InElastic, 0.0f, lerpTime);
     // Hidden before the credit below, so Escape or the skip button can't add the currency a second
@@ -578,20 +578,20 @@ public class ResultsScreen : BaseScreen
     Transform leaderBoard = this.transform.Find("Canvas/Results_Win/Leaderboard");
     Transform content = leaderBoard.Find("List/Content");
     for (int index = content.childCount - 1; index >= 0; --index)
-      UnityEngine.Object.Destroy((UnityEngine.Object) content.GetChild(index).gameObject);
+      UnityEngine.Object.Destroy(content.GetChild(index).gameObject);
     if (result)
-      Debug.Log((object) "SCORE SUBMISSION SUCCESSFUL");
+      Debug.Log("SCORE SUBMISSION SUCCESSFUL");
     else
-      Debug.Log((object) "SCORE SUBMISSION FAILED");
+      Debug.Log("SCORE SUBMISSION FAILED");
     this.StartCoroutine(this.WaitToShowLeaderboards());
   }
 
   public void HandleGamecenterLoginClicked()
   {
     SaveController.Instance.CheckForInternet();
-    Debug.Log((object) "HandleGamecenterLoginClicked");
+    Debug.Log("HandleGamecenterLoginClicked");
     SaveController.Instance.SendDeltaDNAEventUIInteraction(ScreenManager.Instance.LastLevelSelected, "Gamecenter Login", "Results Win", "Tap", this.timeSpentOnScreen);
-    Debug.Log((object) "\n\n\n\n\n\nIt ended the code on the button");
+    Debug.Log("\n\n\n\n\n\nIt ended the code on the button");
     this.buttonLocked = false;
   }
 
@@ -611,49 +611,49 @@ public class ResultsScreen : BaseScreen
   private IEnumerator WaitToShowLeaderboards()
   {
     this.transform.Find("Canvas/Results_Win/Leaderboard/List/UpgradePrefab").gameObject.SetActive(true);
-    yield return (object) new WaitForSeconds(8f);
+    yield return new WaitForSeconds(8f);
     this.ShowLeaderBoards();
   }
 
   private IEnumerator WaitToShowLeaderboardsShort()
   {
     this.transform.Find("Canvas/Results_Win/Leaderboard/List/UpgradePrefab").gameObject.SetActive(true);
-    yield return (object) new WaitForSeconds(4f);
+    yield return new WaitForSeconds(4f);
     this.ShowLeaderBoards();
   }
 
   private void ShowLeaderBoards()
   {
-    Debug.Log((object) "ShowLeaderBoards");
+    Debug.Log("ShowLeaderBoards");
     ILeaderboard board = Social.CreateLeaderboard();
     // The board id uses a two-digit level number, so level 5 gives "TMNT_Level05_Leaderboard".
     board.id = "TMNT_Level" + ScreenManager.Instance.CurrentLevel.LevelNumber.ToString("00") + "_Leaderboard";
-    board.LoadScores((Action<bool>) (result =>
+    board.LoadScores(result =>
     {
-      Debug.Log((object) ("Received " + board.scores.Length + " scores"));
+      Debug.Log("Received " + board.scores.Length + " scores");
       string[] userIDs = new string[board.scores.Length];
       for (int index = 0; index < board.scores.Length; ++index)
       {
         userIDs[index] = board.scores[index].userID;
-        Debug.Log((object) board.scores[index]);
+        Debug.Log(board.scores[index]);
       }
-      Social.LoadUsers(userIDs, (Action<IUserProfile[]>) (uResult =>
+      Social.LoadUsers(userIDs, uResult =>
       {
-        Debug.Log((object) "Loaded users");
+        Debug.Log("Loaded users");
         int myOwnRank = 0;
         // The player's own position is found by matching the username. With no match it falls back
         // to index 0.
-        while (myOwnRank < uResult.Length && ((IUserProfile) Social.localUser).userName != uResult[myOwnRank].userName)
+        while (myOwnRank < uResult.Length && Social.localUser.userName != uResult[myOwnRank].userName)
           ++myOwnRank;
         if (myOwnRank >= uResult.Length)
           myOwnRank = 0;
-        Debug.Log((object) ("MY OWN RANK IS: " + (object) myOwnRank));
+        Debug.Log("MY OWN RANK IS: " + myOwnRank);
         // The window aims for 49 entries above and 50 below the player's own entry, clipped to the
         // loaded range.
         int minRank = Mathf.Max(myOwnRank - 49, 0);
         int maxRank = Mathf.Min(myOwnRank + 50, uResult.Length);
-        Debug.Log((object) ("Min rank: " + (object) minRank));
-        Debug.Log((object) ("Max rank: " + (object) maxRank));
+        Debug.Log("Min rank: " + minRank);
+        Debug.Log("Max rank: " + maxRank);
         Transform leaderBoard = this.transform.Find("Canvas/Results_Win/Leaderboard");
         this.transform.Find("Canvas/Results_Win/Leaderboard/GameCenterLogin").gameObject.SetActive(false);
         leaderBoard.Find("List").gameObject.SetActive(true);
@@ -662,26 +662,26 @@ public class ResultsScreen : BaseScreen
         this.leaderBoardList = content.GetComponent<RectTransform>();
         // Rows run from minRank to the end of the loaded scores, at most 100.
         this.leaderBoardItemCount = Mathf.Min(uResult.Length - minRank, 100);
-        Transform userScore = (Transform) null;
+        Transform userScore = null;
         for (int index = content.childCount - 1; index >= 0; --index)
-          UnityEngine.Object.Destroy((UnityEngine.Object) content.GetChild(index).gameObject);
+          UnityEngine.Object.Destroy(content.GetChild(index).gameObject);
         // Two empty spacer rows go before and after the real rows. Their children are removed so
         // only the row background remains.
         for (int index = 0; index < 2; ++index)
         {
-          GameObject gameObject = (GameObject) UnityEngine.Object.Instantiate((UnityEngine.Object) this.LeaderboardItemPrefab);
+          GameObject gameObject = UnityEngine.Object.Instantiate(this.LeaderboardItemPrefab);
           gameObject.transform.SetParent(content);
-          gameObject.transform.localPosition = new Vector3(0.0f, (float) (-30 + index * -70), 0.0f);
+          gameObject.transform.localPosition = new Vector3(0.0f, -30 + index * -70, 0.0f);
           gameObject.transform.localScale = new Vector3(1.15f, 1.35f, 1.25f);
           for (int childIndex = 0; childIndex < gameObject.transform.childCount; ++childIndex)
-            UnityEngine.Object.Destroy((UnityEngine.Object) gameObject.transform.GetChild(childIndex).gameObject);
+            UnityEngine.Object.Destroy(gameObject.transform.GetChild(childIndex).gameObject);
         }
         // Real rows are read from minRank upward. Row positions are 70 apart, starting at y -30.
         for (int index = 0; index < this.leaderBoardItemCount; ++index)
         {
-          GameObject gameObject = (GameObject) UnityEngine.Object.Instantiate((UnityEngine.Object) this.LeaderboardItemPrefab);
+          GameObject gameObject = UnityEngine.Object.Instantiate(this.LeaderboardItemPrefab);
           gameObject.transform.SetParent(content);
-          gameObject.transform.localPosition = new Vector3(0.0f, (float) (-30 + index * -70), 0.0f);
+          gameObject.transform.localPosition = new Vector3(0.0f, -30 + index * -70, 0.0f);
           gameObject.transform.localScale = new Vector3(1.15f, 1.35f, 1.25f);
           gameObject.transform.Find("Rank").GetComponent<TextMeshProUGUI>().text = board.scores[minRank + index].rank.ToString();
           gameObject.transform.Find("Username").GetComponent<TextMeshProUGUI>().text = uResult[minRank + index].userName;
@@ -707,44 +707,44 @@ public class ResultsScreen : BaseScreen
         }
         for (int index = 0; index < 2; ++index)
         {
-          GameObject gameObject = (GameObject) UnityEngine.Object.Instantiate((UnityEngine.Object) this.LeaderboardItemPrefab);
+          GameObject gameObject = UnityEngine.Object.Instantiate(this.LeaderboardItemPrefab);
           gameObject.transform.SetParent(content);
           // The trailing spacers follow the two leading ones and the real rows, in content order.
-          gameObject.transform.localPosition = new Vector3(0.0f, (float) (-30 + (this.leaderBoardItemCount + 2 + index) * -70), 0.0f);
+          gameObject.transform.localPosition = new Vector3(0.0f, -30 + (this.leaderBoardItemCount + 2 + index) * -70, 0.0f);
           gameObject.transform.localScale = new Vector3(1.15f, 1.35f, 1.25f);
           for (int childIndex = 0; childIndex < gameObject.transform.childCount; ++childIndex)
-            UnityEngine.Object.Destroy((UnityEngine.Object) gameObject.transform.GetChild(childIndex).gameObject);
+            UnityEngine.Object.Destroy(gameObject.transform.GetChild(childIndex).gameObject);
         }
         // Height covers the real rows plus the 4 spacers at 70 each, plus 30. For example, 10 rows
         // gives 14 × 70 + 30 = 1010.
         this.maxListSize = (this.leaderBoardItemCount + 4) * 70 + 30;
-        this.leaderBoardList.sizeDelta = new Vector2(this.leaderBoardList.sizeDelta.x, (float) this.maxListSize);
+        this.leaderBoardList.sizeDelta = new Vector2(this.leaderBoardList.sizeDelta.x, this.maxListSize);
         this.leaderBoardList.localScale = Vector3.zero;
         this.leaderBoardList.DOScale(Vector3.one, 0.5f);
         // With no scores there is no row of the player's to scroll to or highlight.
         if (uResult.Length == 0)
           return;
-        Debug.Log((object) ("maxListSize: " + (object) this.maxListSize));
-        Debug.Log((object) ("minRank: " + (object) minRank));
-        Debug.Log((object) ("maxRank: " + (object) maxRank));
-        Debug.Log((object) ("myOwnRank: " + (object) myOwnRank));
-        Debug.Log((object) ("(maxRank - minRank): " + (maxRank - minRank)));
-        Debug.Log((object) ("((myOwnRank + 3) - minRank): " + (myOwnRank + 3 - minRank)));
-        Debug.Log((object) ("(((myOwnRank + 3) - minRank) / (maxRank - minRank)): " + (object) ((myOwnRank + 3 - minRank) / (maxRank - minRank))));
-        Debug.Log((object) ("(1 - ((((myOwnRank + 3) - minRank) / (maxRank - minRank)) / maxListSize))): " + (object) (1 - (myOwnRank + 3 - minRank) / (maxRank - minRank) / this.maxListSize)));
-        Debug.Log((object) ("Final: " + (object) (((float) this.maxListSize - 27.79f) * (float) (1 - (myOwnRank + 3 - minRank) / (maxRank - minRank) / this.maxListSize) / (float) this.maxListSize)));
+        Debug.Log("maxListSize: " + this.maxListSize);
+        Debug.Log("minRank: " + minRank);
+        Debug.Log("maxRank: " + maxRank);
+        Debug.Log("myOwnRank: " + myOwnRank);
+        Debug.Log("(maxRank - minRank): " + (maxRank - minRank));
+        Debug.Log("((myOwnRank + 3) - minRank): " + (myOwnRank + 3 - minRank));
+        Debug.Log("(((myOwnRank + 3) - minRank) / (maxRank - minRank)): " + ((myOwnRank + 3 - minRank) / (maxRank - minRank)));
+        Debug.Log("(1 - ((((myOwnRank + 3) - minRank) / (maxRank - minRank)) / maxListSize))): " + (1 - (myOwnRank + 3 - minRank) / (maxRank - minRank) / this.maxListSize));
+        Debug.Log("Final: " + (((float) this.maxListSize - 27.79f) * (float) (1 - (myOwnRank + 3 - minRank) / (maxRank - minRank) / this.maxListSize) / (float) this.maxListSize));
         AudioController.Play("sfx_spinning_drum");
         // Scrolls toward the player's row as a normalized position, 1 at the top. For example,
         // maxListSize 1010, own 3, min 0, max 10 gives (1010 - 27.79) × 0.7 / 1010 ≈ 0.68. The
         // highlight runs when the 1 s tween ends.
-        DOTween.To((DOGetter<float>) (() => content.parent.GetComponent<ScrollRect>().verticalNormalizedPosition), (DOSetter<float>) (x => content.parent.GetComponent<ScrollRect>().verticalNormalizedPosition = x), ((float) this.maxListSize - 27.79f) * (1f - (float) (myOwnRank - minRank) / (float) (maxRank - minRank)) / (float) this.maxListSize, 1f).OnComplete<TweenerCore<float, float, FloatOptions>>((TweenCallback) (() => this.ReachedUsersScore(userScore)));
-      }));
-    }));
+        DOTween.To(() => content.parent.GetComponent<ScrollRect>().verticalNormalizedPosition, x => content.parent.GetComponent<ScrollRect>().verticalNormalizedPosition = x, ((float) this.maxListSize - 27.79f) * (1f - (float) (myOwnRank - minRank) / (float) (maxRank - minRank)) / (float) this.maxListSize, 1f).OnComplete<TweenerCore<float, float, FloatOptions>>(() => this.ReachedUsersScore(userScore));
+      });
+    });
   }
 
   public void HandleLeaderBoardsRotateDownwards()
   {
-    Debug.Log((object) "\n\n\n\nIS IT TRYING TO DO THIS?");
+    Debug.Log("\n\n\n\nIS IT TRYING TO DO THIS?");
     Transform leaderBoardObject = this.transform.Find("LeaderBoardCanvas/Leaderboard");
     // Child 6 is hidden for the 1 s rotation and shown again in
     // FinishRotatingLeaderBoardsDownwards.
@@ -756,7 +756,7 @@ public class ResultsScreen : BaseScreen
   private IEnumerator FinishRotatingLeaderBoardsDownwards()
   {
     Transform leaderBoardObject = this.transform.Find("LeaderBoardCanvas/Leaderboard");
-    yield return (object) new WaitForSeconds(1f);
+    yield return new WaitForSeconds(1f);
     leaderBoardObject.Find("List/Content").GetChild(6).active = true;
     // The rotation is undone instantly after the 1 s tween.
     leaderBoardObject.localEulerAngles = new Vector3(0.0f, 0.0f, 0.0f);
@@ -764,7 +764,7 @@ public class ResultsScreen : BaseScreen
 
   public void HandleLeaderBoardsRotateUpwards()
   {
-    Debug.Log((object) "\n\n\n\nIS IT TRYING TO DO THIS?");
+    Debug.Log("\n\n\n\nIS IT TRYING TO DO THIS?");
     Transform leaderBoardObject = this.transform.Find("LeaderBoardCanvas/Leaderboard");
     // Child 0 is hidden for the 1 s rotation and shown again in FinishRotatingLeaderBoardsUpwards.
     leaderBoardObject.Find("List/Content").GetChild(0).active = false;
@@ -775,7 +775,7 @@ public class ResultsScreen : BaseScreen
   private IEnumerator FinishRotatingLeaderBoardsUpwards()
   {
     Transform leaderBoardObject = this.transform.Find("LeaderBoardCanvas/Leaderboard");
-    yield return (object) new WaitForSeconds(1f);
+    yield return new WaitForSeconds(1f);
     leaderBoardObject.Find("List/Content").GetChild(0).active = true;
     leaderBoardObject.localEulerAngles = new Vector3(0.0f, 0.0f, 0.0f);
   }
@@ -791,7 +791,7 @@ public class ResultsScreen : BaseScreen
 
   public void OnDrag(UnityEngine.EventSystems.BaseEventData data)
   {
-    Debug.Log((object) this.leaderBoardList.anchoredPosition.y);
+    Debug.Log(this.leaderBoardList.anchoredPosition.y);
     // The visible band is derived from the content's scroll offset. Rows whose y falls inside it
     // are bent around a drum centred 150 below the top.
     float visibleTop = this.leaderBoardList.anchoredPosition.y - 41f;
@@ -799,8 +799,8 @@ public class ResultsScreen : BaseScreen
     float center = 150f + this.leaderBoardList.anchoredPosition.y;
     for (int index = 0; index < this.leaderBoardItemCount; ++index)
     {
-      float itemY = (float) (30 + index * 70);
-      if ((double) itemY > (double) visibleTop && (double) itemY < (double) visibleBottom)
+      float itemY = 30 + index * 70;
+      if (itemY > visibleTop && itemY < visibleBottom)
       {
         // The offset is measured in units of 75. The fifth-power-like curve leaves rows near the
         // centre almost in place and pushes far rows apart, with the sign restored afterwards.
@@ -809,14 +809,14 @@ public class ResultsScreen : BaseScreen
         // Mathf.Pow on a non-finite input can give NaN; it is treated as no displacement.
         if (float.IsNaN(curve))
           curve = 0.0f;
-        if ((double) offset < 0.0)
+        if (offset < 0.0)
           curve *= -1f;
-        this.leaderBoardList.GetChild(index).localPosition = new Vector3(0.0f, -30f + curve + (float) (index * -70), 0.0f);
+        this.leaderBoardList.GetChild(index).localPosition = new Vector3(0.0f, -30f + curve + index * -70, 0.0f);
         // Tilt is distance from centre / 1.667, so a row 75 from centre tilts about 45°.
         this.leaderBoardList.GetChild(index).localEulerAngles = new Vector3((center - itemY) / 1.667f, 0.0f, 0.0f);
         // When the x tilt passes 90°, Unity reports the rotation as y = 180, so a nonzero y marks
         // a row flipped past the drum's edge and it is hidden.
-        if ((double) this.leaderBoardList.GetChild(index).localEulerAngles.y != 0.0)
+        if (this.leaderBoardList.GetChild(index).localEulerAngles.y != 0.0)
           this.leaderBoardList.GetChild(index).gameObject.SetActive(false);
         else
           this.leaderBoardList.GetChild(index).gameObject.SetActive(true);
@@ -824,7 +824,7 @@ public class ResultsScreen : BaseScreen
       else
       {
         // Rows outside the band return to their flat resting place.
-        this.leaderBoardList.GetChild(index).localPosition = new Vector3(0.0f, (float) (-30 + index * -70), 0.0f);
+        this.leaderBoardList.GetChild(index).localPosition = new Vector3(0.0f, -30 + index * -70, 0.0f);
         this.leaderBoardList.GetChild(index).localEulerAngles = Vector3.zero;
       }
     }
@@ -845,7 +845,7 @@ public class ResultsScreen : BaseScreen
   /// </summary>
   public void SkipWinScreenAnimations()
   {
-    Debug.Log((object) "SkipWinScreenAnimations");
+    Debug.Log("SkipWinScreenAnimations");
     this.StopCoroutine("ShowWinScreenEffects");
     AudioController.Stop("sfx_score_tally");
     this.countScore = false;
@@ -861,7 +861,7 @@ public class ResultsScreen : BaseScreen
     string[] bonusZemulaksText = new string[4];
     for (int index = 0; index < 4; ++index)
     {
-      Transform container = resultsWin.Find("BonusContainer_0" + (object) index);
+      Transform container = resultsWin.Find("BonusContainer_0" + index);
       container.localPosition = new Vector3(container.localPosition.x, -600f, 0.0f);
       // Only the win streak row keeps its particle on, and only for a streak above 1.
       if (index == 2 && ScreenManager.Instance.CurrentWinStreak > 1)
@@ -890,14 +890,14 @@ public class ResultsScreen : BaseScreen
           for (int faceIndex = 0; faceIndex < 4; ++faceIndex)
           {
             container.Find("EnemyFaces").GetChild(faceIndex).gameObject.SetActive(false);
-            if (faceIndex < this.enemyBountySprites.Length && (UnityEngine.Object) this.enemyBountySprites[faceIndex] != (UnityEngine.Object) null)
+            if (faceIndex < this.enemyBountySprites.Length && this.enemyBountySprites[faceIndex] != null)
               container.Find("EnemyFaces").GetChild(faceIndex).GetComponent<Image>().sprite = this.enemyBountySprites[faceIndex];
           }
           break;
       }
     }
-    Debug.Log((object) "SkipWinScreenAnimations: After setup");
-    topObjects.Find("Level").GetComponent<TextMeshProUGUI>().text = "Level " + (object) ScreenManager.Instance.CurrentLevel.LevelNumber;
+    Debug.Log("SkipWinScreenAnimations: After setup");
+    topObjects.Find("Level").GetComponent<TextMeshProUGUI>().text = "Level " + ScreenManager.Instance.CurrentLevel.LevelNumber;
     this.WinScoreText.text = this.finalScore.ToString("#,##0");
     // Stored again so the high score is in place even if the coroutine was stopped early.
     // setNewHighScore is expected to keep the larger value.
@@ -907,11 +907,11 @@ public class ResultsScreen : BaseScreen
     highScoreText.text = highScore.ToString("#,##0");
     // Zero-duration tweens put the panels at their end positions at once.
     topObjects.DOLocalMoveX(0.0f, 0.0f).SetEase<Tweener>(Ease.InElastic, 0.0f, 0.5f);
-    Debug.Log((object) "SkipWinScreenAnimations: Before Bonuses");
+    Debug.Log("SkipWinScreenAnimations: Before Bonuses");
     for (int index = 0; index < 4; ++index)
     {
-      Transform cont = resultsWin.Find("BonusContainer_0" + (object) index);
-      cont.DOLocalMoveY((float) (105 - 75 * index), 0.0f).SetEase<Tweener>(Ease.InElastic, 0.0f, 0.5f);
+      Transform cont = resultsWin.Find("BonusContainer_0" + index);
+      cont.DOLocalMoveY(105 - 75 * index, 0.0f).SetEase<Tweener>(Ease.InElastic, 0.0f, 0.5f);
       TextMeshProUGUI scoreText = cont.Find("Score").GetComponent<TextMeshProUGUI>();
       TextMeshProUGUI zemulakText = cont.Find("Zemulak").GetComponent<TextMeshProUGUI>();
       int forCount = 1;
@@ -930,11 +930,11 @@ public class ResultsScreen : BaseScreen
       }
     }
     topObjects.Find("HighScore_Container").GetComponent<RectTransform>().anchoredPosition = new Vector2(200f, 455f);
-    Debug.Log((object) "SkipWinScreenAnimations: Before Leaderboard");
-    Debug.Log((object) "SkipWinScreenAnimations: Before Buttons");
+    Debug.Log("SkipWinScreenAnimations: Before Leaderboard");
+    Debug.Log("SkipWinScreenAnimations: Before Buttons");
     buttonHolder.DOLocalMoveY(150f, 0.5f).SetEase<Tweener>(Ease.InElastic, 0.0f, 0.0f);
     buttonHolder.DOScale(Vector3.one, 0.5f).SetEase<Tweener>(Ease.InElastic, 0.0f, 0.0f);
-    Debug.Log((object) "SkipWinScreenAnimations: Finished");
+    Debug.Log("SkipWinScreenAnimations: Finished");
   }
 
   /// <summary>
@@ -944,7 +944,7 @@ public class ResultsScreen : BaseScreen
   public void UpdatedList(Vector2 vect)
   {
     // The list may not have been built yet, so the content transform is found lazily.
-    if ((UnityEngine.Object) this.leaderBoardList == (UnityEngine.Object) null)
+    if (this.leaderBoardList == null)
     {
       Transform leaderBoard = this.transform.Find("Canvas/Results_Win/Leaderboard");
       Transform content = leaderBoard.Find("List/Content");
@@ -957,27 +957,27 @@ public class ResultsScreen : BaseScreen
     // × 70, matching the -30 - index × 70 layout.
     for (int index = 0; index < this.leaderBoardItemCount + 4; ++index)
     {
-      float itemY = (float) (30 + index * 70);
-      if ((double) itemY > (double) visibleTop && (double) itemY < (double) visibleBottom)
+      float itemY = 30 + index * 70;
+      if (itemY > visibleTop && itemY < visibleBottom)
       {
         float offset = (itemY - center) / 75f;
         float curve = Mathf.Pow(Mathf.Abs(offset), 5.907f);
         if (float.IsNaN(curve))
           curve = 0.0f;
-        if ((double) offset < 0.0)
+        if (offset < 0.0)
           curve *= -1f;
         float angle = (center - itemY) / 1.667f;
-        this.leaderBoardList.GetChild(index).localPosition = new Vector3(0.0f, -30f + curve + (float) (index * -70), 0.0f);
+        this.leaderBoardList.GetChild(index).localPosition = new Vector3(0.0f, -30f + curve + index * -70, 0.0f);
         this.leaderBoardList.GetChild(index).localEulerAngles = new Vector3(angle, 0.0f, 0.0f);
         // As in OnDrag, a y of 180 means the row has tipped past 90° and is hidden.
-        if ((double) this.leaderBoardList.GetChild(index).localEulerAngles.y != 0.0)
+        if (this.leaderBoardList.GetChild(index).localEulerAngles.y != 0.0)
           this.leaderBoardList.GetChild(index).gameObject.SetActive(false);
         else
           this.leaderBoardList.GetChild(index).gameObject.SetActive(true);
       }
       else
       {
-        this.leaderBoardList.GetChild(index).localPosition = new Vector3(0.0f, (float) (-30 + index * -70), 0.0f);
+        this.leaderBoardList.GetChild(index).localPosition = new Vector3(0.0f, -30 + index * -70, 0.0f);
         this.leaderBoardList.GetChild(index).localEulerAngles = Vector3.zero;
       }
     }
