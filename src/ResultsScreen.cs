@@ -239,8 +239,8 @@ public class ResultsScreen : BaseScreen
       // These two levels get no win voice line.
       if (ScreenManager.Instance.LastLevelSelected != 72 && ScreenManager.Instance.LastLevelSelected != 96)
         SaveController.Instance.PlayVoiceOver(turtle.TurtleName + "_win", 100, 3, 2);
-      string str = "game_win_world" + ScreenManager.Instance.CurrentPlanet;
-      Upsight.sendContentRequest(str, false, true, null);
+      string worldPlacement = "game_win_world" + ScreenManager.Instance.CurrentPlanet;
+      Upsight.sendContentRequest(worldPlacement, false, true, null);
       SaveController.Instance.TutorialDidLoseLastBossLevel = false;
       this.transform.Find("Camera").GetChild(0).gameObject.SetActive(false);
       ScreenManager.Instance.DisableGameplay();
@@ -274,15 +274,15 @@ public class ResultsScreen : BaseScreen
     }
     else
     {
-      string str1 = "game_fail_world" + ScreenManager.Instance.CurrentPlanet;
-      string str2 = "game_fail_level" + ScreenManager.Instance.CurrentLevel.LevelNumber;
-      string str3 = "game_fail_retry_" + ScreenManager.Instance.CurrentRetry;
+      string worldPlacement = "game_fail_world" + ScreenManager.Instance.CurrentPlanet;
+      string levelPlacement = "game_fail_level" + ScreenManager.Instance.CurrentLevel.LevelNumber;
+      string retryPlacement = "game_fail_retry_" + ScreenManager.Instance.CurrentRetry;
       Upsight.sendContentRequest("game_fail", false, true, null);
-      Upsight.sendContentRequest(str1, false, true, null);
-      Upsight.sendContentRequest(str2, false, true, null);
+      Upsight.sendContentRequest(worldPlacement, false, true, null);
+      Upsight.sendContentRequest(levelPlacement, false, true, null);
       // The per-retry event is only sent for retries 1 through 4.
       if (ScreenManager.Instance.CurrentRetry > 0 && ScreenManager.Instance.CurrentRetry < 5)
-        Upsight.sendContentRequest(str3, false, true, null);
+        Upsight.sendContentRequest(retryPlacement, false, true, null);
       // The flag is set on every loss, true for a boss level and false otherwise, so it always
       // reflects the most recent loss.
       if (data.BossLevel)
@@ -669,51 +669,51 @@ public class ResultsScreen : BaseScreen
         // only the row background remains.
         for (int index = 0; index < 2; ++index)
         {
-          GameObject gameObject = UnityEngine.Object.Instantiate(this.LeaderboardItemPrefab);
-          gameObject.transform.SetParent(content);
-          gameObject.transform.localPosition = new Vector3(0.0f, -30 + index * -70, 0.0f);
-          gameObject.transform.localScale = new Vector3(1.15f, 1.35f, 1.25f);
-          for (int childIndex = 0; childIndex < gameObject.transform.childCount; ++childIndex)
-            UnityEngine.Object.Destroy(gameObject.transform.GetChild(childIndex).gameObject);
+          GameObject item = UnityEngine.Object.Instantiate(this.LeaderboardItemPrefab);
+          item.transform.SetParent(content);
+          item.transform.localPosition = new Vector3(0.0f, -30 + index * -70, 0.0f);
+          item.transform.localScale = new Vector3(1.15f, 1.35f, 1.25f);
+          for (int childIndex = 0; childIndex < item.transform.childCount; ++childIndex)
+            UnityEngine.Object.Destroy(item.transform.GetChild(childIndex).gameObject);
         }
         // Real rows are read from minRank upward. Row positions are 70 apart, starting at y -30.
         for (int index = 0; index < this.leaderBoardItemCount; ++index)
         {
-          GameObject gameObject = UnityEngine.Object.Instantiate(this.LeaderboardItemPrefab);
-          gameObject.transform.SetParent(content);
-          gameObject.transform.localPosition = new Vector3(0.0f, -30 + index * -70, 0.0f);
-          gameObject.transform.localScale = new Vector3(1.15f, 1.35f, 1.25f);
-          gameObject.transform.Find("Rank").GetComponent<TextMeshProUGUI>().text = board.scores[minRank + index].rank.ToString();
-          gameObject.transform.Find("Username").GetComponent<TextMeshProUGUI>().text = uResult[minRank + index].userName;
-          gameObject.transform.Find("Score").GetComponent<TextMeshProUGUI>().text = board.scores[minRank + index].value.ToString();
-          gameObject.transform.Find("Particle System").gameObject.SetActive(false);
+          GameObject item = UnityEngine.Object.Instantiate(this.LeaderboardItemPrefab);
+          item.transform.SetParent(content);
+          item.transform.localPosition = new Vector3(0.0f, -30 + index * -70, 0.0f);
+          item.transform.localScale = new Vector3(1.15f, 1.35f, 1.25f);
+          item.transform.Find("Rank").GetComponent<TextMeshProUGUI>().text = board.scores[minRank + index].rank.ToString();
+          item.transform.Find("Username").GetComponent<TextMeshProUGUI>().text = uResult[minRank + index].userName;
+          item.transform.Find("Score").GetComponent<TextMeshProUGUI>().text = board.scores[minRank + index].value.ToString();
+          item.transform.Find("Particle System").gameObject.SetActive(false);
           if (minRank + index == myOwnRank)
           {
-            userScore = gameObject.transform;
-            gameObject.transform.Find("BG").GetComponent<Image>().sprite = this.LeaderboardBG[0];
-            gameObject.transform.Find("Score").GetComponent<TextMeshProUGUI>().color = new Color(1f, 1f, 1f, 1f);
-            gameObject.transform.Find("Rank").GetComponent<TextMeshProUGUI>().fontSize = 60f;
-            gameObject.transform.Find("BG").GetComponent<Image>().color = new Color(1f, 1f, 1f, 1f);
+            userScore = item.transform;
+            item.transform.Find("BG").GetComponent<Image>().sprite = this.LeaderboardBG[0];
+            item.transform.Find("Score").GetComponent<TextMeshProUGUI>().color = new Color(1f, 1f, 1f, 1f);
+            item.transform.Find("Rank").GetComponent<TextMeshProUGUI>().fontSize = 60f;
+            item.transform.Find("BG").GetComponent<Image>().color = new Color(1f, 1f, 1f, 1f);
           }
           else
           {
-            gameObject.transform.Find("BG").GetComponent<Image>().sprite = this.LeaderboardBG[1];
-            gameObject.transform.Find("Score").GetComponent<TextMeshProUGUI>().color = new Color(1f, 0.353f, 0.0f, 0.686f);
-            gameObject.transform.Find("Rank").GetComponent<TextMeshProUGUI>().fontSize = 40f;
-            gameObject.transform.Find("Rank").GetComponent<TextMeshProUGUI>().color = new Color(gameObject.transform.Find("Rank").GetComponent<TextMeshProUGUI>().color.r, gameObject.transform.Find("Rank").GetComponent<TextMeshProUGUI>().color.g, gameObject.transform.Find("Rank").GetComponent<TextMeshProUGUI>().color.b, 0.686f);
-            gameObject.transform.Find("Username").GetComponent<TextMeshProUGUI>().color = new Color(gameObject.transform.Find("Username").GetComponent<TextMeshProUGUI>().color.r, gameObject.transform.Find("Username").GetComponent<TextMeshProUGUI>().color.g, gameObject.transform.Find("Username").GetComponent<TextMeshProUGUI>().color.b, 0.686f);
-            gameObject.transform.Find("BG").GetComponent<Image>().color = new Color(1f, 1f, 1f, 0.686f);
+            item.transform.Find("BG").GetComponent<Image>().sprite = this.LeaderboardBG[1];
+            item.transform.Find("Score").GetComponent<TextMeshProUGUI>().color = new Color(1f, 0.353f, 0.0f, 0.686f);
+            item.transform.Find("Rank").GetComponent<TextMeshProUGUI>().fontSize = 40f;
+            item.transform.Find("Rank").GetComponent<TextMeshProUGUI>().color = new Color(item.transform.Find("Rank").GetComponent<TextMeshProUGUI>().color.r, item.transform.Find("Rank").GetComponent<TextMeshProUGUI>().color.g, item.transform.Find("Rank").GetComponent<TextMeshProUGUI>().color.b, 0.686f);
+            item.transform.Find("Username").GetComponent<TextMeshProUGUI>().color = new Color(item.transform.Find("Username").GetComponent<TextMeshProUGUI>().color.r, item.transform.Find("Username").GetComponent<TextMeshProUGUI>().color.g, item.transform.Find("Username").GetComponent<TextMeshProUGUI>().color.b, 0.686f);
+            item.transform.Find("BG").GetComponent<Image>().color = new Color(1f, 1f, 1f, 0.686f);
           }
         }
         for (int index = 0; index < 2; ++index)
         {
-          GameObject gameObject = UnityEngine.Object.Instantiate(this.LeaderboardItemPrefab);
-          gameObject.transform.SetParent(content);
+          GameObject item = UnityEngine.Object.Instantiate(this.LeaderboardItemPrefab);
+          item.transform.SetParent(content);
           // The trailing spacers follow the two leading ones and the real rows, in content order.
-          gameObject.transform.localPosition = new Vector3(0.0f, -30 + (this.leaderBoardItemCount + 2 + index) * -70, 0.0f);
-          gameObject.transform.localScale = new Vector3(1.15f, 1.35f, 1.25f);
-          for (int childIndex = 0; childIndex < gameObject.transform.childCount; ++childIndex)
-            UnityEngine.Object.Destroy(gameObject.transform.GetChild(childIndex).gameObject);
+          item.transform.localPosition = new Vector3(0.0f, -30 + (this.leaderBoardItemCount + 2 + index) * -70, 0.0f);
+          item.transform.localScale = new Vector3(1.15f, 1.35f, 1.25f);
+          for (int childIndex = 0; childIndex < item.transform.childCount; ++childIndex)
+            UnityEngine.Object.Destroy(item.transform.GetChild(childIndex).gameObject);
         }
         // Height covers the real rows plus the 4 spacers at 70 each, plus 30. For example, 10 rows
         // gives 14 × 70 + 30 = 1010.
