@@ -666,7 +666,7 @@ public partial class FightManager : BaseManager
             }
             swapChoices.RemoveAt(index);
 
-            swapTurtleName = newTurtle;
+            swapTurtle = newTurtle;
             // Throws if no TurtleData entry matched the chosen name, since newTurtle stays null.
             turtleToSwapTo = ((GameObject)Instantiate(newTurtle.GameplayPrefab)).GetComponent<Animator>();
             turtleToSwapTo.transform.parent = swapPlayerHolder;
@@ -697,9 +697,9 @@ public partial class FightManager : BaseManager
                 {
                     swapChoices.Add("Michelangelo");
                 }
-                swapChoices.Remove(swapTurtleName.TurtleName);
+                swapChoices.Remove(swapTurtle.TurtleName);
 
-                SaveController.Instance.SetCurrentTurtle(swapTurtleName.TurtleName);
+                SaveController.Instance.SetCurrentTurtle(swapTurtle.TurtleName);
             }
 
             shouldSwapTurtle = true;

@@ -17,7 +17,7 @@ public partial class FightManager : BaseManager
             playerAnimator.SetBool("block", false);
             playerAnimator.SetBool("jump out", true);
 
-            SaveController.Instance.PlayVoiceOver(swapTurtleName.TurtleName.ToLower() + "_swap", 100, 2, 1);
+            SaveController.Instance.PlayVoiceOver(swapTurtle.TurtleName.ToLower() + "_swap", 100, 2, 1);
         }
         else
         {
@@ -26,7 +26,7 @@ public partial class FightManager : BaseManager
             int rand3 = Random.Range(0, 2);
             if (rand3 == 0)
             {
-                SaveController.Instance.PlayVoiceOver(swapTurtleName.TurtleName.ToLower() + "_swap", 100, 2, 1);
+                SaveController.Instance.PlayVoiceOver(swapTurtle.TurtleName.ToLower() + "_swap", 100, 2, 1);
             }
             else
             {
@@ -38,24 +38,24 @@ public partial class FightManager : BaseManager
             playerFinishedAttack = true;
         }
 
-        SaveController.Instance.SetCurrentTurtle(swapTurtleName.TurtleName);
+        SaveController.Instance.SetCurrentTurtle(swapTurtle.TurtleName);
         turtleToSwapTo.transform.parent = playerHolder;
         turtleToSwapTo.transform.localPosition = Vector3.zero;
 
-        gameplayManager.SwapTurtles(currentTurtle, swapTurtleName);
+        gameplayManager.SwapTurtles(currentTurtle, swapTurtle);
         // Capture the outgoing bar and its slot before playerHealthBar is reassigned below.
         // Without this, the old bar could not be moved.
         Transform objToMove = playerHealthBar.transform;
         int oldSiblingIndex = objToMove.parent.GetSiblingIndex();
-        playerNameText.text = SaveController.Instance.GetLocalizedText(swapTurtleName.TurtleName.ToLower());
-        playerHealthBar = BossTopBar.transform.Find("PlayerHealthBars/" + swapTurtleName.TurtleName + "/Bar").GetComponent<Image>();
-        playerHealthText = BossTopBar.transform.Find("PlayerHealthBars/" + swapTurtleName.TurtleName + "/HealthText").GetComponent<TextMeshProUGUI>();
-        playerDamageBar = BossTopBar.transform.Find("PlayerHealthBars/" + swapTurtleName.TurtleName + "/DamageBar").GetComponent<Image>();
+        playerNameText.text = SaveController.Instance.GetLocalizedText(swapTurtle.TurtleName.ToLower());
+        playerHealthBar = BossTopBar.transform.Find("PlayerHealthBars/" + swapTurtle.TurtleName + "/Bar").GetComponent<Image>();
+        playerHealthText = BossTopBar.transform.Find("PlayerHealthBars/" + swapTurtle.TurtleName + "/HealthText").GetComponent<TextMeshProUGUI>();
+        playerDamageBar = BossTopBar.transform.Find("PlayerHealthBars/" + swapTurtle.TurtleName + "/DamageBar").GetComponent<Image>();
         // Store the outgoing fighter's health before loading the incoming one's. Reversing these
         // two lines would lose the outgoing value.
         allTurtleCurrentHealth[currentTurtle.TurtleName] = currentPlayerHealth;
-        currentPlayerHealth = allTurtleCurrentHealth[swapTurtleName.TurtleName];
-        maxPlayerHealth = allTurtleMaxHealth[swapTurtleName.TurtleName];
+        currentPlayerHealth = allTurtleCurrentHealth[swapTurtle.TurtleName];
+        maxPlayerHealth = allTurtleMaxHealth[swapTurtle.TurtleName];
 
         //Slide positions of old health bar and new one
 
@@ -104,7 +104,7 @@ public partial class FightManager : BaseManager
 
         playerAnimator.transform.localPosition = Vector3.zero;
 
-        currentTurtle = swapTurtleName;
+        currentTurtle = swapTurtle;
 
         // Destroy is applied at the end of the frame, so this wait lets the old model go first.
         // The tag lookups below then find the new fighter's hands and weapons, not the old one's.

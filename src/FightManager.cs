@@ -500,10 +500,9 @@ public partial class FightManager : BaseManager
     Animator turtleToSwapTo;
     List<string> swapChoices;
     /// <summary>
-    /// The active turtle and the turtle chosen to swap in. Despite its name, swapTurtleName holds a
-    /// Turtle, not a string.
+    /// The active turtle and the turtle chosen to swap in.
     /// </summary>
-    Turtle currentTurtle, swapTurtleName;
+    Turtle currentTurtle, swapTurtle;
 
     /// <summary>
     /// Turtles that are locked
