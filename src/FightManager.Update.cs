@@ -54,21 +54,21 @@ public partial class FightManager : BaseManager
 				this.playerCanAttack = false;
 				this.playerFinishedAttack = false;
 				this.playerIsAttacking = true;
-				// flag means this hit ends the fight. The hit must drop enemy health to zero or
+				// finalBlow means this hit ends the fight. The hit must drop enemy health to zero or
 				// below, and this must be the last enemy or a CloseDoor boss without infinite
 				// enemies. For example, health 10 against damage 12 on the last enemy sets it.
-				bool flag = this.currentEnemyHealth - this.queuedAttacks[0].damage <= 0f && (this.enemyList.Count <= 1 || (this.bossTileType != null && this.bossTileType.BossFightType == BossTileType.BossType.CloseDoor && !this.infiniteEnemies));
-				// text starts as the attack type name and becomes the animator bool name. It may
+				bool finalBlow = this.currentEnemyHealth - this.queuedAttacks[0].damage <= 0f && (this.enemyList.Count <= 1 || (this.bossTileType != null && this.bossTileType.BossFightType == BossTileType.BossType.CloseDoor && !this.infiniteEnemies));
+				// attackAnimation starts as the attack type name and becomes the animator bool name. It may
 				// gain "weapon", a "mega " prefix or the enemy height prefix before it is set.
-				string text = this.queuedAttacks[0].type.ToString();
-				string text2 = "sfx_" + text.ToLower();
+				string attackAnimation = this.queuedAttacks[0].type.ToString();
+				string attackSound = "sfx_" + attackAnimation.ToLower();
 				if (this.queuedAttacks[0].type == FightManager.AttackType.Weapon)
 				{
-					text2 = text2 + "_" + this.playerTurtle.TurtleName.ToLower();
+					attackSound = attackSound + "_" + this.playerTurtle.TurtleName.ToLower();
 				}
 				else if (this.queuedAttacks[0].type == FightManager.AttackType.Combo || this.queuedAttacks[0].type == FightManager.AttackType.Booyakasha)
 				{
-					text2 = "sfx_punch";
+					attackSound = "sfx_punch";
 				}
 				else if (this.queuedAttacks[0].type > FightManager.AttackType.Booyakasha)
 				{
@@ -89,7 +89,7 @@ public partial class FightManager : BaseManager
 						turtle = this.TurtleData[1];
 						break;
 					}
-					text2 = "sfx_weapon_" + turtle.TurtleName.ToLower();
+					attackSound = "sfx_weapon_" + turtle.TurtleName.ToLower();
 				}
 				// Types after Booyakasha are played with the "weapon" animation and also start the
 				// DoSupportAttack coroutine. Any running one is stopped first, so only one runs at
@@ -97,7 +97,7 @@ public partial class FightManager : BaseManager
 				// to work.
 				if (this.queuedAttacks[0].type > FightManager.AttackType.Booyakasha)
 				{
-					text = "weapon";
+					attackAnimation = "weapon";
 					base.StopCoroutine("DoSupportAttack");
 					base.StartCoroutine("DoSupportAttack", this.queuedAttacks[0].power);
 				}
@@ -105,7 +105,7 @@ public partial class FightManager : BaseManager
 				// animation variant.
 				if (this.queuedAttacks[0].power > this.gameplayManager.GetStrongHit() || this.queuedAttacks[0].type > FightManager.AttackType.Booyakasha)
 				{
-					text = "mega " + text.ToLower();
+					attackAnimation = "mega " + attackAnimation.ToLower();
 				}
 				if (this.queuedAttacks[0].power > 0)
 				{
@@ -113,11 +113,11 @@ public partial class FightManager : BaseManager
 					{
 						// Random.Range with ints excludes the upper bound, so this picks woosh1 to
 						// woosh4.
-						int num = UnityEngine.Random.Range(0, 4) + 1;
-						AudioController.Play("sfx_attack_woosh" + num);
+						int wooshNum = UnityEngine.Random.Range(0, 4) + 1;
+						AudioController.Play("sfx_attack_woosh" + wooshNum);
 						// The weapon push-in is skipped on the final blow so the takedown camera
 						// is not pulled forward.
-						if (!flag)
+						if (!finalBlow)
 						{
 							this.pushInForWeaponAttack = true;
 						}
@@ -127,19 +127,19 @@ public partial class FightManager : BaseManager
 				// height-specific animation.
 				if (this.queuedAttacks[0].type < FightManager.AttackType.Punch)
 				{
-					int num2 = UnityEngine.Random.Range(0, 4) + 1;
-					AudioController.Play("sfx_attack_woosh" + num2);
-					text = this.currentEnemyHeight + text;
+					int wooshNum = UnityEngine.Random.Range(0, 4) + 1;
+					AudioController.Play("sfx_attack_woosh" + wooshNum);
+					attackAnimation = this.currentEnemyHeight + attackAnimation;
 				}
 				// Both completion coroutines start before the takedown branch. FinishPlayerAttack
-				// is skipped below only when text became "takedown".
+				// is skipped below only when attackAnimation became "takedown".
 				base.StartCoroutine(this.FinishPlayerHit());
-				this.playerAnimator.SetBool(text.ToLower(), true);
+				this.playerAnimator.SetBool(attackAnimation.ToLower(), true);
 				// Final blow: hide the boss charge layer and particle or the door prop, turn off
 				// the gameplay canvas and match camera, and play the boss loss line.
-				if (flag)
+				if (finalBlow)
 				{
-					text = "takedown";
+					attackAnimation = "takedown";
 					UnityEngine.Debug.Log("Not going into mini KO");
 					this.finalTakedown = true;
 					if (this.bossTileType != null)
@@ -174,7 +174,7 @@ public partial class FightManager : BaseManager
 				}
 				// On a takedown neither side may shift, and FinishPlayerAttack is not started, so
 				// the turn loop stops.
-				if (text != "takedown")
+				if (attackAnimation != "takedown")
 				{
 					base.StartCoroutine("FinishPlayerAttack");
 				}
@@ -360,7 +360,7 @@ public partial class FightManager : BaseManager
 						}
 						else
 						{
-							int num = 0;
+							int knockedOutTurtles = 0;
 							if (this.isBossLevel)
 							{
 								using (Dictionary<string, float>.Enumerator enumerator = this.allTurtleCurrentHealth.GetEnumerator())
@@ -369,7 +369,7 @@ public partial class FightManager : BaseManager
 									{
 										if (enumerator.Current.Value <= 0f)
 										{
-											num++;
+											knockedOutTurtles++;
 										}
 									}
 								}
@@ -428,7 +428,7 @@ public partial class FightManager : BaseManager
 								// On level 72 the fight goes on unless locked heroes plus
 								// knocked-out heroes total 3. Otherwise the loss sequence below
 								// runs.
-								if (ScreenManager.Instance.LastLevelSelected == 72 && this.LockedTurtles.Count + num != 3)
+								if (ScreenManager.Instance.LastLevelSelected == 72 && this.LockedTurtles.Count + knockedOutTurtles != 3)
 								{
 									UnityEngine.Debug.Log("I AM KILLING a turtle");
 									value = UnityEngine.Random.value;
@@ -570,8 +570,8 @@ public partial class FightManager : BaseManager
 						});
 						// Int Range(0, 2) gives 0 or 1, an even pick between the boss line and the
 						// hero line.
-						int num2 = UnityEngine.Random.Range(0, 2);
-						if (num2 == 0)
+						int randVO = UnityEngine.Random.Range(0, 2);
+						if (randVO == 0)
 						{
 							SaveController.Instance.PlayVoiceOver("dregg_special_start", 100, 3, 2f);
 						}
@@ -746,22 +746,22 @@ public partial class FightManager : BaseManager
 					// The camera pulls back 2.5 units for each unit the fighters spread past
 					// startXDistance. The pull is split between height and depth by the camera
 					// pitch. For example, at 45° a pull of 4 raises Y by 2 and moves Z back by 2.
-					float num4 = Mathf.Max(0f, (this.enemyHolder.transform.position.x - this.playerHolder.transform.position.x - this.startXDistance) * 2.5f);
-					float y = this.startFightCameraHolderY + num4 * (this.fightCameraHolder.transform.eulerAngles.x / 90f);
-					float num5 = this.startFightCameraHolderZ - num4 * ((90f - this.fightCameraHolder.transform.eulerAngles.x) / 90f);
+					float cameraPullBack = Mathf.Max(0f, (this.enemyHolder.transform.position.x - this.playerHolder.transform.position.x - this.startXDistance) * 2.5f);
+					float y = this.startFightCameraHolderY + cameraPullBack * (this.fightCameraHolder.transform.eulerAngles.x / 90f);
+					float cameraZ = this.startFightCameraHolderZ - cameraPullBack * ((90f - this.fightCameraHolder.transform.eulerAngles.x) / 90f);
 					if (this.pushInForWeaponAttack && !this.helperCameraMove)
 					{
-						num5 += 6f;
+						cameraZ += 6f;
 					}
 					// The camera eases toward the midpoint of the fighters. It moves ten times
 					// faster when it has to back away, so both stay in frame.
-					if (num5 < this.fightCameraHolder.transform.position.z)
+					if (cameraZ < this.fightCameraHolder.transform.position.z)
 					{
-						this.fightCameraHolder.transform.position = Vector3.Lerp(this.fightCameraHolder.transform.position, new Vector3(this.playerHolder.transform.position.x + (this.enemyHolder.transform.position.x - this.playerHolder.transform.position.x) / 2f, y, num5), Time.deltaTime * 10f);
+						this.fightCameraHolder.transform.position = Vector3.Lerp(this.fightCameraHolder.transform.position, new Vector3(this.playerHolder.transform.position.x + (this.enemyHolder.transform.position.x - this.playerHolder.transform.position.x) / 2f, y, cameraZ), Time.deltaTime * 10f);
 					}
 					else
 					{
-						this.fightCameraHolder.transform.position = Vector3.Lerp(this.fightCameraHolder.transform.position, new Vector3(this.playerHolder.transform.position.x + (this.enemyHolder.transform.position.x - this.playerHolder.transform.position.x) / 2f, y, num5), Time.deltaTime);
+						this.fightCameraHolder.transform.position = Vector3.Lerp(this.fightCameraHolder.transform.position, new Vector3(this.playerHolder.transform.position.x + (this.enemyHolder.transform.position.x - this.playerHolder.transform.position.x) / 2f, y, cameraZ), Time.deltaTime);
 					}
 				}
 			}
