@@ -25,7 +25,7 @@ public partial class FightManager : BaseManager
             }
             // An attack counts as a two-hit attack when its power is above the strong-hit
             // threshold. This same comparison also picks the strong or weak hit sound below.
-            bool twoHitAttack = queuedAttacks[0].power > gameplayManager.GetStrongHit() ? true : false;
+            bool twoHitAttack = queuedAttacks[0].power > gameplayManager.GetStrongHit();
             float damage = queuedAttacks[0].damage;
             if(queuedAttacks[0].type == AttackType.Punch)
             {

@@ -320,7 +320,7 @@ public partial class FightManager : BaseManager{
 		int missileCount = UnityEngine.Random.Range(boardInteraction.MinSpecialAttackEffect, boardInteraction.MaxSpecialAttackEffect);
 		
 		for(int i = 0; i < missileCount; i++){
-			GameObject missile = (GameObject)Instantiate(bossTileType.BossProp);
+			GameObject missile = Instantiate(bossTileType.BossProp);
 			missile.transform.position = DreggMissileSpawn.position + new Vector3(UnityEngine.Random.Range(-1f, 1f), UnityEngine.Random.Range(-1f, 1f), UnityEngine.Random.Range(-1f, 1f));
 			
 			missile.GetComponent<DreggMissile>().Init(DreggMissileTarget, bossTileType.BossSpecialAbilityTime);
@@ -390,7 +390,7 @@ public partial class FightManager : BaseManager{
 			GameObject.FindGameObjectWithTag("Gun").transform.GetChild(0).GetComponent<Animator>().SetBool("fold", false);
 			GameObject.FindGameObjectWithTag("Gun").transform.GetChild(0).GetComponent<Animator>().SetBool("fire", true);
 			
-			GameObject particle = (GameObject)Instantiate(enemyShootingParticle);
+			GameObject particle = Instantiate(enemyShootingParticle);
 			particle.transform.position = muzzleFlash.transform.position;
 			
 			// The particle removes itself after 2 seconds.
@@ -472,7 +472,7 @@ public partial class FightManager : BaseManager{
 	}
 	
 	public void ApplyZombieBossHoldDamage(){
-		GameObject particle = (GameObject)Instantiate(zombieCaptainHitParticle);
+		GameObject particle = Instantiate(zombieCaptainHitParticle);
 		particle.transform.position = enemyAnimator.transform.position + new Vector3(-6, 2, 0f);
 		
 		Destroy(particle, 2);
@@ -615,7 +615,7 @@ public partial class FightManager : BaseManager{
 		if(salCommander == null){
 			damageToIcicle += amount;
 			Debug.Log ("SummonSalCommander: " + damageToIcicle);
-			salCommander = (GameObject)Instantiate(salCommanderPrefab);
+			salCommander = Instantiate(salCommanderPrefab);
 			
 			salCommander.GetComponent<Animator>().SetLayerWeight(3, 1);
 			

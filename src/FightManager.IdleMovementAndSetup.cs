@@ -379,7 +379,7 @@ public partial class FightManager : BaseManager
     private IEnumerator PlayZombieSmoke()
     {
         yield return new WaitForSeconds(0.1f);
-        GameObject smoke = (GameObject)Instantiate(currentBossProp.GetComponent<ZombieHordeProp>().StopParticle);
+        GameObject smoke = Instantiate(currentBossProp.GetComponent<ZombieHordeProp>().StopParticle);
         smoke.transform.position = new Vector3(0, 6.7f, 0);
         Destroy(smoke, 5);
     }
@@ -668,7 +668,7 @@ public partial class FightManager : BaseManager
 
             swapTurtle = newTurtle;
             // Throws if no TurtleData entry matched the chosen name, since newTurtle stays null.
-            turtleToSwapTo = ((GameObject)Instantiate(newTurtle.GameplayPrefab)).GetComponent<Animator>();
+            turtleToSwapTo = Instantiate(newTurtle.GameplayPrefab).GetComponent<Animator>();
             turtleToSwapTo.transform.parent = swapPlayerHolder;
             turtleToSwapTo.transform.localPosition = Vector3.zero;
 

@@ -20,7 +20,7 @@ public partial class FightManager : BaseManager
 		// booyakashaTilesNeeded keeps its earlier value.
 		for (int i = 0; i < levelData.Tiles.Length; i++) {
 			if (levelData.Tiles[i].TileName == "Booyakasha") {
-				booyakashaTilesNeeded = (int)levelData.Tiles[i].FullChargeCount;
+				booyakashaTilesNeeded = levelData.Tiles[i].FullChargeCount;
 				break;
 			}
 		}
@@ -145,7 +145,7 @@ public partial class FightManager : BaseManager
 		
 		// The player model is parented under playerHolder at a zero offset. The hit, support,
 		// missile and camera anchors below follow its Animator transform.
-		GameObject playerObject = (GameObject)MonoBehaviour.Instantiate(playerTurtle.GameplayPrefab);
+		GameObject playerObject = MonoBehaviour.Instantiate(playerTurtle.GameplayPrefab);
 		playerObject.transform.parent = playerHolder;
 		playerObject.transform.localPosition = Vector3.zero;
 		playerAnimator = playerObject.GetComponent<Animator>();
@@ -154,7 +154,7 @@ public partial class FightManager : BaseManager
 			playerCharacterIcon.sprite = playerCharacter.InGameIcon;
 		}
 		
-		GameObject shieldParticleObject = (GameObject)MonoBehaviour.Instantiate(ShieldParticlePrefab);
+		GameObject shieldParticleObject = MonoBehaviour.Instantiate(ShieldParticlePrefab);
 		shieldParticle = shieldParticleObject.particleSystem;
 		// The particle attaches to the first object tagged "Shield", which comes from the player
 		// prefab spawned just above. Spawning must happen first or this lookup fails.
@@ -226,7 +226,7 @@ public partial class FightManager : BaseManager
 		
 		enemyCharacterIcon.sprite = incomingEnemies[0].BountyImage;
 		
-		GameObject enemyObject = (GameObject)MonoBehaviour.Instantiate(incomingEnemies[0].GameplayPrefab);
+		GameObject enemyObject = MonoBehaviour.Instantiate(incomingEnemies[0].GameplayPrefab);
 		enemyObject.transform.parent = enemyHolder;
 		enemyObject.transform.localPosition = Vector3.zero;
 		enemyAnimator = enemyObject.GetComponent<Animator>();
@@ -504,16 +504,16 @@ public partial class FightManager : BaseManager
 			switch(type.BossFightType){
 			case BossTileType.BossType.CloseDoor:
 				infiniteEnemies = true;
-				currentBossProp = (GameObject)MonoBehaviour.Instantiate(type.BossProp);
+				currentBossProp = MonoBehaviour.Instantiate(type.BossProp);
 				currentBossProp.transform.position = new Vector3(0f, 10f, 0f);
 				
 				break;
 			case BossTileType.BossType.Escape:
-				currentBossProp = (GameObject)MonoBehaviour.Instantiate(type.BossProp);
+				currentBossProp = MonoBehaviour.Instantiate(type.BossProp);
 				
 				break;
 			case BossTileType.BossType.Unlock:
-				currentBossProp = (GameObject)MonoBehaviour.Instantiate(type.BossProp);
+				currentBossProp = MonoBehaviour.Instantiate(type.BossProp);
 				// MozarProps must be on the Unlock prop. It gets the turtle data, the player and
 				// this manager.
 				currentBossProp.GetComponent<MozarProps>().Init(TurtleData, playerCharacter, this);

@@ -486,7 +486,7 @@ public partial class FightManager : BaseManager {
         // it can finish its death while the replacement jumps in.
         currentlyDyingEnemy = enemyAnimator.gameObject;
         enemyAnimator.gameObject.transform.parent = null;
-        GameObject enemyPrefab = (GameObject)Instantiate(enemyList[index].GameplayPrefab);
+        GameObject enemyPrefab = Instantiate(enemyList[index].GameplayPrefab);
         RemotePackageManager.Load("BoardHit_" + enemyList[index].Type.ToString()).Get<GameObject>(SetEnemyBoardHitParticle);
         enemyPrefab.transform.parent = enemyHolder;
         enemyPrefab.transform.localPosition = Vector3.zero;

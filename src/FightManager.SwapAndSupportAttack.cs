@@ -202,7 +202,7 @@ public partial class FightManager : BaseManager
         {
             Destroy(supportTurtleAnimator[0].gameObject);
         }
-        supportTurtleAnimator[0] = ((GameObject)Instantiate(supportTurtleOrder[supportTurtleAttacksIndex].GameplayPrefab)).GetComponent<Animator>();
+        supportTurtleAnimator[0] = Instantiate(supportTurtleOrder[supportTurtleAttacksIndex].GameplayPrefab).GetComponent<Animator>();
         supportTurtleAnimator[0].transform.parent = supportPlayerHolder;
         // Spawn far off screen for one frame while "support attack" is set, then move into place.
         // This keeps the helper hidden during its first pose.
@@ -244,7 +244,7 @@ public partial class FightManager : BaseManager
         {
             yield return new WaitForSeconds(0.75f);
             supportTurtleAttacksIndex--;
-            supportTurtleAnimator[1] = ((GameObject)Instantiate(supportTurtleOrder[supportTurtleAttacksIndex].GameplayPrefab)).GetComponent<Animator>();
+            supportTurtleAnimator[1] = Instantiate(supportTurtleOrder[supportTurtleAttacksIndex].GameplayPrefab).GetComponent<Animator>();
             supportTurtleAnimator[1].transform.parent = supportPlayerHolder;
             supportTurtleAnimator[1].transform.localPosition = new Vector3(-1000, -1000, 0);
 
@@ -280,7 +280,7 @@ public partial class FightManager : BaseManager
         {
             yield return new WaitForSeconds(0.75f);
             supportTurtleAttacksIndex--;
-            supportTurtleAnimator[2] = ((GameObject)Instantiate(supportTurtleOrder[supportTurtleAttacksIndex].GameplayPrefab)).GetComponent<Animator>();
+            supportTurtleAnimator[2] = Instantiate(supportTurtleOrder[supportTurtleAttacksIndex].GameplayPrefab).GetComponent<Animator>();
             supportTurtleAnimator[2].transform.parent = supportPlayerHolder;
             supportTurtleAnimator[2].transform.localPosition = new Vector3(-1000, -1000, 0);
             supportTurtleAnimator[2].SetBool("support attack", true);
@@ -472,7 +472,7 @@ public partial class FightManager : BaseManager
 
                 }
 
-                newObj = (GameObject)Instantiate(currentTurtle.ElementParticle);
+                newObj = Instantiate(currentTurtle.ElementParticle);
                 {
                     newObj.transform.position = DreggMissileTarget.position;
                     AudioController.Play("sfx_special_attack_particle");

@@ -352,7 +352,7 @@ public partial class FightManager : BaseManager
             
         }
 
-        GameObject obj = ((GameObject)Instantiate(player.ElementParticle));
+        GameObject obj = Instantiate(player.ElementParticle);
         obj.transform.position = DreggMissileTarget.position;
 
         AudioController.Play("sfx_special_attack_particle");
