@@ -205,8 +205,8 @@ public partial class FightManager : BaseManager
         string attackString = queuedAttacks[0].type.ToString();
 
         // An attack counts as a power attack when its power exceeds the strong-hit threshold or
-        // its type value is above 4. Either case sets the wait to 1.4 s.
-        bool powerAttack = queuedAttacks[0].power > gameplayManager.GetStrongHit() || (int)queuedAttacks[0].type > 4;
+        // its type comes after Booyakasha. Either case sets the wait to 1.4 s.
+        bool powerAttack = queuedAttacks[0].power > gameplayManager.GetStrongHit() || queuedAttacks[0].type > AttackType.Booyakasha;
 
         if(powerAttack)
         {
