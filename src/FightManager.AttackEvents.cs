@@ -364,8 +364,8 @@ public partial class FightManager : BaseManager
         // A block needs block charge, and the player must not be attacking or swapping.
         if (currentBlock > 0 && !playerIsAttacking && !turtleSwaping)
         {
-            int num = Random.Range(0, 2);
-            AudioController.Play("sfx_block_hit_" + num);
+            int blockNum = Random.Range(0, 2);
+            AudioController.Play("sfx_block_hit_" + blockNum);
         }
         else
         {

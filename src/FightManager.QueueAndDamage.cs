@@ -283,13 +283,13 @@ public partial class FightManager : BaseManager {
 		else if (isPlayer == false)
 		{
 			// decide whether the turtle or the enemy voices the hit
-			int hitAnimationType = UnityEngine.Random.Range(0,3);
+			int voiceOverType = UnityEngine.Random.Range(0,3);
 
 			// damage enemy screen sounds
 			if(ScreenManager.Instance.LastLevelSelected != 12 && ScreenManager.Instance.LastLevelSelected < 37)
 			{
                 AudioController.Play("sfx_enemy_gets_hit_small");
-                if (hitAnimationType == 0) {
+                if (voiceOverType == 0) {
 					SaveController.Instance.PlayVoiceOver(currentTurtle.TurtleName + "_attack", 100, 0, 1);
                 }
 				else if(ScreenManager.Instance.LastLevelSelected < 12){
@@ -303,7 +303,7 @@ public partial class FightManager : BaseManager {
 			if(ScreenManager.Instance.LastLevelSelected == 12 || (ScreenManager.Instance.LastLevelSelected > 72 && ScreenManager.Instance.LastLevelSelected!= 84 && ScreenManager.Instance.LastLevelSelected!= 96))
 			{
                 AudioController.Play("sfx_enemy_gets_hit_med");
-                if (hitAnimationType == 0) {
+                if (voiceOverType == 0) {
                     SaveController.Instance.PlayVoiceOver(currentTurtle.TurtleName + "_attack", 100, 0, 1);
                 } else {
                     SaveController.Instance.PlayVoiceOver("vreen_hit", 100, 0, 1);
@@ -313,7 +313,7 @@ public partial class FightManager : BaseManager {
 			if(ScreenManager.Instance.LastLevelSelected > 36 && ScreenManager.Instance.LastLevelSelected<73 && ScreenManager.Instance.LastLevelSelected != 60)
 			{
                 AudioController.Play("sfx_enemy_gets_hit_big");
-                if (hitAnimationType == 0) {
+                if (voiceOverType == 0) {
                     SaveController.Instance.PlayVoiceOver(currentTurtle.TurtleName + "_attack", 100, 0, 1);
                 }
 				else if(ScreenManager.Instance.LastLevelSelected < 60 && ScreenManager.Instance.LastLevelSelected!= 48){
@@ -330,7 +330,7 @@ public partial class FightManager : BaseManager {
 			if(ScreenManager.Instance.LastLevelSelected == 60)
 			{
 				AudioController.Play("sfx_opponent_hugehitv9");
-                if (hitAnimationType == 0) {
+                if (voiceOverType == 0) {
                     SaveController.Instance.PlayVoiceOver(currentTurtle.TurtleName + "_attack", 100, 0, 1);
                 }
 				else{
@@ -347,7 +347,7 @@ public partial class FightManager : BaseManager {
 					SaveController.Instance.PlayVoiceOver(currentTurtle.TurtleName + "_attack", 35, 0, 1);
 				} else {
 					AudioController.Play("sfx_opponent_hugehitv9");
-                    if (hitAnimationType == 0) {
+                    if (voiceOverType == 0) {
                         SaveController.Instance.PlayVoiceOver(currentTurtle.TurtleName + "_attack", 100, 0, 1);
                     } else {
                         SaveController.Instance.PlayVoiceOver("armaggon_hit", 100, 0, 1);
@@ -357,7 +357,7 @@ public partial class FightManager : BaseManager {
 
 			if(ScreenManager.Instance.LastLevelSelected == 96){
 				AudioController.Play("sfx_enemy_gets_hit_big");
-                if (hitAnimationType == 0) {
+                if (voiceOverType == 0) {
                     SaveController.Instance.PlayVoiceOver(currentTurtle.TurtleName + "_attack", 100, 0, 1);
                 } else {
                     SaveController.Instance.PlayVoiceOver("dregg_hit", 100, 0, 1);
