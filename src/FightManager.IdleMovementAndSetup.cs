@@ -379,7 +379,7 @@ public partial class FightManager : BaseManager
     private IEnumerator PlayZombieSmoke()
     {
         yield return new WaitForSeconds(0.1f);
-        GameObject smoke = (GameObject)Instantiate(currentBossProp.GetComponent<ZombieHordeProp>().StopParticle);
+        GameObject smoke = Instantiate(currentBossProp.GetComponent<ZombieHordeProp>().StopParticle);
         smoke.transform.position = new Vector3(0, 6.7f, 0);
         Destroy(smoke, 5);
     }
@@ -666,9 +666,9 @@ public partial class FightManager : BaseManager
             }
             swapChoices.RemoveAt(index);
 
-            swapTurtleName = newTurtle;
+            swapTurtle = newTurtle;
             // Throws if no TurtleData entry matched the chosen name, since newTurtle stays null.
-            turtleToSwapTo = ((GameObject)Instantiate(newTurtle.GameplayPrefab)).GetComponent<Animator>();
+            turtleToSwapTo = Instantiate(newTurtle.GameplayPrefab).GetComponent<Animator>();
             turtleToSwapTo.transform.parent = swapPlayerHolder;
             turtleToSwapTo.transform.localPosition = Vector3.zero;
 
@@ -697,9 +697,9 @@ public partial class FightManager : BaseManager
                 {
                     swapChoices.Add("Michelangelo");
                 }
-                swapChoices.Remove(swapTurtleName.TurtleName);
+                swapChoices.Remove(swapTurtle.TurtleName);
 
-                SaveController.Instance.SetCurrentTurtle(swapTurtleName.TurtleName);
+                SaveController.Instance.SetCurrentTurtle(swapTurtle.TurtleName);
             }
 
             shouldSwapTurtle = true;
