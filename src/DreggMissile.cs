@@ -40,7 +40,7 @@ public class DreggMissile : MonoBehaviour{
 
     public void BlowUpMissile()
     {
-        var ex = (GameObject)Instantiate(Explosion);
+        var ex = Instantiate(Explosion);
         ex.transform.position = transform.position;
         // The explosion object removes itself one second after it spawns.
         Destroy(ex, 1f);

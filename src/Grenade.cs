@@ -32,7 +32,7 @@ public class Grenade : MonoBehaviour {
 	}
 
 	public void DestroyGrenade () {
-		GameObject newParticle = Instantiate (ExplodeParticle) as GameObject;
+		GameObject newParticle = Instantiate (ExplodeParticle);
 		newParticle.transform.position = transform.position;
 		// The blast effect removes itself after 2.3 seconds, so it outlives the grenade.
 		Destroy (newParticle, 2.3f);
@@ -53,7 +53,7 @@ public class Grenade : MonoBehaviour {
 	public void PlayGrenadeHitGroundParticle () {
 		AudioController.Play ("sfx_grenade_landing");
 
-		GameObject newParticle = Instantiate (HitGroundParticle) as GameObject;
+		GameObject newParticle = Instantiate (HitGroundParticle);
 		newParticle.transform.position = transform.position;
 		Destroy (newParticle, 2f);
 	}

@@ -51,7 +51,7 @@ public class Icicle : MonoBehaviour {
 		// Overshoot becomes a positive excess; 4 remaining hit by 6 gives 2.
 		FallAmount = Mathf.Abs(FallAmount);
 		fightManager.DroppedIcicle(id, damage, FallAmount);
-		GameObject iceParticle = (GameObject)Instantiate(IcicleHitParticle);
+		GameObject iceParticle = Instantiate(IcicleHitParticle);
 		iceParticle.transform.position = transform.position;
 		Destroy(iceParticle, 1.0f);
 		Destroy(gameObject);

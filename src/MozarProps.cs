@@ -21,7 +21,7 @@ public class MozarProps : MonoBehaviour
         {
             if (turtleData[i].TurtleName != player.TurtleName)
             {
-                GameObject t = (GameObject)Instantiate(turtleData[i].GameplayPrefab);
+                GameObject t = Instantiate(turtleData[i].GameplayPrefab);
                 // The escape animation reports this name to FightManager.FinishedUnlock through
                 // AnimationEventHandler.FinishedBubbleEscape.
                 t.name = turtleData[i].TurtleName;
