@@ -5,10 +5,10 @@ public class CanvasRenderBeforeInvis : MonoBehaviour {
 
 	// Use this for initialization
 	void Start () {
-        foreach (Image tmx in transform.GetComponentsInChildren<Image>())
+        foreach (Image image in transform.GetComponentsInChildren<Image>())
         {
             // Queue 2000 is the opaque range, so these draw before transparent objects.
-            tmx.material.renderQueue = 2000;
+            image.material.renderQueue = 2000;
         }   
 	}
 	

@@ -44,13 +44,13 @@ public class FPSCounter : MonoBehaviour
                     Debug.Log("Under 12.5 frames");
                     GameObject[] highList = GameObject.FindGameObjectsWithTag("High");
                     GameObject[] mediumList = GameObject.FindGameObjectsWithTag("Medium");
-                    foreach (GameObject os in highList)
+                    foreach (GameObject go in highList)
                     {
-                        os.SetActive(false);
+                        go.SetActive(false);
                     }
-                    foreach (GameObject os in mediumList)
+                    foreach (GameObject go in mediumList)
                     {
-                        os.SetActive(false);
+                        go.SetActive(false);
                     }
                     // Resolution drops only once per component, so repeated checks never keep
                     // shrinking the screen.
@@ -65,22 +65,22 @@ public class FPSCounter : MonoBehaviour
                     Debug.Log("Under 20 frames");
                     GameObject[] highList = GameObject.FindGameObjectsWithTag("High");
                     GameObject[] mediumList = GameObject.FindGameObjectsWithTag("Medium");
-                    foreach (GameObject os in highList)
+                    foreach (GameObject go in highList)
                     {
-                        os.SetActive(false);
+                        go.SetActive(false);
                     }
-                    foreach (GameObject os in mediumList)
+                    foreach (GameObject go in mediumList)
                     {
-                        os.SetActive(false);
+                        go.SetActive(false);
                     }
                 }
                 else if (fps < 25)
                 {
                     Debug.Log("Under 25 frames");
                     GameObject[] highList = GameObject.FindGameObjectsWithTag("High");
-                    foreach (GameObject os in highList)
+                    foreach (GameObject go in highList)
                     {
-                        os.SetActive(false);
+                        go.SetActive(false);
                     }
                 }
                 timeleft = updateInterval;
