@@ -12,7 +12,6 @@ public class MeshBoundIncreaser : MonoBehaviour {
 		{
 			// Accessing .mesh makes a per-instance copy, so shared assets stay unchanged.
 			Mesh mesh = GetComponent<MeshFilter>().mesh;
-			Bounds bounds = mesh.bounds;
 			// Centering on zero drops the original bounds center.
 			mesh.bounds = new Bounds(Vector3.zero, mesh.bounds.size * 5);
 		}
@@ -24,7 +23,6 @@ public class MeshBoundIncreaser : MonoBehaviour {
 				// The own mesh filter is in this list too and was done above.
 				if (filter.gameObject == gameObject) continue;
 				Mesh mesh = filter.mesh;
-				Bounds bounds = mesh.bounds;
 				mesh.bounds = new Bounds(Vector3.zero, mesh.bounds.size * 5);
 			}
 		}
