@@ -125,11 +125,11 @@ public class GameplayManager : BaseManager {
 			PLANET = "Zavoori";
 			break;
 		}
-		Enemy[] es = ScreenManager.Instance.CurrentEnemies;
+		Enemy[] currentEnemies = ScreenManager.Instance.CurrentEnemies;
 		string weakEnemy = "None";
 		// Analytics only report the first enemy and its first weakness, or "None".
-		if (es [0].WeaknessElement.Length > 0) {
-			weakEnemy = es [0].WeaknessElement [0].ToString ();
+		if (currentEnemies [0].WeaknessElement.Length > 0) {
+			weakEnemy = currentEnemies [0].WeaknessElement [0].ToString ();
 		}
 		// Only replays of levels already passed are counted; LastLevelSelected is 1-based, so the
 		// index is that minus 1.
@@ -138,25 +138,25 @@ public class GameplayManager : BaseManager {
 			replayArr [ScreenManager.Instance.LastLevelSelected - 1] = (int.Parse (replayArr [ScreenManager.Instance.LastLevelSelected - 1].ToString ()) + 1);
 			SaveController.Instance.CurrentLevelReplays = replayArr;
 		}
-		SaveController.Instance.SendDeltaDNAEventMatchStarted (ScreenManager.Instance.LastLevelSelected, PLANET, selectedTurtle.TurtleName, selectedTurtle.Element.ToString (), es [0].EnemyName, weakEnemy);
+		SaveController.Instance.SendDeltaDNAEventMatchStarted (ScreenManager.Instance.LastLevelSelected, PLANET, selectedTurtle.TurtleName, selectedTurtle.Element.ToString (), currentEnemies [0].EnemyName, weakEnemy);
 		player = selectedTurtle;
-		firstEnemy = es [0];
+		firstEnemy = currentEnemies [0];
 		enemyCount = levelData.Enemies.Length;
 		timeSpentOnScreen = 0;
 		// RestartGame must run first; it finds the managers and UI this setup uses the first time
 		// through.
 		RestartGame();
 		currentTurtle = selectedTurtle;
-		StartCoroutine(ContinueInit(es, levelData, selectedTurtle, hackData));
+		StartCoroutine(ContinueInit(currentEnemies, levelData, selectedTurtle, hackData));
 	}
 
-	private IEnumerator ContinueInit(Enemy[] es, LevelData levelData, Turtle playerCharacter, SystemHack hackData) {
+	private IEnumerator ContinueInit(Enemy[] currentEnemies, LevelData levelData, Turtle playerCharacter, SystemHack hackData) {
 	    // These three enemy types use no blockers. For all others the coroutine waits until the
 	    // blocker prefab has arrived, because later setup and GetBlockerInfo read it. The break
 	    // prefab is not waited on.
-	    if (es[0].Type != Enemy.EnemyType.SalCommander && es[0].Type != Enemy.EnemyType.Armaggon && es[0].Type != Enemy.EnemyType.Dregg) {
-	        RemotePackageManager.Load("Blocker_" + es[0].Type.ToString()).Get<GameObject>(SetBlockerPrefab);
-	        RemotePackageManager.Load("BlockerBreak_" + es[0].Type.ToString()).Get<GameObject>(SetBlockerBreakPrefab);
+	    if (currentEnemies[0].Type != Enemy.EnemyType.SalCommander && currentEnemies[0].Type != Enemy.EnemyType.Armaggon && currentEnemies[0].Type != Enemy.EnemyType.Dregg) {
+	        RemotePackageManager.Load("Blocker_" + currentEnemies[0].Type.ToString()).Get<GameObject>(SetBlockerPrefab);
+	        RemotePackageManager.Load("BlockerBreak_" + currentEnemies[0].Type.ToString()).Get<GameObject>(SetBlockerBreakPrefab);
 
 	        // If the package never delivers, this loop never ends and the fight never starts.
 	        while (BlockerPrefab == null) {
@@ -166,7 +166,7 @@ public class GameplayManager : BaseManager {
 
 		float fightCameraTargetHeight = 0;
 		float fightCameraTargetX = 0;
-		switch (es [0].Type) {
+		switch (currentEnemies [0].Type) {
 		case (Enemy.EnemyType.IceDragon):
 		        fightCameraTargetHeight = -3;
 		        break;
@@ -233,12 +233,12 @@ public class GameplayManager : BaseManager {
 		}
 		enemyHealth.Clear();
 		enemies.Clear();
-		for (int x = 0; x < es.Length; x++) {
-			enemyHealth.Add(es[x].Shield);
-			enemies.Add(es[x]);
+		for (int x = 0; x < currentEnemies.Length; x++) {
+			enemyHealth.Add(currentEnemies[x].Shield);
+			enemies.Add(currentEnemies[x]);
 		}
-		totalEnemyCount = es.Length;
-		CheckElementMatchUp(es[0], playerCharacter);
+		totalEnemyCount = currentEnemies.Length;
+		CheckElementMatchUp(currentEnemies[0], playerCharacter);
 
 		StartCoroutine (InitOtherManagers (playerCharacter, levelData, hackData));
 
@@ -379,7 +379,7 @@ public class GameplayManager : BaseManager {
 				float extraDamage = 0;
 				float multiplier = 0;
 				float dmg2 = 0;
-			    float zoomBoostMultiSupport = 0;
+			    float zoneBoostMultiSupport = 0;
 			    // Support matches have three tiers. Longer than strongHit (5) calls in all three
 			    // support turtles, longer than (5+3)/2 = 4 calls in two, and anything shorter
 			    // calls in one. The index order 2, 1, 0 sets which of them joins first.
@@ -387,13 +387,13 @@ public class GameplayManager : BaseManager {
 					// Integer division, so a 6- or 7-tile match gives multiplier 1 and an 8-tile
 					// match gives 2. zoneBoostAmount is also cut down by integer division.
 					multiplier = matchLength / 4;
-			        zoomBoostMultiSupport = zoneBoostAmount / 4;
+			        zoneBoostMultiSupport = zoneBoostAmount / 4;
 
 					// Support damage is weapon power at that turtle's current weapon level times
 					// the tile's AttackPower. Because multiplier is small, (multiplier - 3) is
 					// usually negative and lowers the total; with multiplier 1 and tileMultiplier
 					// 1 the last term is -2.
-					dmg2 = (supportTurtleOrder[2].WeaponPowerPerLevel[supportTurtleOrder[2].currentWeaponLevel] * (supportTurtleOrder[2].WeaponTile.TileType as AttackTileType).AttackPower * (multiplier - zoomBoostMultiSupport)) + (supportTurtleOrder[2].WeaponPowerPerLevel[supportTurtleOrder[2].currentWeaponLevel] * (supportTurtleOrder[2].WeaponTile.TileType as AttackTileType).AttackPower * zoomBoostMultiSupport * zoneBoostMulti) + ((multiplier - 3) * tileMultiplier);
+					dmg2 = (supportTurtleOrder[2].WeaponPowerPerLevel[supportTurtleOrder[2].currentWeaponLevel] * (supportTurtleOrder[2].WeaponTile.TileType as AttackTileType).AttackPower * (multiplier - zoneBoostMultiSupport)) + (supportTurtleOrder[2].WeaponPowerPerLevel[supportTurtleOrder[2].currentWeaponLevel] * (supportTurtleOrder[2].WeaponTile.TileType as AttackTileType).AttackPower * zoneBoostMultiSupport * zoneBoostMulti) + ((multiplier - 3) * tileMultiplier);
 					// Each support turtle's element is tested on its own, which overwrites
 					// elementWeakEnemy and the damage factors. They are reset for the current
 					// turtle below.
@@ -403,14 +403,14 @@ public class GameplayManager : BaseManager {
 					}
 					extraDamage += dmg2;
 
-					dmg2 = (supportTurtleOrder[1].WeaponPowerPerLevel[supportTurtleOrder[1].currentWeaponLevel] * (supportTurtleOrder[1].WeaponTile.TileType as AttackTileType).AttackPower * (multiplier - zoomBoostMultiSupport)) + (supportTurtleOrder[1].WeaponPowerPerLevel[supportTurtleOrder[1].currentWeaponLevel] * (supportTurtleOrder[1].WeaponTile.TileType as AttackTileType).AttackPower * zoomBoostMultiSupport * zoneBoostMulti) + ((multiplier - 3) * tileMultiplier);
+					dmg2 = (supportTurtleOrder[1].WeaponPowerPerLevel[supportTurtleOrder[1].currentWeaponLevel] * (supportTurtleOrder[1].WeaponTile.TileType as AttackTileType).AttackPower * (multiplier - zoneBoostMultiSupport)) + (supportTurtleOrder[1].WeaponPowerPerLevel[supportTurtleOrder[1].currentWeaponLevel] * (supportTurtleOrder[1].WeaponTile.TileType as AttackTileType).AttackPower * zoneBoostMultiSupport * zoneBoostMulti) + ((multiplier - 3) * tileMultiplier);
 					CheckElementMatchUp(enemies[0], supportTurtleOrder[1]);
 					if (elementWeakEnemy) {
 						dmg2 *= elementSpecialDamage;
 					}
 					extraDamage += dmg2;
 
-					dmg2 = (supportTurtleOrder[0].WeaponPowerPerLevel[supportTurtleOrder[0].currentWeaponLevel] * (supportTurtleOrder[0].WeaponTile.TileType as AttackTileType).AttackPower * (multiplier - zoomBoostMultiSupport)) + (supportTurtleOrder[0].WeaponPowerPerLevel[supportTurtleOrder[0].currentWeaponLevel] * (supportTurtleOrder[0].WeaponTile.TileType as AttackTileType).AttackPower * zoomBoostMultiSupport * zoneBoostMulti) + ((multiplier - 3) * tileMultiplier);
+					dmg2 = (supportTurtleOrder[0].WeaponPowerPerLevel[supportTurtleOrder[0].currentWeaponLevel] * (supportTurtleOrder[0].WeaponTile.TileType as AttackTileType).AttackPower * (multiplier - zoneBoostMultiSupport)) + (supportTurtleOrder[0].WeaponPowerPerLevel[supportTurtleOrder[0].currentWeaponLevel] * (supportTurtleOrder[0].WeaponTile.TileType as AttackTileType).AttackPower * zoneBoostMultiSupport * zoneBoostMulti) + ((multiplier - 3) * tileMultiplier);
 					CheckElementMatchUp(enemies[0], supportTurtleOrder[0]);
 					if (elementWeakEnemy) {
 						dmg2 *= elementSpecialDamage;
@@ -420,16 +420,16 @@ public class GameplayManager : BaseManager {
 				else if (matchLength > ((strongHit+3)/2)) {
 					// A 5-tile match gives 5/3 = 1 here.
 					multiplier = matchLength / 3;
-			        zoomBoostMultiSupport = zoneBoostAmount / 3;
+			        zoneBoostMultiSupport = zoneBoostAmount / 3;
 
-					dmg2 = (supportTurtleOrder[2].WeaponPowerPerLevel[supportTurtleOrder[2].currentWeaponLevel] * (supportTurtleOrder[2].WeaponTile.TileType as AttackTileType).AttackPower * (multiplier - zoomBoostMultiSupport)) + (supportTurtleOrder[2].WeaponPowerPerLevel[supportTurtleOrder[2].currentWeaponLevel] * (supportTurtleOrder[2].WeaponTile.TileType as AttackTileType).AttackPower * zoomBoostMultiSupport * zoneBoostMulti) + ((multiplier - 3) * tileMultiplier);
+					dmg2 = (supportTurtleOrder[2].WeaponPowerPerLevel[supportTurtleOrder[2].currentWeaponLevel] * (supportTurtleOrder[2].WeaponTile.TileType as AttackTileType).AttackPower * (multiplier - zoneBoostMultiSupport)) + (supportTurtleOrder[2].WeaponPowerPerLevel[supportTurtleOrder[2].currentWeaponLevel] * (supportTurtleOrder[2].WeaponTile.TileType as AttackTileType).AttackPower * zoneBoostMultiSupport * zoneBoostMulti) + ((multiplier - 3) * tileMultiplier);
 					CheckElementMatchUp(enemies[0], supportTurtleOrder[2]);
 					if (elementWeakEnemy) {
 						dmg2 *= elementSpecialDamage;
 					}
 					extraDamage += dmg2;
 
-					dmg2 = (supportTurtleOrder[1].WeaponPowerPerLevel[supportTurtleOrder[1].currentWeaponLevel] * (supportTurtleOrder[1].WeaponTile.TileType as AttackTileType).AttackPower * (multiplier - zoomBoostMultiSupport)) + (supportTurtleOrder[1].WeaponPowerPerLevel[supportTurtleOrder[1].currentWeaponLevel] * (supportTurtleOrder[1].WeaponTile.TileType as AttackTileType).AttackPower * zoomBoostMultiSupport * zoneBoostMulti) + ((multiplier - 3) * tileMultiplier);
+					dmg2 = (supportTurtleOrder[1].WeaponPowerPerLevel[supportTurtleOrder[1].currentWeaponLevel] * (supportTurtleOrder[1].WeaponTile.TileType as AttackTileType).AttackPower * (multiplier - zoneBoostMultiSupport)) + (supportTurtleOrder[1].WeaponPowerPerLevel[supportTurtleOrder[1].currentWeaponLevel] * (supportTurtleOrder[1].WeaponTile.TileType as AttackTileType).AttackPower * zoneBoostMultiSupport * zoneBoostMulti) + ((multiplier - 3) * tileMultiplier);
 					CheckElementMatchUp(enemies[0], supportTurtleOrder[1]);
 					if (elementWeakEnemy) {
 						dmg2 *= elementSpecialDamage;
@@ -438,11 +438,11 @@ public class GameplayManager : BaseManager {
 				}
 				else {
 					// A 3- or 4-tile match gives 2 here; any zone boost of one tile gives
-					// zoomBoostMultiSupport 0.
+					// zoneBoostMultiSupport 0.
 					multiplier = matchLength / 2;
-			        zoomBoostMultiSupport = zoneBoostAmount / 2;
+			        zoneBoostMultiSupport = zoneBoostAmount / 2;
 
-					dmg2 = (supportTurtleOrder[2].WeaponPowerPerLevel[supportTurtleOrder[2].currentWeaponLevel] * (supportTurtleOrder[2].WeaponTile.TileType as AttackTileType).AttackPower * (multiplier - zoomBoostMultiSupport)) + (supportTurtleOrder[2].WeaponPowerPerLevel[supportTurtleOrder[2].currentWeaponLevel] * (supportTurtleOrder[2].WeaponTile.TileType as AttackTileType).AttackPower * zoomBoostMultiSupport * zoneBoostMulti) + ((multiplier - 3) * tileMultiplier);
+					dmg2 = (supportTurtleOrder[2].WeaponPowerPerLevel[supportTurtleOrder[2].currentWeaponLevel] * (supportTurtleOrder[2].WeaponTile.TileType as AttackTileType).AttackPower * (multiplier - zoneBoostMultiSupport)) + (supportTurtleOrder[2].WeaponPowerPerLevel[supportTurtleOrder[2].currentWeaponLevel] * (supportTurtleOrder[2].WeaponTile.TileType as AttackTileType).AttackPower * zoneBoostMultiSupport * zoneBoostMulti) + ((multiplier - 3) * tileMultiplier);
 					CheckElementMatchUp(enemies[0], supportTurtleOrder[2]);
 					if (elementWeakEnemy) {
 						dmg2 *= elementSpecialDamage;
@@ -453,7 +453,7 @@ public class GameplayManager : BaseManager {
 		        // Support score uses the weapon power slot (index 2), the same formula as a plain
 		        // attack.
 		        CurrentScore += Mathf.RoundToInt((10 + matchLength) * (playerAttackDamage[2] / 100) * matchLength);
-				dmg = (playerAttackDamage[2] * (multiplier - zoomBoostMultiSupport)) + (playerAttackDamage[2] * zoomBoostMultiSupport * zoneBoostMulti) + ((multiplier - 3) * tileMultiplier);
+				dmg = (playerAttackDamage[2] * (multiplier - zoneBoostMultiSupport)) + (playerAttackDamage[2] * zoneBoostMultiSupport * zoneBoostMulti) + ((multiplier - 3) * tileMultiplier);
 				// Restores the weakness state for the active turtle after the support checks
 				// replaced it; later matches depend on this.
 				CheckElementMatchUp(enemies[0], currentTurtle);
@@ -894,8 +894,8 @@ public class GameplayManager : BaseManager {
 		fightManager.EnemyWeaknessCovered(b);
 	}
 
-	public void MakeDreggTiles(int i) {
-		matchManager.MakeDreggTiles(i);
+	public void MakeDreggTiles(int tileCount) {
+		matchManager.MakeDreggTiles(tileCount);
 	}
 
 	public void ActivePauseButton(bool b) {
