@@ -65,9 +65,9 @@ public class AnimationEventHandler : MonoBehaviour{
         }
     }
 
-    public void HitPlayer(int i)
+    public void HitPlayer(int shouldntDoDamage)
     {
-        fightManager.HitPlayer(i);
+        fightManager.HitPlayer(shouldntDoDamage);
     }
 
     public void EnemyFinishedAttack()
@@ -315,9 +315,9 @@ public class AnimationEventHandler : MonoBehaviour{
         fightManager.StartPlayerTakedownSlow();
     }
 
-    public void PlayHelperParticle(string s)
+    public void PlayHelperParticle(string turtle)
     {
-        fightManager.PlayHelperParticle(s);
+        fightManager.PlayHelperParticle(turtle);
     }
 
     public void HelperSlomo()
